@@ -1,0 +1,27 @@
+namespace DalsaLor.Models
+{
+    public class IdentityUser
+    {
+
+        #region properties
+
+
+
+        #endregion
+
+        #region cTor
+
+        public IdentityUser()
+        {
+
+        }
+
+        #endregion
+
+        #region methods
+
+
+
+        #endregion
+    }
+}

@@ -1,0 +1,11 @@
+namespace DalsaLor.Models
+{
+    public enum Issuer
+    {
+        /// <summary>
+        /// PowerCal Issuer
+        /// </summary>
+        PowerCalServer = 0
+    }
+
+}

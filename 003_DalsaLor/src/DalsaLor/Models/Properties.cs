@@ -1,0 +1,7 @@
+namespace DalsaLor.Models
+{
+    public class Properties
+    {
+    }
+
+}

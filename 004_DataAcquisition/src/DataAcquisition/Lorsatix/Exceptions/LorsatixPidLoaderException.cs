@@ -1,0 +1,9 @@
+using System;
+
+namespace DataAcquisition.Lorsatix.Exceptions
+{
+    public class LorsatixPidLoaderException : Exception
+    {
+        public LorsatixPidLoaderException(string message, Exception innerException = null) : base(message, innerException) { }
+    }
+}

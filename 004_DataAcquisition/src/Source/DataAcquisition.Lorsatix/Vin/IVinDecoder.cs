@@ -1,0 +1,7 @@
+namespace DataAcquisition.Lorsatix.Vin
+{
+    public interface IVinDecoder
+    {
+        VinDecodeInfo? GetVinInfo(string vin);
+    }
+}

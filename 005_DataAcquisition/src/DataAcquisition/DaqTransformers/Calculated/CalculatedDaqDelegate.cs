@@ -1,0 +1,3 @@
+namespace DataAcquisition.DaqTransformers.Calculated;
+
+public delegate double CalculatedDaqDelegate(string[] argNames, double[] argValues);

@@ -1,0 +1,8 @@
+namespace DataAcquisition.DaqTransformers.Unit;
+
+public enum MeasurementSystem
+{
+    NA,
+    Metric,
+    English
+}

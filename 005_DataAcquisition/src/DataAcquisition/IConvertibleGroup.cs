@@ -1,0 +1,12 @@
+namespace DataAcquisition.Interfaces;
+
+public interface IConvertibleGroup
+{
+    string Name { get; }
+
+    IUnit[] Members { get; }
+
+    IUnit Next(IUnit current);
+
+    IUnit Previous(IUnit current);
+}

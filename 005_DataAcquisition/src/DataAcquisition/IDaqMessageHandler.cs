@@ -1,0 +1,6 @@
+namespace DataAcquisition.Interfaces;
+
+public interface IDaqMessageHandler
+{
+    void OnMessage(IDaqActorMessage message);
+}

@@ -1,0 +1,7 @@
+namespace DataAcquisition.Interfaces;
+
+public interface IDaqParameterizedActor
+{
+    IDaqActor CreateWithArguments(object arguments);
+
+}

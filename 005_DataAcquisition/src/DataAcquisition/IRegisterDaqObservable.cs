@@ -1,0 +1,6 @@
+namespace DataAcquisition.Interfaces;
+
+internal interface IRegisterDaqObservable
+{
+	void RegisterDaqObservable(IDaqObservable daqObservable);
+}

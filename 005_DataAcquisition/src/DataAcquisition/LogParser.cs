@@ -1,0 +1,184 @@
+namespace DataAcquisition
+{
+    using Interfaces;
+    using System.IO;
+    using System.Linq;
+    using System.Collections.Generic;
+    using System;
+    using static DaqTransformers.Unit;
+
+    public class LogParser : IDaqStreamParser
+    {
+        public Stream DaqStream { get; private set; } // The .daq file to sample from 
+
+        private StreamReader LogStream
+        {
+            get => _LogStream ?? (_LogStream = new StreamReader(DaqStream));
+            set => _LogStream = value;
+        }
+
+        private StreamReader _LogStream; // Stream reader pointing at the base stream
+
+        /// <summary>
+        /// Contains all of the PIDs that were parsed out of the log file.
+        /// </summary>
+        private IEnumerable<IPid> EnumeratedPids
+        {
+            get => _EnumeratedPids ?? (_EnumeratedPids = EnumeratePidsFromStream());
+            set => _EnumeratedPids = value;
+        }
+
+        private IEnumerable<IPid> _EnumeratedPids; // Enumerated .daq list of PIDs
+        private string NextLineBuffer; // Buffer containing the next line to parse.
+        private const int HeaderLineCount = 5; // Number of header lines in the file
+
+        public LogParser(Stream logStream) 
+            => DaqStream = logStream; 
+
+
+        public IEnumerable<IPid> EnumeratePids()
+            => EnumeratedPids;
+
+
+        public bool TrySampleAtTime(TimeSpan timeFromStreamStart, ref IDaqSample[] daqSamples)
+        {
+            if (LogStream.EndOfStream) return false;
+
+            NextLineBuffer = NextLineBuffer ?? LogStream.ReadLine();
+            var splitStringLine = NextLineBuffer.Split(',');
+            double currentTimeStamp = 0;
+            double.TryParse(splitStringLine[0], out currentTimeStamp);
+            TimeSpan currentDaqEpoch = ToTimeSpan(currentTimeStamp);
+            string[] sampleAtTime = null;
+            while (!LogStream.EndOfStream && currentDaqEpoch < timeFromStreamStart)
+            {
+                sampleAtTime = splitStringLine;
+                NextLineBuffer = LogStream.ReadLine();
+                splitStringLine = NextLineBuffer.Split(','); 
+                double.TryParse(splitStringLine[0], out currentTimeStamp);
+                currentDaqEpoch = ToTimeSpan(currentTimeStamp);
+            }
+
+            if (sampleAtTime == null || sampleAtTime.Length == 0) return true;            
+
+            int count = 0;
+            double[] values = sampleAtTime.Skip(1).Select((value) => double.Parse(value)).ToArray();
+
+            daqSamples = EnumeratedPids.Select((pid) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[count++])).ToArray();
+            return true;
+        }
+
+        private TimeSpan ToTimeSpan(double currentTimeStamp)
+            => new TimeSpan((int)(currentTimeStamp * 1000) * 10000L);
+        
+
+        public bool TryNextLine(IDaqSample[] daqSamples)
+        {
+            if (LogStream.EndOfStream) return false;
+            var splitStringLine = LogStream.ReadLine().Split(',');
+            double currentTimeStamp = 0;
+            double.TryParse(splitStringLine[0], out currentTimeStamp);
+            double[] values = splitStringLine.Skip(1).Select((value) => double.Parse(value)).ToArray();
+         
+            int count = 0;
+            daqSamples = EnumeratedPids.Select((pid) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[count++])).ToArray();
+            return true;
+        }
+
+        public void Close()
+        {
+            LogStream.Close();
+            LogStream.Dispose();
+            LogStream = null;
+        }
+
+        public void Reset()
+        {
+            LogStream.BaseStream.Position = 0;
+            LogStream.DiscardBufferedData();
+            NextLineBuffer = string.Empty;
+        }
+
+        public void Dispose()
+        {
+            LogStream.Close();
+            LogStream.Dispose();
+        }
+
+        public void Seek(TimeSpan SeekPosition)
+        {
+            Reset();
+            bool zeroed = false;
+            DateTime zeroTime = new DateTime(0);
+            while (!LogStream.EndOfStream)
+            {
+                string line = LogStream.ReadLine();
+                DateTime curTime = new DateTime(0);
+                if (DateTime.TryParse(line.Split(',')[0], out curTime))
+                { 
+                    if (!zeroed)
+                    {
+                        zeroTime = curTime;
+                        zeroed = true;
+                    }
+                    else
+                    {
+                        long span = curTime.Ticks - zeroTime.Ticks;
+                        if(SeekPosition.Ticks < span)
+                        {
+                            NextLineBuffer = line;
+                            break;
+                        }
+                    }
+                }
+            }
+        }
+
+        private IEnumerable<IPid> EnumeratePidsFromStream()
+        {
+            Reset();
+            List<IPid> enumeratedPids = new List<IPid>();
+            List<string> lines = new List<string>();
+            for (int i = 0; i < HeaderLineCount; i++)
+                lines.Add(LogStream.ReadLine());
+            string[] headers = lines[0].Split(',');
+            string[] scalars = lines[1].Split(',');
+            string[] guidance = lines[2].Split(',');
+            string[] siUnitLabel = lines[3].Split(',');
+            string[] englishUnitLabel = lines[4].Split(',');
+            for (int i = 0; i < headers.Length; i++)
+            {
+                if (headers != null && !headers[i].StartsWith("#"))
+                {
+                    var splitProviderAndPid = headers[i].Split('\\');
+                    if (splitProviderAndPid.Length > 1)
+                    {
+                        LogPid pid = new LogPid("LogReader", splitProviderAndPid[1], splitProviderAndPid[0]);
+                        string[] scalarInfo = scalars[i].Split(':');
+                        switch (scalarInfo[0])
+                        {
+                            case "Boolean":
+                                pid.Metadata.Add(new BooleanPidMetadata());
+                                break;
+                            case "Descrete":
+                                pid.Metadata.Add(new EnumPidMetadata(scalarInfo[1].Split('/')));
+                                break;
+                            case "Scalar":
+                                var rangeValues = scalarInfo[1].Split('/');
+                                Dictionary<string, string> UnitLabel = new Dictionary<string, string>();
+                                if (!siUnitLabel[i].IsNullOrWhiteSpace())
+                                    UnitLabel[MeasurementSystem.Metric.ToString()] = siUnitLabel[i];
+                                if (!englishUnitLabel[i].IsNullOrWhiteSpace())
+                                    UnitLabel[MeasurementSystem.English.ToString()] = englishUnitLabel[i];
+                                pid.Metadata.Add(new ScalarMetadata(double.Parse(rangeValues[0]), double.Parse(rangeValues[1]), guidance[i], UnitLabel));
+                                break;
+                        }
+                        enumeratedPids.Add(pid);
+                    }
+                }
+            }
+
+            return enumeratedPids;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+namespace DataAcquisition
+{
+    using Interfaces;
+
+    public class UnitTypeMetadata : PidMetadata
+    {
+        public IUnit DefaultUnitType { get; private set; }
+        public string FormatString { get; private set; }
+
+        public UnitTypeMetadata(IUnit defaultUnitType, string formatString)
+        {
+            FormatString = formatString;
+            DefaultUnitType = defaultUnitType;
+        }
+    }
+
+    public class EnumPidMetadata : PidMetadata
+    {
+        public string OutOfBoundsValue { get; protected set; }
+        public string[] PidStates { get; protected set; }
+
+        public EnumPidMetadata(string[] pidStates)
+        {
+            PidStates = pidStates;
+            OutOfBoundsValue = "error";
+        }
+
+        public EnumPidMetadata() { }
+
+        public virtual string GetDisplayAt(long enumerationValue)
+        {
+            return PidStates[enumerationValue];
+        }
+
+        public virtual string GetDisplayAt(double enumerationValue)
+        {
+            return PidStates[(long)enumerationValue];
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using DataAcquisition.Interfaces;
+
+namespace DataAcquisition.Message
+{
+    public class PlayDaqStreamMessage : IDaqActorMessage
+    {
+        public PlayDaqStreamMessage() { }
+    }
+}

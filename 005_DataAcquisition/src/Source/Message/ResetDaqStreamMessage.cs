@@ -1,0 +1,9 @@
+using DataAcquisition.Interfaces;
+
+namespace DataAcquisition.Message
+{
+    public class ResetDaqStreamMessage : IDaqActorMessage
+    {
+        public ResetDaqStreamMessage() { }
+    }
+}

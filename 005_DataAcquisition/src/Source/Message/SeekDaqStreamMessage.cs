@@ -1,0 +1,11 @@
+using System;
+using DataAcquisition.Interfaces;
+
+namespace DataAcquisition.Message
+{
+    public class SeekDaqStreamMessage : IDaqActorMessage
+    {
+        public TimeSpan seekTime { get; set; }
+        public SeekDaqStreamMessage() {}
+    }
+}

@@ -1,0 +1,8 @@
+using DataAcquisition.Interfaces;
+
+namespace DataAcquisition.Message
+{
+    public class UnsquelchProviderMessage : IDaqActorMessage
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calibrations
+{
+    public enum UnitType
+    {
+        EngineeringUnits = 0,
+        PhysicalUnits = 1
+    }
+}

@@ -1,0 +1,9 @@
+using Calibrations.Images;
+
+namespace Calibrations.Interfaces
+{
+    public interface IStockFileRepository
+    {
+        string GetStockFile(ICalibrationImage calibrationImage);
+    }
+}

@@ -1,0 +1,10 @@
+using Calibrations.CalibrationItems;
+
+namespace Calibrations.Interfaces
+{
+    public interface IScalarItem
+    {
+        Scalar.ScalarEditorType EditorType { get; set; }
+        string Group { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Calibrations.Interfaces
+{
+    public interface IEncryptable
+    {
+        void Encrypt(Stream inStream, Stream outStream);
+    }
+}

@@ -1,0 +1,5 @@
+namespace DataAcquisition.Controls.ViewModels
+{
+    public delegate void StreamingSessionStartedEventHandler ( object sender,
+                                                               StreamingSessionStartedEventArgs e );
+}

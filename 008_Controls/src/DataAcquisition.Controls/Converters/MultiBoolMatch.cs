@@ -1,0 +1,9 @@
+namespace DataAcquisition.Controls.Converters
+{
+    public enum MultiBoolMatch {
+        AnyAreTrue,
+        AllAreTrue,
+        AnyAreFalse,
+        AllAreFalse
+    }
+}

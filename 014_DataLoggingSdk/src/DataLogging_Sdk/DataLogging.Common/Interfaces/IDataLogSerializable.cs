@@ -1,0 +1,7 @@
+namespace DataLogging.Common.Interfaces
+{
+    public interface IDataLogSerializable<T>
+    {
+        T GetObjectData();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Devices.Communication.Cerberus.Models.Pids
+{
+    public struct PidLabel
+    {
+        public float Value;
+        public string Label;
+    }
+}

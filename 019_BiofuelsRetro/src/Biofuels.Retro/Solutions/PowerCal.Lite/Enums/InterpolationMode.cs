@@ -1,0 +1,8 @@
+namespace Ixravo.PowerCal.ViewModels.Enums
+{
+    public enum InterpolationMode
+    {
+        Linear = 0,
+        BezierCurve3 = 1,
+    }
+}

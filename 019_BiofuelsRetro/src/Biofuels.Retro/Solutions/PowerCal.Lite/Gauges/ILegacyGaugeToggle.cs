@@ -1,0 +1,10 @@
+using System.Windows.Input;
+
+namespace Ixravo.PowerCal.ViewModels.Gauges
+{
+    public interface ILegacyGaugeToggle
+    {
+        bool? IsLegacyGauge { get; }
+        ICommand ToggleLegacyGaugeCommand { get; }
+    }
+}

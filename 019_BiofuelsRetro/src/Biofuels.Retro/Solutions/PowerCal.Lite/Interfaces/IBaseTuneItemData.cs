@@ -1,0 +1,11 @@
+using System;
+using System.ComponentModel;
+
+namespace Ixravo.PowerCal.ViewModels.Interfaces
+{
+    public interface IBaseTuneItemData: INotifyPropertyChanged, IDisposable
+    {
+        string Id { get; }
+        string Name { get; }
+    }
+}

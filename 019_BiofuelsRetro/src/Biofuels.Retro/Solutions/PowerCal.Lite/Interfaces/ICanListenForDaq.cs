@@ -1,0 +1,8 @@
+namespace Ixravo.PowerCal.ViewModels.Interfaces
+{
+    public interface ICanListenForDaq
+    {
+        void StartListening();
+        void StopListening();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixravo.PowerCal.ViewModels.Interfaces
+{
+    public interface IScale
+    {
+        double Scale(double v);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixravo.PowerCal.ViewModels.Maps
+{
+
+    public enum MapElementSelected
+    {
+        Map,
+        XNormalizer,
+        YNormalizer
+    }
+
+}

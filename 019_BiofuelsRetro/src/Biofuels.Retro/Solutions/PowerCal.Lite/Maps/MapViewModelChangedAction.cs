@@ -1,0 +1,7 @@
+namespace PowerCalViewModels.Maps
+{
+    public enum MapViewModelChangedAction
+    {
+        Modified = 5,
+    }
+}

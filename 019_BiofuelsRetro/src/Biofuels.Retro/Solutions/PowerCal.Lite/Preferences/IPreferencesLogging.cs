@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace NorveLor.Preferences.Interfaces
+{
+    public interface IPreferencesLogging : INotifyPropertyChanged
+    {
+        string LayoutPath { get; set; }
+        string LogPath { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Ixravo.PowerCal.ViewModels.StripChart;
+
+namespace PowerCal.UI.Controls.Interfaces
+{
+    internal interface IStripChartPaneObject
+    {
+        StripChartObjectLayout Layout { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixravo.PowerCal.ViewModels.StripChart
+{
+    public enum StripChartCollectionChangedAction
+    {
+        NewSamples = 0,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixravo.PowerCal.ViewModels
+{
+    public delegate void NextMiddlewareDelegate(Factory.NewTuneItemViewModelRequest request);
+
+    public interface ITuneItemViewModelFactoryMiddleware
+    {
+        void Add(IViewModelMiddleware middleware, Type[] applicableTuneItemTypes);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixravo.PowerCal.ViewModels
+{
+    public interface IViewModelMiddleware
+    {
+        void Invoke(NextMiddlewareDelegate next, Factory.NewTuneItemViewModelRequest request);
+    }
+}

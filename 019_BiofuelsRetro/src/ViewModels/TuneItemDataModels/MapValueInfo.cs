@@ -1,0 +1,86 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using Calibrations.Interfaces;
+
+namespace Ixravo.PowerCal.ViewModels.TuneItemDataModels
+{
+    public class MapValueInfo : ITuneItemValueInfo, INotifyPropertyChanged, IDisposable
+    {
+        private bool _disposed;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event EventHandler ValueInfoChanged;
+
+        public ICalibrationItem CalItem { get; set; }
+
+        public DataTable CalItemTable { get; set; }
+
+        public TuneItemMetaData MetaData { get; set; }
+
+        public long Address { get; set; }
+
+        public int Row { get; set; }
+
+        public int Column { get; set; }
+
+        public double Value
+        {
+            get
+            {
+                if (CalItemTable == null)
+                    return double.NaN;
+
+                // Address and Value are expected to be R-64 so
+                // need to cast to double
+                return (double) CalItemTable.Rows[Row][Column];
+            }
+        }
+
+        public void SetValue(double value)
+        {
+            CalItemTable.Rows[Row][Column] = value;
+            FireValueInfoChanged();
+            OnPropertyChanged("Value");
+        }
+
+        public void OnPropertyChanged(string prop)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
+        }
+
+        public void FireValueInfoChanged()
+        {
+            ValueInfoChanged?.Invoke(this, null);
+        }
+
+        /// <summary>
+        /// Invoke Dispose() method.  Object unusable after this call.
+        /// </summary>
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        /// <summary>
+        /// Function called when Dispose is called.
+        /// </summary>
+        /// <param name="disposing">
+        /// If you are calling Dispose explicitly you may want to trigger the 
+        /// Dispose calls for managed objects.
+        /// </param>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!_disposed)
+            {
+                if (disposing)
+                {
+                    PropertyChanged = null;
+                    ValueInfoChanged = null;
+                }
+
+                _disposed = true;
+            }
+        }
+    }
+}

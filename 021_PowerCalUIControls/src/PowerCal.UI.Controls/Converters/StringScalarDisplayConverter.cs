@@ -1,0 +1,43 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Data;
+using Ixravo.PowerCal.ViewModels.Enums;
+
+namespace PowerCal.UI.Controls.Scalars.Converters
+{
+    public class StringScalarDisplayConverter : IMultiValueConverter
+    {
+        private string FixedValue { get; set; }
+
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (values.Any(x => x == DependencyProperty.UnsetValue))
+            {
+                return null;
+            }
+
+            string actualValue = (string)values[0];
+            FixedValue = (string)values[1];
+
+            string val;
+
+            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.FIX_VALUE)
+            {
+                val = FixedValue;
+            }
+            else
+            {
+                val = actualValue;
+            }
+
+            return val;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            return new[] { value };
+        }
+    }
+}

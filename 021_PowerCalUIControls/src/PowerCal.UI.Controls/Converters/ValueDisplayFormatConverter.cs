@@ -1,0 +1,105 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Data;
+using Ixravo.PowerCal.ViewModels.Enums;
+
+namespace PowerCal.UI.Controls.Scalars.Converters
+{
+    public class ValueDisplayFormatConverter : IMultiValueConverter
+    {
+        private double FixedValue { get; set; }
+        private string DisplayFormat { get; set; }
+
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (values.Any(x => x == DependencyProperty.UnsetValue))
+            {
+                return null;
+            }
+
+            double actualValue = (double)values[0];
+            FixedValue = (double)values[1];
+            var displayMode = (CalibrationDisplayMode)values[2];
+            DisplayFormat = (string)values[3];
+
+            if (DisplayFormat.Contains("X"))
+            {
+                actualValue = System.Convert.ToUInt32(actualValue);
+            }
+
+            string val;
+
+            switch (displayMode)
+            {
+                case CalibrationDisplayMode.FIX_VALUE:
+                    val = FixedValue.ToString(DisplayFormat);
+                    break;
+                case CalibrationDisplayMode.BASE_DELTA:
+                    val = (actualValue - FixedValue).ToString(DisplayFormat);
+                    break;
+                case CalibrationDisplayMode.BASE_PERCENT:
+                    val = this.CalculatePercentageChange(actualValue).ToString(DisplayFormat);
+                    break;
+                default:
+                    val = actualValue.ToString(DisplayFormat);
+                    break;
+            }
+
+            return val;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            object[] result = null;
+
+            if (DisplayFormat.Contains("X"))
+            {
+                var userValue = System.Convert.ToUInt32(value.ToString(), 16);
+                var fixedValue = System.Convert.ToUInt32(FixedValue);
+
+                result = new object[1];
+
+                if (userValue.ToString(DisplayFormat) == fixedValue.ToString(DisplayFormat))
+                {
+                    result[0] = System.Convert.ToDouble(fixedValue);
+                }
+                else
+                {
+                    result[0] = System.Convert.ToDouble(userValue);
+                }
+            }
+            else
+            {
+                if (double.TryParse(value.ToString(), out double userValue))
+                {
+                    result = new object[1];
+
+                    if (userValue.ToString(DisplayFormat) == FixedValue.ToString(DisplayFormat))
+                    {
+                        result[0] = FixedValue;
+                    }
+                    else
+                    {
+                        result[0] = userValue;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        private double CalculatePercentageChange(double tunedValue)
+        {
+            double difference = tunedValue - FixedValue;
+
+            if (FixedValue != 0)
+            {
+                return difference / this.FixedValue * 100;
+            }
+
+            return 0;
+        }
+    }
+}

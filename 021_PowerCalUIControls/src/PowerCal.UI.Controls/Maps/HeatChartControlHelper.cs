@@ -1,0 +1,14 @@
+using Calibrations;
+using OxyPlot;
+using OxyPlot.Series;
+using Ixravo.PowerCal.UserData;
+using Ixravo.PowerCal.ViewModels.Functions;
+using SciChart.Charting.Model.DataSeries;
+
+namespace PowerCal.UI.Controls.Maps
+{
+    public class MapPrefs
+    {
+        public const string HideTuneValueOutOfRangeDialog = "me.HideTuneValueOutOfRangeDialog";
+    }
+}

@@ -1,0 +1,11 @@
+using GalaSoft.MvvmLight;
+
+namespace PowerCal.UI.Controls.ViewModel
+{
+    public class MainViewModel : ViewModelBase
+    {
+        public MainViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Templates.Interfaces
+{
+    public interface ITemplateVersion
+    {
+        string TemplateVersion { get; }
+        string EncryptionVersion { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Pritatia.Efi.Db
+{
+	using System;
+	using System.Data.SqlClient;
+
+	public enum PritatiaDbValueTypes
+	{
+			Unclassified,
+			Scalar,
+			Enumeration,
+			Boolean
+	}
+}
