@@ -5,7 +5,6 @@ using DataAcquisition.Common.Message;
 using DataAcquisition.Interfaces;
 using DataAcquisition.Models;
 using DataAcquisition.Common.Interfaces;
-using Microsoft.Toolkit.Mvvm.Messaging.Messages;
 
 namespace DataAcquisition.Common
 {

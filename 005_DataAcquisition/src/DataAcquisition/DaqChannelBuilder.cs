@@ -1,6 +1,6 @@
 namespace DataAcquisition
 {
-    using Common;
+    using global::Common;
     using DataAcquisition.Interfaces;
     using System.Collections;
     using System.Collections.Generic;

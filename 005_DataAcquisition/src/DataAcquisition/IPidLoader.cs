@@ -24,5 +24,5 @@ public interface IPidLoader
 	/// <param name="loadDetails">Additional details used to load, or supplement, the collection of <see cref="IPid"/>s.</param>
 	/// <param name="pids">If provided, this is used to supplement the current set of <see cref="IPid"/>s. Usually null.</param>
 	/// <returns>A collection of <see cref="IPid"/>s, either newly loaded or the previous set with supplementation.</returns>
-    IEnumerable<IPid> LoadOrSupplementPids<T>(T loadDetails, IEnumerable<IPid>? pids);
+    IEnumerable<IPid> LoadOrSupplementPids<T>(T loadDetails, IEnumerable<IPid>? pids = null);
 }

@@ -5,7 +5,7 @@ namespace DataAcquisition
     using System.Linq;
     using System.Collections.Generic;
     using System;
-    using static DaqTransformers.Unit;
+    using UnitConversion.Unit;
 
     public class LogParser : IDaqStreamParser
     {

@@ -1,6 +1,7 @@
 namespace DataAcquisition
 {
     using Interfaces;
+    using UnitConversion.Interfaces;
 
     public class UnitTypeMetadata : PidMetadata
     {

@@ -5,7 +5,6 @@ using DataAcquisition.Interfaces;
 using Common;
 
 using System.Collections.Concurrent;
-using static DataAcquisition.Interfaces.ISimplePidStore;
 
 
 namespace DataAcquisition

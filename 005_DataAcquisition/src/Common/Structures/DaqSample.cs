@@ -1,6 +1,6 @@
 namespace DataAcquisition
 {
-    using Common.Interfaces;
+    using global::Common.Interfaces;
     using DataAcquisition.Interfaces;
     using System;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DataAcquisition.Message;
 using DataAcquisition.Models;
-using DataAcquisition.Exceptions;
 
 namespace DataAcquisition.Interfaces
 {

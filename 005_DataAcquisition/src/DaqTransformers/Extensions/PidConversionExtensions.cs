@@ -5,7 +5,8 @@ using DataAcquisition.DaqTransformers.Unit;
 using DataAcquisition.DaqTransformers.Convertible;
 using DataAcquisition.Interfaces;
 using DataAcquisition.Models;
-using DataAcquisition.DaqTransformers.Utility;
+using UnitConversion.Interfaces;
+using UnitConversion.Unit;
 
 namespace DataAcquisition.DaqTransformers.Extensions
 {

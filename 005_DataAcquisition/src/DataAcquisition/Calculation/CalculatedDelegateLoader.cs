@@ -16,7 +16,7 @@ namespace DataAcquisition.Calculation
 	public class CalculatedDelegateLoader : ICalculatedPidLoader
 	{
 		[IOCProperty]
-		private Common.Interfaces.ILog Log { get; set; }
+		private global::Common.Interfaces.ILog Log { get; set; }
 
 		public IEnumerable<IPid> LoadPids()
 		{

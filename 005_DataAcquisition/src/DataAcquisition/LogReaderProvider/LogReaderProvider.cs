@@ -111,7 +111,7 @@ namespace DataAcquisition.LogReaderProvider
                     {
                         if (samples != null)
                         {
-                            var cachedSamples = samples.Select(pid => new CachedSample(pid, calculated: false)).ToArray();
+                            var cachedSamples = samples.Select(pid => new CachedSample(pid, passThrough: false)).ToArray();
                             DataAvailable?.Invoke(cachedSamples);
                         }
                     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using DataAcquisition;
-using DataAcquisition.PidReporterProviders;
 using DataAcquisition.Interfaces;
 
 namespace DataAcquisition.Models
@@ -14,7 +13,7 @@ namespace DataAcquisition.Models
         #region Nested Types
 
 
-        public class Elem : Common.Interfaces.ITimestampedRecord<double>
+        public class Elem : global::Common.Interfaces.ITimestampedRecord<double>
         {
             public IPid Pid { get; }
 

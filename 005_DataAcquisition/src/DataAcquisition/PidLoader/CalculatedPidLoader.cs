@@ -147,11 +147,11 @@ namespace DataAcquisition.PidLoader
             
             if (calculatedPidRecord.ContainsKey(MetricUnits))
             {
-                preferredUnits.Add(DataAcquisition.DaqTransformers.Unit.MeasurementSystem.Metric.ToString(), calculatedPidRecord[MetricUnits]);
+                preferredUnits.Add(UnitConversion.Unit.MeasurementSystem.Metric.ToString(), calculatedPidRecord[MetricUnits]);
             }
             if (calculatedPidRecord.ContainsKey(EnglishUnits))
             {
-                preferredUnits.Add(DataAcquisition.DaqTransformers.Unit.MeasurementSystem.English.ToString(), calculatedPidRecord[EnglishUnits]);
+                preferredUnits.Add(UnitConversion.Unit.MeasurementSystem.English.ToString(), calculatedPidRecord[EnglishUnits]);
             }
             return true;
         }

@@ -4,7 +4,6 @@ using DataAcquisition;
 using DataAcquisition.Interfaces;
 using DataAcquisition.LogReaderProvider;
 using DataAcquisition.PidLoader;
-using DataAcquisition.PidReporterProviders;
 using Devices.Common.Interfaces;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using DaqBuffer;
+using static DataAcquisition.Models.DaqBuffer;
 using DataAcquisition.Interfaces;
 
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using DaqBuffer;
+using static DataAcquisition.Models.DaqBuffer;
 
 namespace DataAcquisition.Models.Histograms
 {

@@ -3,8 +3,6 @@ using DataAcquisition.Common.Message;
 using DataAcquisition.Interfaces;
 using DataAcquisition.Models;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Messaging.Messages;
 
 
 namespace DataAcquisition.Common

@@ -1,4 +1,5 @@
 using DataAcquisition.Interfaces;
+using UnitConversion.Interfaces;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,7 @@
 using Common;
 using DataAcquisition.DaqTransformers.Unit;
 using DataAcquisition.Interfaces;
+using UnitConversion.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

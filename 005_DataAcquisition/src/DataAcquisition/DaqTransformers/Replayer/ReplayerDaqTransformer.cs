@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DataAcquisition.Interfaces;
 using System.ComponentModel.Composition;
-using DataAcquisition.Provider.Pid;
-using Log = Common.Log;
 using DataAcquisition.Message;
 
 namespace DataAcquisition.DaqTransformers.Replayer

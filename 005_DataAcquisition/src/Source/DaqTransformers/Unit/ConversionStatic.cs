@@ -1,4 +1,4 @@
-using DataAcquisition.DaqTransformers.Utility;
+using UnitConversion.Interfaces;
 using DataAcquisition.Interfaces;
 using System;
 

@@ -1,7 +1,7 @@
 namespace DataAcquisition
 {
-    using Common;
-    using Common.Interfaces;
+    using global::Common;
+    using global::Common.Interfaces;
     using DataAcquisition.Interfaces;
     using DataAcquisition.Message;
     using System;

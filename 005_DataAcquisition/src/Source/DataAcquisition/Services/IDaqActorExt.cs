@@ -1,6 +1,6 @@
 namespace DataAcquisition
 {
-    using Common;
+    using global::Common;
     using DataAcquisition.Interfaces;
 
     public static class DaqActorExt

@@ -1,0 +1,9 @@
+namespace Ixravo.Templates.Formulas
+{
+    /// <summary>
+    /// A conversion formula between raw and physical values.
+    /// </summary>
+    public interface IFormula
+    {
+    }
+}
