@@ -145,7 +145,7 @@ namespace Common
                 }
                 var constructors = binding.Implementation.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 var constructor = constructors.FirstOrDefault(c => c.IsDefined(typeof(IOCConstructorAttribute)) || c.IsDefined(typeof(ImportingConstructorAttribute)))
-                    ?? constructors.First(c => c.GetParameters().Length == 0);
+                    ?? constructors.OrderBy(c => c.GetParameters().Length).First();
                 var instance = constructor.Invoke(constructor.GetParameters().Select(p => One(p.ParameterType)).ToArray());
                 if (binding.Shared)
                 {

@@ -17,7 +17,7 @@ namespace UnitConversion.Unit
         {
             for (var i = 0; i < Members.Length; i++)
             {
-                if (current == Members[i])
+                if (Members[i].IsEquivalent(current))
                 {
                     return i < Members.Length - 1 ? Members[i + 1] : Members[0];
                 }
@@ -30,7 +30,7 @@ namespace UnitConversion.Unit
         {
             for (var i = Members.Length - 1; i >= 0; i--)
             {
-                if (current == Members[i])
+                if (Members[i].IsEquivalent(current))
                 {
                     return i > 0 ? Members[i - 1] : Members[Members.Length - 1];
                 }

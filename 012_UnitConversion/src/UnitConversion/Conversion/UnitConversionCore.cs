@@ -212,7 +212,7 @@ namespace UnitConversion.Conversion
 
             IConvertibleGroup convertibleGroup = GetConvertibleGroup(unitAbbreviation);
 
-            return new DatabaseUnit(normalizedUnitAbbreviation,
+            return new DatabaseUnit(unitAbbreviation,
                                    measurementUnit.Description,
                                    measurementUnit.StringFormat,
                                    convertibleGroup,

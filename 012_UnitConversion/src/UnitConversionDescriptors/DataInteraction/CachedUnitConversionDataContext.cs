@@ -1,3 +1,4 @@
+using Common;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
@@ -6,6 +7,7 @@ using UnitConversion.Models;
 
 namespace UnitConversion.DataInteraction
 {
+    [IOCBinder(typeof(IUnitConversionLoader))]
     public class CachedUnitConversionDataContext : IUnitConversionContext, IUnitConversionLoader
     {
         public IEnumerable<ConvertibleGroup> ConvertibleGroups { get; set; }

@@ -30,7 +30,7 @@ namespace UnitConversion.DataInteraction
         public static string GetConnectionString()
         {
             var rootDir = Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
-            return string.Format("Data Source={0}\\Files\\UnitConversionDb.db;", rootDir);
+            return string.Format("Data Source={0};", Path.Combine(rootDir, "Files", "UnitConversionDb.db"));
         }
 
         public virtual DbSet<ConvertibleGroup> ConvertibleGroups { get; set; }

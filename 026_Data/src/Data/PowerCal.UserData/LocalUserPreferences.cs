@@ -1,5 +1,6 @@
 using PowerCal.UserData.Interfaces;
 using System;
+using System.Linq;
 using System.Configuration;
 using System.Security.Principal;
 using System.Threading.Tasks;
@@ -50,10 +51,19 @@ namespace PowerCal.UserData
 
         public async Task SavePreference<T>(string preferenceKey, T data)
         {
-            userSettings.Properties.Add(new SettingsProperty(preferenceKey)
+            if (userSettings.Properties[preferenceKey] == null)
             {
-                DefaultValue = data
-            });
+                var property = new SettingsProperty(preferenceKey)
+                {
+                    DefaultValue = data,
+                    PropertyType = typeof(T),
+                    Provider = userSettings.Providers.Cast<SettingsProvider>().FirstOrDefault()
+                };
+                property.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
+                userSettings.Properties.Add(property);
+                userSettings.PropertyValues.Add(new SettingsPropertyValue(property));
+            }
+            userSettings[preferenceKey] = data;
             userSettings.Save();
         }
     }
