@@ -10,7 +10,7 @@ public interface IDaqStreamParser : IDisposable
 
     IEnumerable<IPid> EnumeratePids();
 
-    bool TryNextLine(IDaqSample[] daqSamples);
+    bool TryNextLine(ref IDaqSample[] daqSamples);
 
     bool TrySampleAtTime(TimeSpan timeFromStreamStart, ref IDaqSample[] daqSamples);
 

@@ -42,7 +42,7 @@ namespace DataAcquisition
 
         public bool TrySampleAtTime(TimeSpan timeFromStreamStart, ref IDaqSample[] daqSamples)
         {
-            if (LogStream.EndOfStream) return false;
+            if (NextLineBuffer == null && LogStream.EndOfStream) return false;
 
             NextLineBuffer = NextLineBuffer ?? LogStream.ReadLine();
             var splitStringLine = NextLineBuffer.Split(',');
@@ -50,10 +50,11 @@ namespace DataAcquisition
             double.TryParse(splitStringLine[0], out currentTimeStamp);
             TimeSpan currentDaqEpoch = ToTimeSpan(currentTimeStamp);
             string[] sampleAtTime = null;
-            while (!LogStream.EndOfStream && currentDaqEpoch < timeFromStreamStart)
+            while (NextLineBuffer != null && currentDaqEpoch < timeFromStreamStart)
             {
                 sampleAtTime = splitStringLine;
                 NextLineBuffer = LogStream.ReadLine();
+                if (NextLineBuffer == null) break;
                 splitStringLine = NextLineBuffer.Split(','); 
                 double.TryParse(splitStringLine[0], out currentTimeStamp);
                 currentDaqEpoch = ToTimeSpan(currentTimeStamp);
@@ -62,6 +63,7 @@ namespace DataAcquisition
             if (sampleAtTime == null || sampleAtTime.Length == 0) return true;            
 
             int count = 0;
+            double.TryParse(sampleAtTime[0], out currentTimeStamp);
             double[] values = sampleAtTime.Skip(1).Select((value) => double.Parse(value)).ToArray();
 
             daqSamples = EnumeratedPids.Select((pid) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[count++])).ToArray();
@@ -72,7 +74,7 @@ namespace DataAcquisition
             => new TimeSpan((int)(currentTimeStamp * 1000) * 10000L);
         
 
-        public bool TryNextLine(IDaqSample[] daqSamples)
+        public bool TryNextLine(ref IDaqSample[] daqSamples)
         {
             if (LogStream.EndOfStream) return false;
             var splitStringLine = LogStream.ReadLine().Split(',');
@@ -108,14 +110,16 @@ namespace DataAcquisition
         public void Seek(TimeSpan SeekPosition)
         {
             Reset();
+            for (int i = 0; i < HeaderLineCount; i++)
+                LogStream.ReadLine();
             bool zeroed = false;
-            DateTime zeroTime = new DateTime(0);
+            TimeSpan zeroTime = TimeSpan.Zero;
             while (!LogStream.EndOfStream)
             {
                 string line = LogStream.ReadLine();
-                DateTime curTime = new DateTime(0);
-                if (DateTime.TryParse(line.Split(',')[0], out curTime))
+                if (double.TryParse(line.Split(',')[0], out double seconds))
                 { 
+                    TimeSpan curTime = ToTimeSpan(seconds);
                     if (!zeroed)
                     {
                         zeroTime = curTime;

@@ -197,6 +197,8 @@ namespace DataAcquisition.Models
             {
                 InnerSortedTimes.Clear();
                 InnerSortedValues.Clear();
+                Min = double.MaxValue;
+                Max = double.MinValue;
             }
             finally
             {

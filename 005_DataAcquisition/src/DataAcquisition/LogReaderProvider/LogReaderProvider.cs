@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 namespace DataAcquisition.LogReaderProvider
 {
     [IOCBinder(typeof(IDaqInjectableComponent), IOCBinderPolicy.Transient)]
-    public class LogReaderProvider: IDaqProvider
+    public class LogReaderProvider: IDaqProvider, IDaqParameterizedActor, IDaqMessageHandler
     {
         public event ChannelDaqDelegate DataAvailable;
 
