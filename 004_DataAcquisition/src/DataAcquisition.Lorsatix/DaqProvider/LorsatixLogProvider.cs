@@ -14,7 +14,6 @@ using DataAcquisition.Lorsatix.Pid.Loader;
 using DataAcquisition.Lorsatix.Pid.Metadata;
 using DataAcquisition.Interfaces;
 using DataLogging.Lorsatix;
-using Utils.Types;
 using static System.String;
 
 namespace DataAcquisition.Lorsatix.DaqProvider
@@ -23,7 +22,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class LorsatixLogProvider : IDaqProvider, IDaqParameterizedActor, IDaqMessageHandler
     {
-        public string Name => DataAcquisitionActorNames.LorsatixLogProvider;
+        public string Name => Common.DataAcquisitionActorNames.LorsatixLogProvider;
         public event ChannelDaqDelegate DataAvailable;
         protected void NotifyDataAvailable(CachedSample[] samples) => DataAvailable?.Invoke(samples);
 
@@ -66,7 +65,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
             try
             {
-                var pidLoader = PidLoaderLocator.Locate(DataAcquisitionActorNames.LorsatixProvider);
+                var pidLoader = PidLoaderLocator.Locate(Common.DataAcquisitionActorNames.LorsatixProvider);
 
                 var args = new LogPidLoaderDetails(LogFile);
                 var newPids = pidLoader.LoadOrSupplementPids(args, null);
@@ -97,7 +96,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
         {
             if (IsStarted) return;
             IsStarted = true;
-            if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.FullSpeed)
+            if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.DumpWholeFile)
             {
                 List<PidData> pidDatas = LoadPidData().ToList();
                 DateTime begin = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);

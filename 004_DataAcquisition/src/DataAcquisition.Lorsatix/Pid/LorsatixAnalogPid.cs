@@ -1,4 +1,3 @@
-using DataAcquisition.Common.Services;
 using DataLogging.Common;
 using DataLogging.Lorsatix;
 using System;

@@ -5,12 +5,10 @@ using DataAcquisition.Lorsatix.Converter;
 using DataAcquisition.Lorsatix.Pid.Metadata;
 using DataAcquisition.Interfaces;
 using VehicleData.Models;
-using static DataLogging.Lorsatix.LorsatixFlatterer;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using DataLogging.Common.Helpers;
 using DataLogging.Lorsatix;
-using VehicleData.Models.Interfaces;
 
 namespace DataAcquisition.Lorsatix.Pid
 {

@@ -28,7 +28,7 @@ namespace DataAcquisition.Lorsatix.Pid
             {
                 _lorsatixScalarConverter = new LorsatixScalarConverter(_parameterInfo.Converters.First());
             }
-            var scalarMetadata = new ScalarMetadata(double.MinValue, double.MaxValue, defaultUnits: this.DefaultUnits);
+            var scalarMetadata = new ScalarMetadata(double.MinValue, double.MaxValue, pidSourceUnit: this.DefaultUnits);
             Metadata.Add(scalarMetadata);
         }
 

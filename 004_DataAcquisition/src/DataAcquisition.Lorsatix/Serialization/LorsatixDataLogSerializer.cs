@@ -66,7 +66,11 @@ namespace DataAcquisition.Lorsatix.Serialization
                         BusId = controllerId
                     };
 
-                    newP.Params.Add(LoadParameterData(d, n));
+                    var param = LoadParameterData(d, n);
+                    if (param != null)
+                    {
+                        newP.Params.Add(param);
+                    }
                     ModuleParameters.Add(controllerId, newP);
                     LogData.Data.Parameters.Add(newP);
                 }
@@ -85,9 +89,9 @@ namespace DataAcquisition.Lorsatix.Serialization
 
                 //get vehident;
                 CreateVehicleIdent(backupMetadata);
-
-                SetParametersCount(backupMetadata);
             }
+
+            SetParametersCount(backupMetadata);
             //Get rid of empty fields that cause invalid xml
 
             CleanUp();

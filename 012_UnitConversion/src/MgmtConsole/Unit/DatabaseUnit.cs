@@ -10,7 +10,7 @@ namespace UnitConversion.Unit
         public IConvertibleGroup ConvertibleGroup { get; private set; }
         public MeasurementSystem MeasurementSystem { get; private set; }
 
-        public DatabaseUnit(string unitAbbreviation, string description, string stringFormat, IConvertibleGroup convertibleGroup, MeasurementSystem measurementSystem)
+        public DatabaseUnit(string unitAbbreviation, string description, string stringFormat, IConvertibleGroup convertibleGroup = null, MeasurementSystem measurementSystem = MeasurementSystem.NA)
         {
             UnitAbbreviation = unitAbbreviation;
             Description = description;

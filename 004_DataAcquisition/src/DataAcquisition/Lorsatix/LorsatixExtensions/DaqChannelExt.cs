@@ -7,7 +7,7 @@ namespace DataAcquisition.Lorsatix
     {
         public static IDaqChannel LorsatixChannel(this IDataAcquisition daq)
         {
-            return daq.Locate(DataAcquisitionActorNames.LorsatixProvider).Build();
+            return daq.Locate(Common.DataAcquisitionActorNames.LorsatixProvider).Build();
         }
     }
 }

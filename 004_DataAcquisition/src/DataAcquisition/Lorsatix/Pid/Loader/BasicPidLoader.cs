@@ -22,7 +22,7 @@ namespace DataAcquisition.Lorsatix.Pid.Loader
         [Import]
         protected IParameterRepository ParameterRepository { get; set; }
 
-        public string DaqActorOwner => DataAcquisitionActorNames.LorsatixProvider;
+        public string DaqActorOwner => Common.DataAcquisitionActorNames.LorsatixProvider;
 
         public bool IsStale { get; private set; }
 
@@ -216,8 +216,7 @@ namespace DataAcquisition.Lorsatix.Pid.Loader
             {
                 var parameterInfo = parameterInfos
                     .FirstOrDefault(paramInfo =>
-                        paramInfo.ParamAddr == logParameter.Address
-                        && paramInfo.ReadType == logParameter.Type.ToString());
+                        paramInfo.ParamAddr == logParameter.Address);
                 try
                 {
                     if (parameterInfo != null)

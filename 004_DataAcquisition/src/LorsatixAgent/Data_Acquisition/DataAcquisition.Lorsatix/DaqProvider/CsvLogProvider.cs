@@ -8,13 +8,11 @@ using System.Linq;
 using DataAcquisition.Lorsatix.Pid;
 using DataAcquisition.Lorsatix.Exceptions;
 using VehicleData.Models;
-using DataAcquisition.DaqTransformers.Unit;
+using UnitConversion.Unit;
 using System.Text;
 using System.Collections.Generic;
 using System.Globalization;
 using DataAcquisition.DaqTransformers;
-using Utils.Finance;
-using DataAcquisition.Lorsatix.DaqProvider.Data_Logging;
 using DataLogging.Common.Helpers;
 
 namespace DataAcquisition.Lorsatix.DaqProvider
@@ -108,7 +106,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
                     return pid;
                 })
-                .ToList();
+                .ToList<IPid>();
 
             // We were able to determine these extended properties for Focusgroup
             // hybrid powertrain vehicles
@@ -190,7 +188,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
             if (null == LogFileLines)
                 return;
 
-            if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.Normal)
+            if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.DumpWholeFile)
             {
                 var lastValues = new Dictionary<IPid, CachedSample>();                            // eliminate duplicate pids
                 CachedSample[] lastNow = null;
