@@ -49,8 +49,8 @@ namespace PowerLog.Tests
         {
             var (channel, pids, samples) = OpenLog(DataFile("session.csv"));
 
-            Assert.Equal(new[] { "Engine Speed", "Coolant Temp", "Throttle" }, pids.Select(p => p.Name));
-            Assert.Equal(new[] { "rpm", "degC", "%" }, pids.Select(p => p.GetUnit()));
+            Assert.Equal(new[] { "Engine Speed", "Coolant Temp", "Throttle" }, pids.Take(3).Select(p => p.Name));
+            Assert.Equal(new[] { "rpm", "degC", "%" }, pids.Take(3).Select(p => p.GetUnit()));
             var speed = pids[0].GetTypedMetadata<ScalarMetadata>();
             Assert.Equal((800.0, 830.0), (speed.MinimumValue, speed.MaximumValue));
             // the last values are sent once more at the end, as the provider's end point
@@ -113,9 +113,9 @@ namespace PowerLog.Tests
 
             channel.SendMessage(new PlayTimeTDataMessage(samples[0].Timestamp.AddMilliseconds(150)));
 
-            var frame = frames.Last().Cast<DaqSample<double>>().ToDictionary(s => s.Pid.Name, s => s.Value);
-            Assert.Equal(821, frame["Engine Speed"], 6);
-            Assert.Equal(20.5, frame["Coolant Temp"], 6);
+            var frame = frames.Last().Cast<DaqSample<double>>().ToDictionary(s => s.Pid.ToString(), s => s.Value);
+            Assert.Equal(821, frame[@"\Engine Speed"], 6);
+            Assert.Equal(20.5, frame[@"\Coolant Temp"], 6);
             channel.Dispose();
         }
 

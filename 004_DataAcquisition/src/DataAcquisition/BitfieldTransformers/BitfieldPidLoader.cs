@@ -69,6 +69,7 @@ namespace DataAcquisition.DaqTransformers.Bitfield
                 {
                     p.Provider = DaqActorOwner;
                     var scalarPid = new LorsatixScalarPid(p, null, true);
+                    AttachResolver(scalarPid, p, parentPid);
                     pids.Add(scalarPid);
                 }
             }
@@ -92,6 +93,7 @@ namespace DataAcquisition.DaqTransformers.Bitfield
                     {
                         p.Provider = DaqActorOwner;
                         var enumPid = new LorsatixEnumPid(p, null, true);
+                        AttachResolver(enumPid, p, parentPid);
                         pids.Add(enumPid);
 
                     }
@@ -106,8 +108,21 @@ namespace DataAcquisition.DaqTransformers.Bitfield
             return pids;
         }
 
-        private void AttachResolver(LorsatixPid p)
+        private void AttachResolver(LorsatixPid p, ParameterInfo parameterInfo, IPid sourcePid)
         {
+            var converter = parameterInfo.Converters?.FirstOrDefault();
+            var metadata = new BitfieldPidMetadata(p)
+            {
+                PidDependency = sourcePid,
+                Mask = (int)(converter?.Mask ?? -1),
+                Shift = (int)(converter?.Shift ?? 0),
+                Multiplier = converter?.Multiplier ?? 1,
+                Divisor = converter?.Divisor ?? 1,
+                Offset = converter?.Offset ?? 0
+            };
+            metadata.Resolve = (sample, time) => new DaqSample<double>(p, time,
+                ((((long)((DaqSample<double>)sample).Value >> metadata.Shift) & metadata.Mask) * metadata.Multiplier / metadata.Divisor) + metadata.Offset);
+            p.Metadata.Add(metadata);
         }
     }
 }

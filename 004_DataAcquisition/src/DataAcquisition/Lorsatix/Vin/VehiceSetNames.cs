@@ -128,6 +128,7 @@ namespace DataAcquisition.Lorsatix.Vin
 
                 // CUMMINS
                 case EcuType.CM845:
+                case EcuType.CM848:
                 case EcuType.CM849:
                 case EcuType.CM2100:
                 case EcuType.CM2200:
@@ -309,6 +310,7 @@ namespace DataAcquisition.Lorsatix.Vin
             {
                 case EcuType.CM845:
                 case EcuType.CM848:
+                case EcuType.CM849:
                     if ("J1850VPW" == protocol)
                         setNames.Add(CM84X);
                     break;

@@ -15,7 +15,7 @@ namespace DataAcquisition.Lorsatix.Vin
             {".{1}[G].{5}[2D].{1}[67].{7}", EcuType.E35},
             {".{1}[G].{5}[6].{1}[789A].{7}", EcuType.E35},
             {".{1}[G].{5}[8].{1}[BCDEFG].{7}", EcuType.E86},
-            {".[1].[G].[6].{5}[Y].{1}[HKJ].{7}", EcuType.E41},
+            {".{1}[G].{5}[Y].{1}[HKJ].{7}", EcuType.E41},
 
             // CM551 (Cummins/Detroit Diesel/Mercedes) -> DCX
             {".{1}[BD].{5}[6CD].{1}[WX].{7}", EcuType.CM551},

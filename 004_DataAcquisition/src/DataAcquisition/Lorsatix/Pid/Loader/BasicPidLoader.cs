@@ -315,6 +315,10 @@ namespace DataAcquisition.Lorsatix.Pid.Loader
             {
                 lorsatixPid.Metadata.Add(LorsatixVehicleMetadata);
             }
+            if (ParameterInfo.GetParameterQuantityType(parameterInfo) == ParameterInfo.ParameterQuantityType.BITFIELD)
+            {
+                lorsatixPid.Metadata.Add(new BitfieldSourcePidMetadata());
+            }
             return lorsatixPid;
         }
 
