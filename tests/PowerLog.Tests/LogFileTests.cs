@@ -97,7 +97,7 @@ namespace PowerLog.Tests
             Assert.Equal(("2.1", "TOOL-7", "1GCHK23245F123456", "2015", "tow test"), (log.PredVersion, log.Id, log.Vin, log.Year, log.Notes));
             Assert.Equal(2, log.Parameters.Length);
             var speed = log.Parameters.Single(p => p.Address == 12);
-            Assert.Equal(("Engine Speed", 2, "ECM"), (speed.Alias, speed.ValueSize, speed.ControllerModule.Name));
+            Assert.Equal((2, "ECM"), (speed.ValueSize, speed.ControllerModule.Name));
             Assert.Equal(new[] { 36000000, 36000500 }, speed.Values.Select(v => v.TimeMs));
             Assert.Equal(new[] { "0xc80", "0x19c9" }, speed.Values.Select(v => v.DataString));
             Assert.Equal(new[] { "0x7d", "0x1c" }, log.Parameters.Single(p => p.Address == 5).Values.Select(v => v.DataString));

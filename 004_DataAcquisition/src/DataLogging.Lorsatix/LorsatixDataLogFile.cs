@@ -234,7 +234,6 @@ namespace DataLogging.Lorsatix
             {
                 ControllerModule = controller,
                 Type = Enums.ParameterType.Numeric,
-                Alias = parameter.Name,
                 ValueSize = int.TryParse(parameter.Values?.Size, out var size) ? size : 0,
                 Values = parameter.Values?.ValuesList.Select(v => new LorsatixLogValue { TimeMs = v.Time, DataString = v.Data }).ToArray()
             };
