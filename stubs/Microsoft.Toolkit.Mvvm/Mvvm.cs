@@ -20,10 +20,6 @@ namespace Microsoft.Toolkit.Mvvm.Input
     {
     }
 
-    public interface IRelayCommand<in T> : IRelayCommand, CommunityToolkit.Mvvm.Input.IRelayCommand<T>
-    {
-    }
-
     public sealed class RelayCommand : IRelayCommand
     {
         private readonly CommunityToolkit.Mvvm.Input.RelayCommand _command;
@@ -45,7 +41,7 @@ namespace Microsoft.Toolkit.Mvvm.Input
         public void NotifyCanExecuteChanged() => _command.NotifyCanExecuteChanged();
     }
 
-    public sealed class RelayCommand<T> : IRelayCommand<T>
+    public sealed class RelayCommand<T> : IRelayCommand
     {
         private readonly CommunityToolkit.Mvvm.Input.RelayCommand<T> _command;
 
@@ -59,11 +55,7 @@ namespace Microsoft.Toolkit.Mvvm.Input
             remove => _command.CanExecuteChanged -= value;
         }
 
-        public bool CanExecute(T parameter) => _command.CanExecute(parameter);
-
         public bool CanExecute(object parameter) => _command.CanExecute(parameter);
-
-        public void Execute(T parameter) => _command.Execute(parameter);
 
         public void Execute(object parameter) => _command.Execute(parameter);
 
@@ -87,8 +79,6 @@ namespace Microsoft.Toolkit.Mvvm.Input
         public bool CanExecute(object parameter) => _command.CanExecute(parameter);
 
         public void Execute(object parameter) => _command.Execute(parameter);
-
-        public Task ExecuteAsync(object parameter) => _command.ExecuteAsync(parameter);
 
         public void NotifyCanExecuteChanged() => _command.NotifyCanExecuteChanged();
     }
