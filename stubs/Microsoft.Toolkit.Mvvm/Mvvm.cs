@@ -20,13 +20,14 @@ namespace Microsoft.Toolkit.Mvvm.Input
     {
     }
 
-    public sealed class RelayCommand : IRelayCommand
+    /// <summary>
+    /// The commands below hand each call on to the CommunityToolkit command they wrap.
+    /// </summary>
+    public abstract class CommandWrapper : IRelayCommand
     {
-        private readonly CommunityToolkit.Mvvm.Input.RelayCommand _command;
+        private readonly CommunityToolkit.Mvvm.Input.IRelayCommand _command;
 
-        public RelayCommand(Action execute) => _command = new CommunityToolkit.Mvvm.Input.RelayCommand(execute);
-
-        public RelayCommand(Action execute, Func<bool> canExecute) => _command = new CommunityToolkit.Mvvm.Input.RelayCommand(execute, canExecute);
+        protected CommandWrapper(CommunityToolkit.Mvvm.Input.IRelayCommand command) => _command = command;
 
         public event EventHandler CanExecuteChanged
         {
@@ -41,45 +42,24 @@ namespace Microsoft.Toolkit.Mvvm.Input
         public void NotifyCanExecuteChanged() => _command.NotifyCanExecuteChanged();
     }
 
-    public sealed class RelayCommand<T> : IRelayCommand
+    public sealed class RelayCommand : CommandWrapper
     {
-        private readonly CommunityToolkit.Mvvm.Input.RelayCommand<T> _command;
+        public RelayCommand(Action execute) : base(new CommunityToolkit.Mvvm.Input.RelayCommand(execute)) { }
 
-        public RelayCommand(Action<T> execute) => _command = new CommunityToolkit.Mvvm.Input.RelayCommand<T>(execute);
-
-        public RelayCommand(Action<T> execute, Predicate<T> canExecute) => _command = new CommunityToolkit.Mvvm.Input.RelayCommand<T>(execute, canExecute);
-
-        public event EventHandler CanExecuteChanged
-        {
-            add => _command.CanExecuteChanged += value;
-            remove => _command.CanExecuteChanged -= value;
-        }
-
-        public bool CanExecute(object parameter) => _command.CanExecute(parameter);
-
-        public void Execute(object parameter) => _command.Execute(parameter);
-
-        public void NotifyCanExecuteChanged() => _command.NotifyCanExecuteChanged();
+        public RelayCommand(Action execute, Func<bool> canExecute) : base(new CommunityToolkit.Mvvm.Input.RelayCommand(execute, canExecute)) { }
     }
 
-    public sealed class AsyncRelayCommand : IRelayCommand
+    public sealed class RelayCommand<T> : CommandWrapper
     {
-        private readonly CommunityToolkit.Mvvm.Input.AsyncRelayCommand _command;
+        public RelayCommand(Action<T> execute) : base(new CommunityToolkit.Mvvm.Input.RelayCommand<T>(execute)) { }
 
-        public AsyncRelayCommand(Func<Task> execute) => _command = new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute);
+        public RelayCommand(Action<T> execute, Predicate<T> canExecute) : base(new CommunityToolkit.Mvvm.Input.RelayCommand<T>(execute, canExecute)) { }
+    }
 
-        public AsyncRelayCommand(Func<Task> execute, Func<bool> canExecute) => _command = new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute, canExecute);
+    public sealed class AsyncRelayCommand : CommandWrapper
+    {
+        public AsyncRelayCommand(Func<Task> execute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute)) { }
 
-        public event EventHandler CanExecuteChanged
-        {
-            add => _command.CanExecuteChanged += value;
-            remove => _command.CanExecuteChanged -= value;
-        }
-
-        public bool CanExecute(object parameter) => _command.CanExecute(parameter);
-
-        public void Execute(object parameter) => _command.Execute(parameter);
-
-        public void NotifyCanExecuteChanged() => _command.NotifyCanExecuteChanged();
+        public AsyncRelayCommand(Func<Task> execute, Func<bool> canExecute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute, canExecute)) { }
     }
 }
