@@ -15,17 +15,22 @@ namespace Common
     {
         public void Diag(string category, string format, params object[] args)
         {
-            Serilog.Log.Debug("[" + category + "] " + string.Format(format, args));
+            Serilog.Log.Debug("[{Category}] {Message}", category, Format(format, args));
         }
 
         public void Debug(string format, params object[] args)
         {
-            Serilog.Log.Debug(string.Format(format, args));
+            Serilog.Log.Debug("{Message}", Format(format, args));
         }
 
         public void ExceptionReport(Exception exception, string message = null)
         {
-            Serilog.Log.Error(exception, message ?? exception.Message);
+            Serilog.Log.Error(exception, "{Message}", message ?? exception.Message);
+        }
+
+        private static string Format(string format, object[] args)
+        {
+            return args.Length == 0 ? format : string.Format(format, args);
         }
     }
 
