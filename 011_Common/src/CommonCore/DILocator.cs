@@ -31,7 +31,7 @@ namespace Common
 
         public DILocator(params Assembly[] assemblies)
         {
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && !t.IsAbstract))
+            foreach (var type in assemblies.SelectMany(LoadableTypes).Where(t => t.IsClass && !t.IsAbstract))
             {
                 foreach (var binder in type.GetCustomAttributes<IOCBinderAttribute>())
                 {
@@ -44,6 +44,19 @@ namespace Common
                 }
             }
             Register<IDI>(this);
+        }
+
+        // Where a framework is missing (WPF off Windows), the types built on it can't load; the others still bind.
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         private void Bind(Type contract, Type implementation, bool shared)
