@@ -12,7 +12,7 @@ namespace Common
     /// The program's service locator. It binds every class of the program that carries an <see cref="IOCBinderAttribute"/>
     /// or a MEF <see cref="ExportAttribute"/> to its contract, creates it on demand and fills its imports
     /// (<see cref="IOCPropertyAttribute"/>, <see cref="IOCImportManyAttribute"/>, MEF Import/ImportMany).
-    /// The host registers its own services (log, settings, streams) with <see cref="Register{T}(T)"/>.
+    /// <see cref="Register{T}(T)"/> hands out a given instance instead (the locator itself as <see cref="IDI"/>).
     /// </summary>
     public class DILocator : IDI
     {
@@ -85,14 +85,6 @@ namespace Common
         public T One<T>()
         {
             return (T)One(typeof(T));
-        }
-
-        /// <summary>
-        /// Every class bound to <typeparamref name="T"/>.
-        /// </summary>
-        public IEnumerable<T> Many<T>()
-        {
-            return Many(typeof(T)).Cast<T>().ToList();
         }
 
         /// <summary>
