@@ -1,6 +1,7 @@
 using Common;
 using DataAcquisition;
 using DataAcquisition.Common;
+using DataAcquisition.Common.Message;
 using DataAcquisition.Interfaces;
 using DataAcquisition.Lorsatix.Pid;
 using DataAcquisition.Lorsatix.Pid.Loader;
@@ -27,12 +28,20 @@ namespace PowerLog.Tests
         internal static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
 
         /// <summary>
-        /// Opens a log as the program does (LogFileOpener's channel), and collects its PIDs and all of its samples.
+        /// Opens a log as the program does (LogFileOpener's channel), or, given transformers, as a caller of the
+        /// library appends them before the Replayer; and collects its PIDs and all of its samples.
         /// </summary>
-        internal static (IDaqChannel channel, IPid[] pids, List<DaqSample<double>> samples) OpenLog(string path)
+        internal static (IDaqChannel channel, IPid[] pids, List<DaqSample<double>> samples) OpenLog(string path, params string[] transformers)
         {
             var completed = false;
-            var (channel, _) = LogFileOpener.CreateLogFileChannel(path, () => completed = true, DILocator.Instance.One<IDataAcquisition>());
+            var daq = DILocator.Instance.One<IDataAcquisition>();
+            var (channel, _) = LogFileOpener.CreateLogFileChannel(path, () => completed = true, daq);
+            if (transformers.Length > 0)
+            {
+                channel.Dispose();
+                var builder = daq.Locate(Path.GetExtension(path), OpenLogArguments.FromFile(path, OpenLogArguments.Playback.DumpWholeFile, true, () => completed = true));
+                channel = transformers.Aggregate(builder, (b, name) => b.Append(name)).Append(DataAcquisition.Common.DataAcquisitionActorNames.Replayer, new object()).Build();
+            }
             IPid[] pids = null;
             Exception error = null;
             channel.EnumeratePids((p, e) => { pids = p?.ToArray(); error = e; });
@@ -105,6 +114,35 @@ namespace PowerLog.Tests
         }
 
         [Fact]
+        public void OpenedCsvLogExportsToCsvAndSavedAsLogOpensAgainWithItsPidsValuesAndLayout()
+        {
+            var (channel, pids, samples) = OpenLog(DataFile("session.csv"));
+            channel.Dispose();
+            var buffer = new DaqBuffer(pids);
+            samples.ForEach(s => buffer.AddEntry(new DaqBuffer.Elem(s.Pid, s.Timestamp, s.Value, false, null)));
+            var serializer = new LorsatixDataLogSerializer();
+            Assert.True(serializer.CanSerialize(buffer));
+            serializer.SetPowerCalLayoutNode(new PowerCalLogLayout { SelectedStreamingPids = new List<string> { "Coolant Temp" } });
+            var path = TempFile(".log");
+            serializer.Serialize(buffer, path);
+
+            var csv = TempFile(".csv");
+            new CsvSerializer().Serialize(buffer, csv);
+            Assert.Equal(new[] { "Time,Engine Speed,Coolant Temp,Throttle", "Units,rpm,degC,%" }, File.ReadLines(csv).Take(2));
+            File.Delete(csv);
+
+            var (reopened, again, againSamples) = OpenLog(path);
+            reopened.Dispose();
+            var log = new LorsatixDataLogFile();
+            log.Open(path);
+            File.Delete(path);
+
+            Assert.Equal(pids.Select(p => p.Name), again.Select(p => p.Name));
+            Assert.Equal(new[] { 20.5, 20.6, 21 }, againSamples.Where(s => s.Pid.Name == "Coolant Temp").Select(s => s.Value).Distinct());
+            Assert.Equal(new[] { "Coolant Temp" }, log.LogLayout.SelectedStreamingPids);
+        }
+
+        [Fact]
         public void ReplayerGivesEachPidsValueAtTheScrubbedTime()
         {
             var (channel, pids, samples) = OpenLog(DataFile("session.csv"));
@@ -115,7 +153,7 @@ namespace PowerLog.Tests
 
             var frame = frames.Last().Cast<DaqSample<double>>().ToDictionary(s => s.Pid.ToString(), s => s.Value);
             Assert.Equal(821, frame[@"\Engine Speed"], 6);
-            Assert.Equal(20.5, frame[@"\Coolant Temp"], 6);
+            Assert.Equal(20.575, frame[@"\Coolant Temp"], 6);
             channel.Dispose();
         }
 

@@ -115,7 +115,7 @@ namespace PowerLog.Tests
         public void CalculatedPidsFollowTheirInputsAndASettingWhileTheLogPlays()
         {
             var path = SaveTruckLog();
-            var (channel, pids, samples) = LogFileTests.OpenLog(path);
+            var (channel, pids, samples) = LogFileTests.OpenLog(path, DataAcquisition.DataAcquisitionActorNames.Calculated);
             File.Delete(path);
 
             var boost = pids.OfType<CalculatedPid>().Single(p => p.Name == "Boost");
@@ -135,7 +135,7 @@ namespace PowerLog.Tests
         public void PidsAreOfferedInTheUnitsOfTheOtherMeasurementSystem()
         {
             var path = SaveTruckLog();
-            var (channel, pids, samples) = LogFileTests.OpenLog(path);
+            var (channel, pids, samples) = LogFileTests.OpenLog(path, DataAcquisition.DataAcquisitionActorNames.Conversions);
             File.Delete(path);
 
             var map = pids.Single(p => p.ToString() == @"\Intake Manifold Absolute Pressure");

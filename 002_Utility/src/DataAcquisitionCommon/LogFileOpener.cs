@@ -80,8 +80,6 @@ namespace DataAcquisition.Common
 
             var openLogArguments = OpenLogArguments.FromFile(filePath, OpenLogArguments.Playback.DumpWholeFile, true, onCompleted);
             IDaqChannelBuilder chanbuild = dataAcquisition.Locate(extension, openLogArguments)
-                .Append(DataAcquisition.DataAcquisitionActorNames.Calculated)
-                .Append(DataAcquisition.DataAcquisitionActorNames.Conversions)
                 .Append(DataAcquisitionActorNames.Replayer, new object());
 
             return (chanbuild.Build(), new DaqObservable(chanbuild, "Log_File_Channel", "Log_File_Observer", false));

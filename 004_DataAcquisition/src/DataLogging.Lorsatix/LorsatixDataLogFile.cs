@@ -1,4 +1,5 @@
 using DataAcquisition.Lorsatix.Serialization;
+using DataLogging.Common;
 using NorvoRix.Security;
 using System.Collections.Generic;
 using System.IO;
@@ -85,7 +86,7 @@ namespace DataLogging.Lorsatix
     /// </summary>
     public class LorsatixLogParameter
     {
-        public long Address { get; set; }
+        public long? Address { get; set; }
 
         public long? SerialNumber { get; set; }
 
@@ -98,6 +99,11 @@ namespace DataLogging.Lorsatix
         public int ValueSize { get; set; }
 
         public string Alias { get; set; }
+
+        /// <summary>
+        /// The logged name: a parameter without an address (one that came from a CSV log) is known by it.
+        /// </summary>
+        public string Name { get; set; }
 
         public LorsatixLogValue[] Values { get; set; }
     }
@@ -153,6 +159,8 @@ namespace DataLogging.Lorsatix
         public string VehiclePart { get; private set; }
         public string VehicleVin { get; private set; }
 
+        public PowerCalLogLayout LogLayout { get; private set; }
+
         public void Open(string path)
         {
             LorsatixDataLogXml document;
@@ -162,6 +170,7 @@ namespace DataLogging.Lorsatix
                 document = (LorsatixDataLogXml)new XmlSerializer(typeof(LorsatixDataLogXml)).Deserialize(new MemoryStream(file.Data));
             }
 
+            LogLayout = document.PcaLogLayout;
             var version = document.Version ?? new PredVersion();
             PredVersion = version.Version;
             Id = version.Id;
@@ -250,9 +259,13 @@ namespace DataLogging.Lorsatix
                 logParameter.SerialNumber = address >> 32;
                 logParameter.Address = address & 0xffffffff;
             }
-            else if (parameter.Address != null)
+            else if (!string.IsNullOrEmpty(parameter.Address))
             {
                 logParameter.Address = long.Parse(parameter.Address);
+            }
+            else if (parameter.Address != null)
+            {
+                logParameter.Name = parameter.Name;
             }
             else
             {

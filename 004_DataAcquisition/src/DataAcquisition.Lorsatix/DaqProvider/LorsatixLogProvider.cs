@@ -218,6 +218,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
                 {
                     bool isDataFromPackedPid = false;
                     LorsatixLogParameter param = LogFile.Parameters.Where(param => param.Address == lorsatixPid.ParamAddr
+                        && (param.Address != null || param.Name == lorsatixPid.Name)
                         && param.SerialNumber == lorsatixPid.SerialNumber
                         && param.ControllerModule?.Name == lorsatixPid.ControllerGroupName
                         && param.ControllerModule?.BusId == lorsatixPid.ControllerBusId).FirstOrDefault();

@@ -165,7 +165,7 @@ namespace DataAcquisition.Lorsatix.Serialization
             var des = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);
             var d = pid.UnResolveValue(elem.Value);
 
-            if (pid.ReadType == "SYNTH" || pid.ReadType == "SENSOR")
+            if (pid.ReadType == "SYNTH" || pid.ReadType == "SENSOR" || pid.ParamAddr == null)
             {
                 value.Data = d.ToString("F6");
             }

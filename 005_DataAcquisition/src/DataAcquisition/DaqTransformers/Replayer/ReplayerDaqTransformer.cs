@@ -194,7 +194,7 @@ namespace DataAcquisition.DaqTransformers.Replayer
                         current = next + 1;
                 }
 
-                if (floorPoint <= 0)
+                if (floorPoint < 0)
                 {
                     key1 = 0;
                     return;

@@ -110,9 +110,9 @@ namespace DataAcquisition.Lorsatix.Pid.Loader
 
             if (logParameters.Any())
             {
-                var setNames = GetSetNames(logFile).ToList();
+                var setNames = logParameters.Any(p => p.Address != null) ? GetSetNames(logFile).ToList() : new List<string>();
 
-                var paramIds = logParameters.Select(x => (long)x.Address);
+                var paramIds = logParameters.Where(x => x.Address != null).Select(x => (long)x.Address);
 
                 var paramInfos = LoadAndSupplementParamInfos(paramIds, setNames);
 
@@ -214,7 +214,7 @@ namespace DataAcquisition.Lorsatix.Pid.Loader
             var pids = new List<LorsatixPid>();
             foreach (var logParameter in logParameters)
             {
-                var parameterInfo = parameterInfos
+                var parameterInfo = logParameter.Address == null ? new ParameterInfo { Name = logParameter.Name } : parameterInfos
                     .FirstOrDefault(paramInfo =>
                         paramInfo.ParamAddr == logParameter.Address);
                 try
