@@ -14,7 +14,7 @@ namespace DalsaLor
     {
         private readonly string LoginString = "&login=Powercal&password=YOUR_PASSWORD";
         private readonly string DeviceIdbase = "&device_id=";
-        private readonly string UrlBase = "http://download.vendor.example/downloader.php?";
+        private readonly string UrlBase = System.Configuration.ConfigurationManager.AppSettings["ChipmasterServerUrl"] ?? "http://download.vendor.example/downloader.php?";
 
         private string QueryString { get; set; }
         private string ParamString { get; set; }
@@ -45,7 +45,7 @@ namespace DalsaLor
             {
                 using (var receiveStream = response.GetResponseStream())
                 {
-                    using (var readStream = new StreamReader(receiveStream, Encoding.Default))
+                    using (var readStream = new StreamReader(receiveStream, Encoding.Latin1))
                     {
                         string str;
 
@@ -81,7 +81,7 @@ namespace DalsaLor
                 throw new FileNotFoundException("File was not found on server", oriName);
             }
 
-            using (var encMs = new MemoryStream(Encoding.Default.GetBytes(encodedOri)))
+            using (var encMs = new MemoryStream(Encoding.Latin1.GetBytes(encodedOri)))
             {
                 using (var zip = ZipFile.Read(encMs))
                 {
@@ -117,7 +117,7 @@ namespace DalsaLor
                     {
                         if (receiveStream != null)
                         {
-                            using (var readStream = new StreamReader(response.GetResponseStream(), Encoding.Default))
+                            using (var readStream = new StreamReader(response.GetResponseStream(), Encoding.Latin1))
                             {
                                 string str;
 
@@ -157,7 +157,7 @@ namespace DalsaLor
 
                 Status?.SetOnlineStatus(OnlineStatus.Connected);
                 return found
-                    ? new MemoryStream(Encoding.Default.GetBytes(encodedTemplate))
+                    ? new MemoryStream(Encoding.Latin1.GetBytes(encodedTemplate))
                     : null;
             }
             catch (FileNotFoundException e)

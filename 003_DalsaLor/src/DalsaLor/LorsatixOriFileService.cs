@@ -42,12 +42,14 @@ namespace DalsaLor
             if (OriWebService != null)
             {
                 using (var ws = OriWebService.GetOri(oriName))
-                using (var ls = File.OpenWrite(fulloripath))
                 {
                     if (ws != null)
                     {
-                        ws.Seek(0, SeekOrigin.Begin);
-                        ws.CopyTo(ls);
+                        using (var ls = File.OpenWrite(fulloripath))
+                        {
+                            ws.Seek(0, SeekOrigin.Begin);
+                            ws.CopyTo(ls);
+                        }
                     }
                 }
             }

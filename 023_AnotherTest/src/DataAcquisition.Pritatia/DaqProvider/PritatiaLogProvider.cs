@@ -7,10 +7,8 @@ namespace DataAcquisition.Pritatia.DaqProvider
 	using Common;
 	using Common.Exceptions;
 	using Common.Message;
-	using Common.Support;
 	using DataAcquisition.Interfaces;
 	using global::Pritatia.Efi.Datalog.Charts;
-	using DataAcquisition.DaqProvider;
 	using DataAcquisition.Pritatia.Log;
 	using DataAcquisition.Pritatia.Pid;
 	using DataAcquisition.Pritatia.Pid.Loader;
@@ -19,7 +17,7 @@ namespace DataAcquisition.Pritatia.DaqProvider
 
 	[Export(typeof(IDaqInjectableComponent))]
 	[PartCreationPolicy(CreationPolicy.Shared)]
-	public class PritatiaLogProvider : IDaqProvider
+	public class PritatiaLogProvider : IDaqProvider, IDaqParameterizedActor, IDaqMessageHandler
 	{
 		#region Private Fields
 
@@ -138,7 +136,7 @@ namespace DataAcquisition.Pritatia.DaqProvider
 			}
 
 			IsStarted = true;
-			if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.RealTime)
+			if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.DumpWholeFile)
 			{
 				// Run at max speed.  Load all data into memory so we can do speed calcs, minmaxes...
 				var set = LoadPidData();
@@ -310,14 +308,14 @@ namespace DataAcquisition.Pritatia.DaqProvider
 
 		private List<PidData<float>> LoadPidData()
 		{
-			var pids = Pids.ToDictionary(x => x.ChannelId);
+			var pids = Pids.ToDictionary(x => (x.PidSource, x.ChannelId));
 			var chartData = DataLogFile.ChartData;
 			var data = new List<PidData<float>>();
 			for (int i = 0; i < chartData.Channels.Count; ++i)
 			{
 				var channel = chartData.Channels[i] as Channel<float>;
 				PritatiaPid pid;
-				if (channel != null && pids.TryGetValue(channel.Id, out pid))
+				if (channel != null && pids.TryGetValue((channel.Source.Id.ToString(), channel.Id), out pid))
 				{
 					var set = LoadValues(channel);
 					var pd = new PidData<float>
