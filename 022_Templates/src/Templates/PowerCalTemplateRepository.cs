@@ -37,7 +37,7 @@ namespace Ixravo.Templates
       {
         return ParseTemplateHelper(request,request.OverrideTemplateFilepath);
       }
-      var path = BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension;
+      var path = Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension);
       try
       {
         temp = GetLatestTemplate(request, path);
@@ -49,7 +49,7 @@ namespace Ixravo.Templates
           try
           {
             request.TemplateName = sPrimaryPart;
-            path = BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension;
+            path = Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension);
             temp = GetLatestTemplate(request, path);
           }
           catch (FileNotFoundException)
@@ -113,7 +113,7 @@ namespace Ixravo.Templates
       }
       else
       {
-        retVal = File.Exists(BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension);
+        retVal = File.Exists(Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension));
       }
       if (!retVal && !string.IsNullOrWhiteSpace(sPrimaryPart))
       {
@@ -124,7 +124,7 @@ namespace Ixravo.Templates
         }
         else
         {
-          retVal = File.Exists(BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension);
+          retVal = File.Exists(Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension));
         }
       }
       return retVal;     
@@ -156,14 +156,14 @@ namespace Ixravo.Templates
       {
         path = request.OverrideTemplateFilepath;
       }
-      else if (File.Exists(BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension))
+      else if (File.Exists(Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension)))
       {
-        path = BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension;
+        path = Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension);
       }
       else
       {
         request.TemplateName = sPrimaryPart;
-        path = BaseFolder + @"\" + request.TemplateName + Parser.DefaultExtension;
+        path = Path.Combine(BaseFolder, request.TemplateName + Parser.DefaultExtension);
       }
 
       return string.Equals(Path.GetExtension(path), Parser.DefaultExtension, StringComparison.OrdinalIgnoreCase);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Calibrations.BinaryDiff;
 using Calibrations.CalibrationItems;
 using Calibrations.Interfaces;
-using Ixravo.DataLogging.Common;
 using PowerCal.Model;
 
 namespace Calibrations.Images

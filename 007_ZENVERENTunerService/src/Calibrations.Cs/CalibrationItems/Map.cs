@@ -3,7 +3,6 @@ using Calibrations.Images;
 using Calibrations.Interfaces;
 using Calibrations.Properties;
 using PowerCal.Model;
-using Ixravo.DataLogging.Common.Expression;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

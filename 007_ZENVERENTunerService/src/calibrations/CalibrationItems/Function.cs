@@ -279,10 +279,7 @@ namespace Calibrations.CalibrationItems
 
             long cellAddress = startAddress;
 
-            if (column.Step != 0)
-            {
-                cellAddress += (column.DataSize + column.Step) * index;
-            }
+            cellAddress += (column.DataSize + column.Step) * index;
 
             return cellAddress;
         }

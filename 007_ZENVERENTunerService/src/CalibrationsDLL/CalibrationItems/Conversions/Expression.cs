@@ -59,7 +59,7 @@ namespace Calibrations.CalibrationItems.Conversions
                 return;
             }
 
-            if (validationCache.ContainsKey(TextExpression))
+            if (validationCache.ContainsKey(key))
             {
                 ValidationError = validationCache[key];
                 IsValid = ValidationError == null;

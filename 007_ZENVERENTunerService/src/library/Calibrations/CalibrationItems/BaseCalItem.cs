@@ -9,7 +9,6 @@ using Calibrations.Images;
 using Calibrations.Interfaces;
 using PowerCal.Model;
 using Ixravo.Math.Types;
-using UnitConversion.Factory;
 using UnitConversion.Interfaces;
 
 namespace Calibrations.CalibrationItems

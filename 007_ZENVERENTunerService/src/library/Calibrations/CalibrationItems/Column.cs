@@ -9,7 +9,6 @@ using Calibrations.Interfaces;
 using Ixravo.Math.Types;
 using Ixravo.Utils;
 using Ixravo.Utils.Interfaces;
-using UnitConversion.Factory;
 using UnitConversion.Interfaces;
 using INotifiablePrimitive = Ixravo.Utils.Interfaces.INotifiablePrimitive;
 
@@ -124,6 +123,7 @@ namespace Calibrations.CalibrationItems
             {
                 _valuesList[i] = new NotifiablePrimitive<T>(pValueArray[i]);
                 _valuesList[i].ValueChanged += HandleValueChanged;
+                _valuesList[i].PreviewValueChange += HandlePreviewValueChange;
             }
         }
         #endregion

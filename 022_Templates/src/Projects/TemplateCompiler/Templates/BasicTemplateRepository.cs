@@ -236,9 +236,10 @@ namespace Ixravo.Templates
             doc.XmlResolver = null;
             doc.Load(psXmlPath);
             TemplateVersionDetails ret;
-            if (double.TryParse(doc.DocumentElement.GetAttribute("Version"), out double parsedVersionValue))
+            string versionText = doc.DocumentElement.GetAttribute("Version");
+            if (double.TryParse(versionText, out double parsedVersionValue))
             {
-                ret = new TemplateVersionDetails((byte)parsedVersionValue, (byte)(parsedVersionValue % 1), 0, 0);
+                ret = new TemplateVersionDetails((byte)parsedVersionValue, byte.Parse(versionText.Contains('.') ? versionText.Split('.')[1] : "0"), 0, 0);
             }
             else
             {

@@ -1,4 +1,6 @@
-namespace Calibrations.CalibrationItems.Scalar
+using ScalarEditorType = Calibrations.CalibrationItems.Scalar.ScalarEditorType;
+
+namespace Calibrations.CalibrationItems
 {
     public static class ScalarEditorTypeExtensions
     {
@@ -15,7 +17,7 @@ namespace Calibrations.CalibrationItems.Scalar
                     editorType = ScalarEditorType.OnOff;
                     break;
 
-                case Templates.EditorTypeEnum.TextBox:
+                case Templates.EditorTypeEnum.Text:
                 default:
                     editorType = ScalarEditorType.Text;
                     break;

@@ -1,0 +1,13 @@
+using System;
+
+namespace Ixravo.Utils.Interfaces
+{
+    /// <summary>
+    /// A value that announces its changes, whatever its type.
+    /// </summary>
+    public interface INotifiablePrimitive
+    {
+        event EventHandler<ValueChangedEventArgs> ValueChanged;
+        event EventHandler<PreviewValueChangedEventArgs> PreviewValueChange;
+    }
+}
