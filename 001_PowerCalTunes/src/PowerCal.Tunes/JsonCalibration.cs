@@ -316,7 +316,7 @@ namespace PowerCal.Tunes
             Calibration lCalibration = null;
             var lSettings = GetDefaultSettings();
             lCalibration = JsonConvert.DeserializeObject<Calibration>(psJson, lSettings);
-            IUnitConversionCore lUCC = new UnitConversionCore(new CachedUnitConversionDataContext());
+            UnitConversionCore lUCC = new UnitConversionCore(new CachedUnitConversionDataContext());
             foreach (var it in lCalibration.CalibrationItems)
             {
                 it.Units = (String.IsNullOrWhiteSpace(it.PhysicalUnits) ? null : new CalibrationUnit(lUCC, it.PhysicalUnits));
