@@ -8,16 +8,26 @@ namespace PowerCal.Model.Enums
 		/// <summary>
 		/// stores the value that is currently given without reference to a base
 		/// </summary>
-		Absolute,
+		Save,
 
 		/// <summary>
 		/// stores a difference to the value given after the modification
 		/// </summary>
-		Diff,
+		PreserveDifference,
 
 		/// <summary>
 		/// store a percentage difference to the value given after the modification
 		/// </summary>
-		Percentage
+		PreserveChange,
+
+		/// <summary>
+		/// writes the value into the open table at once (a legacy overlay)
+		/// </summary>
+		ImmediateTableWrite,
+
+		/// <summary>
+		/// stores the value in the file only
+		/// </summary>
+		FileSaveOnly
 	}
 }
