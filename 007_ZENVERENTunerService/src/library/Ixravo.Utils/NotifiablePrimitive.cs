@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Ixravo.Utils.Interfaces;
 
 namespace Ixravo.Utils
@@ -28,10 +27,6 @@ namespace Ixravo.Utils
             get => _value;
             set
             {
-                if (EqualityComparer<T>.Default.Equals(_value, value))
-                {
-                    return;
-                }
                 var preview = new PreviewValueChangedEventArgs(_value, value);
                 PreviewValueChange?.Invoke(this, preview);
                 if (preview.CancelChange)
