@@ -63,3 +63,12 @@ namespace Microsoft.Toolkit.Mvvm.Input
         public AsyncRelayCommand(Func<Task> execute, Func<bool> canExecute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute, canExecute)) { }
     }
 }
+
+namespace Microsoft.Toolkit.Mvvm.Messaging
+{
+    // The messenger that ObservableRecipient uses by default (010's SaveLayoutDialog.cs imports this namespace).
+    public static class WeakReferenceMessenger
+    {
+        public static CommunityToolkit.Mvvm.Messaging.IMessenger Default => CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default;
+    }
+}
