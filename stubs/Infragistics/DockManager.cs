@@ -51,7 +51,7 @@ namespace Infragistics.Windows.DockManager
 
         public XamDockManager()
         {
-            Panes.CollectionChanged += (s, e) => Arrange();
+            Panes.CollectionChanged += (s, e) => PlacePanes();
         }
 
         public static InitialPaneLocation GetInitialLocation(DependencyObject element)
@@ -72,7 +72,7 @@ namespace Infragistics.Windows.DockManager
             set
             {
                 content = value;
-                Arrange();
+                PlacePanes();
             }
         }
 
@@ -100,7 +100,7 @@ namespace Infragistics.Windows.DockManager
             XDocument.Parse(layout);
         }
 
-        private void Arrange()
+        private void PlacePanes()
         {
             Children.Clear();
             foreach (var pane in Panes)
@@ -164,6 +164,10 @@ namespace Infragistics.Windows.DockManager
         /// </summary>
         public static void Mirror(UIElementCollection children, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                children.Clear();
+            }
             foreach (UIElement pane in e.OldItems ?? new UIElement[0])
             {
                 children.Remove(pane);

@@ -20,11 +20,6 @@ namespace Infragistics.Controls.Layouts
         public static readonly DependencyProperty ConstraintsProperty =
             DependencyProperty.RegisterAttached("Constraints", typeof(TileConstraints), typeof(XamTileManager), new PropertyMetadata(null, Constraints_Changed));
 
-        public static TileConstraints GetConstraints(DependencyObject element)
-        {
-            return (TileConstraints)element.GetValue(ConstraintsProperty);
-        }
-
         public static void SetConstraints(DependencyObject element, TileConstraints value)
         {
             element.SetValue(ConstraintsProperty, value);
