@@ -38,17 +38,14 @@ namespace Infragistics.Controls.Charts
     {
         private readonly MouseButtonEventArgs mouseArgs;
 
-        public DataChartMouseButtonEventArgs(object chart, Series series, object item, MouseButtonEventArgs mouseArgs)
+        public DataChartMouseButtonEventArgs(object chart, object item, MouseButtonEventArgs mouseArgs)
         {
             Chart = chart;
-            Series = series;
             Item = item;
             this.mouseArgs = mouseArgs;
         }
 
         public object Chart { get; }
-
-        public Series Series { get; }
 
         public object Item { get; }
 
@@ -119,7 +116,7 @@ namespace Infragistics.Controls.Charts
             var series = Series.FirstOrDefault(s => s.IsAncestorOf(e.OriginalSource as DependencyObject));
             if (series != null)
             {
-                SeriesMouseLeftButtonDown?.Invoke(this, new DataChartMouseButtonEventArgs(this, series, series.ItemAt(e.OriginalSource, e.GetPosition(series)), e));
+                SeriesMouseLeftButtonDown?.Invoke(this, new DataChartMouseButtonEventArgs(this, series.ItemAt(e.OriginalSource, e.GetPosition(series)), e));
             }
         }
     }
