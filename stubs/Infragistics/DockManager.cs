@@ -1,6 +1,6 @@
 // Stand-in for Infragistics' XamDockManager (InfragisticsWPF DockManager), which no registry here serves: plain WPF
 // panels and tabs with the panes, layout and close members that the XAML and code use. Panes dock on the left of the
-// content; a layout is the list of its content panes.
+// content; a saved layout is the list of its content panes, and loading one reads it and leaves the panes as they are.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
