@@ -115,6 +115,7 @@ namespace DataLogging.Common
             StripChart,
             DigitalGauge,
             LegacyDigitalGauge,
+            LorsatixPid,
         }
 
         [XmlAttribute]

@@ -60,7 +60,7 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
             {
                 return 0;
             }
-            return Math.Abs(((maxValue - minValue) / maxAutoTicks));
+            return System.Math.Abs(((maxValue - minValue) / maxAutoTicks));
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
         /// <returns></returns>
         public static int GetNumberOfDecimals(double number)
         {
-            var s = number.ToString(CultureInfo.InvariantCulture);
+            var s = number.ToString("0.###################", CultureInfo.InvariantCulture);
             var i = s.IndexOf(".");
             if (i == -1)
             {

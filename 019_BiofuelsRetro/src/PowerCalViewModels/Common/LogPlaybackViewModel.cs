@@ -118,7 +118,7 @@ namespace Ixravo.PowerCal.ViewModels
             }
         }
 
-        public bool IsFinishedPlaying => DaqController.CursorPosition.Equals(DaqController.EndBoundary);
+        public bool IsFinishedPlaying => DaqController.CursorPosition.Equals(DaqController.EntireBounds);
 
         /// <summary>
         /// The times we will use to speed up or slow down our playback.
@@ -182,7 +182,7 @@ namespace Ixravo.PowerCal.ViewModels
         /// The <see cref="DaqController.CursorPosition"/> will be updated by the offset amount.
         /// The offset amount is determined by <see cref="PlaybackTimer"/>
         /// </summary>
-        private void HandleTimerTicked(object sender, EventArgs e)
+        private void HandleTimerTicked(object sender, System.EventArgs e)
         {
             if (IsPlaying)
             {

@@ -1,5 +1,4 @@
 using DataAcquisition.Common.Interfaces;
-using DataAcquisition.Common.Transforms;
 using DataAcquisition.Lorsatix;
 using DataAcquisition.Interfaces;
 using DataLogging.Common;
@@ -10,7 +9,6 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using Ixravo.PowerCal.ViewModels.Pids;
 using UnitConversion.Interfaces;
-using UnitConversion.Dto;
 
 namespace Ixravo.PowerCal.ViewModels.Gauges
 {

@@ -38,7 +38,7 @@ namespace PowerCalViewModels.Helpers
         };
         public static Color Generate(string str)
         {
-            uint index = (uint)(((uint)str.GetHashCode()) % IndexColors[0].Length); // use the section for far background colors
+            uint index = (uint)(StableHash(str) % IndexColors[0].Length); // use the section for far background colors
             return ((Color)ColorConverter.ConvertFromString(IndexColors[0][index]));
         }
 
@@ -48,7 +48,7 @@ namespace PowerCalViewModels.Helpers
             // go through the preset blocks of colors, extend to further blocks if there are too many conflicts
             for (int idx = 0; idx < IndexColors.Count; idx++)
             {
-                uint index = (uint)(((uint)str.GetHashCode()) % IndexColors[idx].Length);
+                uint index = (uint)(StableHash(str) % IndexColors[idx].Length);
                 retVal = ((Color)ColorConverter.ConvertFromString(IndexColors[idx][index]));
                 for (int j = 0; j < IndexColors[idx].Length; j++) // try and find a color that works
                 {
@@ -61,6 +61,17 @@ namespace PowerCalViewModels.Helpers
             }
             // if everything on the table exceeds this tightness of a thread, take this color even if it's close to something else
             return retVal; 
+        }
+
+        // string.GetHashCode() differs from run to run; a PID keeps its colour only with a hash of its own.
+        private static uint StableHash(string str)
+        {
+            uint hash = 17;
+            foreach (char c in str)
+            {
+                hash = hash * 31 + c;
+            }
+            return hash;
         }
 
         private static bool ColorsAreClose(Color color1, Color color2, int threshold = 15)

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using DataAcquisition.Lorsatix.Pid;
 using DataAcquisition.Interfaces;
 using Ixravo.PowerCal.ViewModels.Interfaces;
-using DataAcquisition.Interfaces.PidCalculations;
 
 namespace Ixravo.PowerCal.ViewModels.Pids
 {

@@ -1,6 +1,5 @@
 using DataAcquisition.Lorsatix.Pid;
 using NorveLor.Preferences.Interfaces;
-using PowerCalViewModels.Extensions;
 using Serilog;
 using System;
 using System.ComponentModel;
@@ -58,7 +57,7 @@ namespace Ixravo.PowerCal.ViewModels.Pids
             get
             {
                 var id = "0.0000";
-                var dif = Math.Abs(Max - Min);
+                var dif = System.Math.Abs(Max - Min);
                 if (dif >= 100)
                 {
                     id = "0.0";

@@ -467,8 +467,8 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
                 var updatedMax = currentLayout.YAxisMaxValue - singleSidePadding;
                 var layoutWasUpdated = false;
 
-                var newMin = Math.Min(currentLayout.YAxisMinValue, dataMin);
-                var newMax = Math.Max(currentLayout.YAxisMaxValue, dataMax);
+                var newMin = System.Math.Min(currentLayout.YAxisMinValue, dataMin);
+                var newMax = System.Math.Max(currentLayout.YAxisMaxValue, dataMax);
 
                 // Also add 1mV of padding to account for datafile min/max truncation.
                 // I.e. the min/max values which record axes are initialized to are truncated, so we end up with

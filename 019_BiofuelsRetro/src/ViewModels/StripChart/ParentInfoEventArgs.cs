@@ -2,7 +2,7 @@ using System;
 
 namespace Ixravo.PowerCal.ViewModels.StripChart
 {
-    public class ParentInfoEventArgs : EventArgs
+    public class ParentInfoEventArgs : System.EventArgs
     {
         public string Name { get; set; }
     }

@@ -78,7 +78,7 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
         {
             long totalTicks = endTime.Ticks - startTime.Ticks;
             long minTicks = 0;
-            long maxTicks = Math.Max(minTicks, totalTicks);
+            long maxTicks = System.Math.Max(minTicks, totalTicks);
             XAxisVisibleRangeLimit = TimeSpanRangeFromTicks(minTicks, maxTicks);
             ResetZoom();
         }

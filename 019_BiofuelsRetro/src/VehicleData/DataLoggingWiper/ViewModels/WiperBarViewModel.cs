@@ -54,7 +54,7 @@ namespace Ixravo.PowerCal.ViewModels
         public void ChangeZoom(int steps, double centerPoint)
         {
             var windowSize = WindowEnd - WindowStart;
-            windowSize = Math.Pow(ZOOM_BASE_FACTOR, -steps) * windowSize;
+            windowSize = System.Math.Pow(ZOOM_BASE_FACTOR, -steps) * windowSize;
 
             if (windowSize < MINIMUM_ZOOM_DELTA)
             {
@@ -68,16 +68,16 @@ namespace Ixravo.PowerCal.ViewModels
         {
             var delta = windowDelta / 2;
             var windowStart = setPoint - delta;
-            var preCorrectedWindowStart = Math.Min(0, windowStart);
+            var preCorrectedWindowStart = System.Math.Min(0, windowStart);
 
             windowStart -= preCorrectedWindowStart;
             var windowEnd = setPoint + delta - preCorrectedWindowStart;
 
-            var postCorrectedWindowEnd = Math.Min(0, 1 - windowEnd);
+            var postCorrectedWindowEnd = System.Math.Min(0, 1 - windowEnd);
             windowEnd += postCorrectedWindowEnd;
             windowStart += postCorrectedWindowEnd;
 
-            WindowStart = Math.Max(0, windowStart);
+            WindowStart = System.Math.Max(0, windowStart);
             WindowEnd = windowEnd;
         }
 
@@ -160,7 +160,7 @@ namespace Ixravo.PowerCal.ViewModels
 
         public DaqController DaqController { get; }
         private readonly double ZOOM_BASE_FACTOR = 1.25;
-        private readonly double MINIMUM_ZOOM_DELTA;
+        private readonly double MINIMUM_ZOOM_DELTA = 0.001;
         private bool _isWindowChanging;
         private DaqBuffer _data;
     }

@@ -22,6 +22,7 @@ namespace Ixravo.PowerCal.ViewModels.SerializeHelp
 
         public static void SerializeToFile(string filePath, IEnumerable<PidColorViewModel> pidColorViewModels)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             using (StreamWriter writer = File.CreateText(filePath))
             {
                 var serializer = new JsonSerializer();
