@@ -19,7 +19,7 @@ namespace PowerLog.Tests
     public class DataLoggingViewModelTests
     {
         // A PID item as the PID list hands it to charts and gauges (the list's own items need WPF colours).
-        private class PidItem : IBasePidItemViewModel
+        internal class PidItem : IBasePidItemViewModel
         {
             public PidItem(string name) => Name = name;
             public string Name { get; }
@@ -118,6 +118,17 @@ namespace PowerLog.Tests
             Assert.Equal(1, StripChartHelpers.CalculateUserFriendlyNumberOfDecimals(10, 0, 4, 6));
             Assert.Equal(5, StripChartHelpers.CalculateUserFriendlyNumberOfDecimals(0.00005, 0, 5, 6));
             Assert.Equal(3, StripChartHelpers.CalculateUserFriendlyNumberOfDecimals(0.00005, 0, 5, 3));
+        }
+
+        [Fact]
+        public void SplineSmoothingPassesThroughThePointsAndCurvesBetweenThem()
+        {
+            var t0 = new DateTime(2024, 5, 1, 12, 0, 0);
+            var points = new[] { (t0, 0.0), (t0.AddSeconds(1), 1.0), (t0.AddSeconds(2), 0.0) };
+            var smooth = StripChartDataSmoothing.SplineInterpolate(points, 2).ToArray();
+
+            Assert.Equal(new[] { 0, 0.5, 1, 1.5, 2 }, smooth.Select(p => (p.Item1 - t0).TotalSeconds));
+            Assert.Equal(new[] { 0, 0.6875, 1, 0.6875, 0 }, smooth.Select(p => Math.Round(p.Item2, 9)));
         }
 
         [Fact]

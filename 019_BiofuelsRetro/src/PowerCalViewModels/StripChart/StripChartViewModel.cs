@@ -70,7 +70,7 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
             _powerCalSeriesObs = new ReadOnlyObservableCollection<PowerCalSeries>(_powerCalSeries);
 
             // Dummy Data
-            this.Data = new DaqBuffer(Enumerable.Empty<DataAcquisition.Interfaces.IPid>());
+            this.Data = new DaqBuffer(Enumerable.Empty<DataAcquisition.Interfaces.IPid>().ToArray());
             this.DaqController = daqController;
             this.ParentViewModel = stripChartPaneViewModel;
             MaxNumberPidsPerStripChart = maxNumberPidsPerStripChart;

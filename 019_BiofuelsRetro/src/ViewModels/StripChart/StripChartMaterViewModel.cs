@@ -1,5 +1,4 @@
 using DataLogging.Common;
-using Ixravo.PowerCal.ViewModels.Common;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using SciChart.Data.Model;
 using System;

@@ -1,9 +1,7 @@
 using DataLogging.Common;
 using DataLogging.Common.Interfaces;
-using Ixravo.PowerCal.ViewModels.Common;
 using System;
 using Ixravo.PowerCal.ViewModels.Interfaces;
-using SciChart.Data.Numerics;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
