@@ -1,5 +1,4 @@
 using DataLogging.Common;
-using Ixravo.PowerCal.ViewModels.Common;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using SciChart.Data.Model;
 using System;
@@ -78,7 +77,7 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
         {
             long totalTicks = endTime.Ticks - startTime.Ticks;
             long minTicks = 0;
-            long maxTicks = Math.Max(minTicks, totalTicks);
+            long maxTicks = System.Math.Max(minTicks, totalTicks);
             XAxisVisibleRangeLimit = TimeSpanRangeFromTicks(minTicks, maxTicks);
             ResetZoom();
         }
