@@ -200,10 +200,7 @@ namespace DataLogging.Common.Repositories
 
         private void SaveToFileSystem(string path, LoggingLayoutMetaDataPayload powerCalFileSystemLoggingLayoutDto)
         {
-            if (!_logLayoutDtos.ContainsKey(path))
-            {
-                _logLayoutDtos.Add(path, powerCalFileSystemLoggingLayoutDto);
-            }
+            _logLayoutDtos[path] = powerCalFileSystemLoggingLayoutDto;
 
             path = Path.ChangeExtension(path, FileNameExtension);
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using NorveLor.PowerLog.Interfaces;
-using UnitConversion;
+using Unit = UnitConversion.Unit;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 using Serilog;
 
