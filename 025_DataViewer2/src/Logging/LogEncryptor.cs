@@ -33,7 +33,7 @@ namespace Ixravo.Utils
                 _inner = inner;
                 _aes.Key = key;
                 _nonce = nonce;
-                _position = inner.CanSeek ? inner.Position : 0;
+                _position = inner.CanSeek ? inner.Position : inner.Length;
             }
 
             public override void Write(byte[] buffer, int offset, int count)
