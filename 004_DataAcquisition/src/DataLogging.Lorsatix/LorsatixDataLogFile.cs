@@ -21,6 +21,15 @@ namespace DataLogging.Lorsatix
             Scalar,
             Analog
         }
+
+        /// <summary>
+        /// The bus a Lorsatix tool talks to the vehicle on.
+        /// </summary>
+        public enum TransportBus
+        {
+            LORSATIX_TRANSPORT_BUS_STANDARD,
+            LORSATIX_TRANSPORT_BUS_LD2,
+        }
     }
 
     public static class ParamAddress

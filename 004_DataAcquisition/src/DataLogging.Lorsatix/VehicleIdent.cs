@@ -145,5 +145,10 @@ namespace DataLogging.Lorsatix
         /// The engine control unit family the tool is made for.
         /// </summary>
         public EngineControlUnit eEcu { get; }
+
+        /// <summary>
+        /// The bus the tool talks to the vehicle on: LD2 for the LD2 control units.
+        /// </summary>
+        public Enums.TransportBus eTransportBus => eEcu.ToString().EndsWith("_LD2") ? Enums.TransportBus.LORSATIX_TRANSPORT_BUS_LD2 : Enums.TransportBus.LORSATIX_TRANSPORT_BUS_STANDARD;
     }
 }

@@ -23,6 +23,11 @@ namespace Common
             Serilog.Log.Debug("{Message}", Format(format, args));
         }
 
+        public void Warn(string source, string message)
+        {
+            Serilog.Log.Warning("[{Category}] {Message}", source, message);
+        }
+
         public void ExceptionReport(Exception exception, string message = null)
         {
             Serilog.Log.Error(exception, "{Message}", message ?? exception.Message);

@@ -8,5 +8,13 @@ namespace Devices.Common.Interfaces.Devices
         string SerialNumber { get; set; }
 
         string DeviceID { get; set; }
+
+        string Location { get; set; }
+
+        string PrettyName { get; set; }
+
+        bool IsSameDevice(IDeviceDetails other);
+
+        bool SupportedVIDPID();
     }
 }

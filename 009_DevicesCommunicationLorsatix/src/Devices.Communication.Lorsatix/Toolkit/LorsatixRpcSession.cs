@@ -33,7 +33,7 @@ namespace Devices.Communication.Lorsatix.Toolkit
         private ILorsatixProtocol Protocol;
 
         private Task<ToolInfo> _ToolInfo;
-        private Task<Devices.Communication.Lorsatix.Toolkit.LorsatixRpcResponse.VehicleInfo> _CachedVehicleInfo;
+        private Task<LorsatixRpcResponse.VehicleInfo> _CachedVehicleInfo;
 
         public string DaqProviderName => "LorsatixDaqProvider";
         private XmlRpcContext PidDataStreamingContext { get; set; }
@@ -189,7 +189,7 @@ namespace Devices.Communication.Lorsatix.Toolkit
             return ParseToolInfoResponseXml(await GenerallySpeaking("get_tool_info"));
         }
 
-        public async Task<Devices.Communication.Lorsatix.Toolkit.LorsatixRpcResponse.VehicleInfo> GetVehicleInfo()
+        public async Task<LorsatixRpcResponse.VehicleInfo> GetVehicleInfo()
         {
             var vehiclesInfo = ParseVehicleResponseXml(await GenerallySpeaking("get_vehicle_id"));
             if (vehiclesInfo?.Controllers?.Count() > 0)
@@ -394,7 +394,7 @@ namespace Devices.Communication.Lorsatix.Toolkit
             return supportedPidAddress;
         }
 
-        public IObservable<IDataMessage> StartStreamingPidData(IEnumerable<(uint address, byte size)> pidAddressesAndSizes)
+        public IObservable<IDataMessage> StartStreamingPidData(IEnumerable<(uint pidAddress, byte pidSize)> pidAddressesAndSizes)
         {
             if (PidDataStreamingContext != null)
             {

@@ -11,6 +11,8 @@ namespace Common.Interfaces
 
         void Debug(string format, params object[] args);
 
+        void Warn(string source, string message);
+
         void ExceptionReport(Exception exception, string message = null);
     }
 }

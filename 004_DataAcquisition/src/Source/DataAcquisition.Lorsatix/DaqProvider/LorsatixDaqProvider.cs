@@ -6,6 +6,7 @@ using DataAcquisition.Lorsatix.Vin;
 using DataAcquisition.Interfaces;
 using Devices.Communication.Lorsatix.Interfaces;
 using Devices.Communication.Lorsatix.Toolkit;
+using LorsatixRpcResponse = Devices.Communication.Lorsatix.Toolkit.LorsatixRpcResponse;
 using Devices.Common.Interfaces.Protocol;
 using Devices.Common.PidHelpers;
 using DataLogging.Common.Helpers;
@@ -20,11 +21,11 @@ using System.Threading.Tasks;
 namespace DataAcquisition.Lorsatix.DaqProvider
 {
 	[Export(typeof(IDaqInjectableComponent))]
-	public class LorsatixDaqProvider : IDaqProvider
+	public class LorsatixDaqProvider : IDaqProvider, IDaqMessageHandler
 	{
 		public event ChannelDaqDelegate? DataAvailable;
 
-		public string Name => DataAcquisitionActorNames.LorsatixProvider;
+		public string Name => Common.DataAcquisitionActorNames.LorsatixProvider;
 
 		[Import]
 		protected IPidLoaderLocator PidLoaderLocator { get; set; } = null!;
@@ -104,10 +105,10 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 		public void EnumeratePids(IEnumerable<IPid> pids, EnumerationDelegate onEnumeration)
 		{
 			this.PidLoaderDetails = this.BuildPidLoaderDetails();
-			BasicPidLoader loader = (PidLoaderLocator.Locate(DataAcquisitionActorNames.LorsatixProvider) as BasicPidLoader)!;
+			BasicPidLoader loader = (PidLoaderLocator.Locate(Common.DataAcquisitionActorNames.LorsatixProvider) as BasicPidLoader)!;
 			// need this because when generating the check sum, we need the pure db filename and not the supplemental filename combined with it.
 			string pureLoadDbFileName = loader.DiagsDbVersion;
-			IEnumerable<LorsatixPid> loadedPids = loader.LoadOrSupplementPids<object>(this.PidLoaderDetails)
+			IEnumerable<LorsatixPid> loadedPids = loader.LoadOrSupplementPids<object>(this.PidLoaderDetails, null)
 				.Cast<LorsatixPid>().Distinct();
 			IEnumerable<IPid> supportedPids = QuerySupportedPids(loadedPids, pureLoadDbFileName);
 			onEnumeration(supportedPids, null);
@@ -188,7 +189,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 		private void StartDaq()
 		{
 			ActivePids = Roster.GetActivePids()
-				.Where(p => p.ProviderName == DataAcquisitionActorNames.LorsatixProvider)
+				.Where(p => p.ProviderName == Common.DataAcquisitionActorNames.LorsatixProvider)
 				.Cast<LorsatixPid>().OrderBy(p => p.ParamAddr).ToArray();
 			if (ActivePids.Length == 0)
 			{
@@ -368,6 +369,20 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 			LorsatixRpcSession?.StopStreamingPidData();
 			DataStreamSubscription?.Dispose();
 			DataStreamSubscription = null;
+		}
+
+		public void OnMessage(IDaqActorMessage message)
+		{
+			if (message is Message.LorsatixCommEstablishedMessage established)
+			{
+				LorsatixRpcSession = (ILorsatixRpcSession)established.LorsatixRpcSession;
+				ToolInfo = LorsatixRpcSession.ToolInfo;
+				VehicleInfo = LorsatixRpcSession.CachedVehicleInfo;
+				if (established.ClearCachedPidSupportData)
+				{
+					ClearCachedPidSupportData();
+				}
+			}
 		}
 
 		#region Dispose

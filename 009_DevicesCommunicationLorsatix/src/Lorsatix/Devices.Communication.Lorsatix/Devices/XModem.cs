@@ -1,6 +1,6 @@
 namespace Devices.Communication.Lorsatix.Devices
 {
-	using Common.Interfaces;
+	using global::Common.Interfaces;
 	using System;
 	using System.IO.Ports;
 
@@ -78,7 +78,7 @@ namespace Devices.Communication.Lorsatix.Devices
 			{
 				try
 				{
-					SerialPort.BaseStream.Flush();
+					SerialPort.DiscardInBuffer();
 				}
 				catch (InvalidOperationException) { }
 			}

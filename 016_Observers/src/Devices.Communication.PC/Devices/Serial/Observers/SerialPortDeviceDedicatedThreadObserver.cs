@@ -114,7 +114,8 @@ namespace Devices.Communication.PC.Devices.Serial
                             {
                                 BufferStream.Write(buffer, 0, buffer.Length);
                                 logger.Diag("Device.ReadThread", "Rx avail={0}, tid {1}", buffer.Length, Thread.CurrentThread.ManagedThreadId);
-                                RaiseDataAvailable();
+                                if (IsReadEvent(BufferStream))
+                                    RaiseDataAvailable();
                             }
                             else
                             {

@@ -198,7 +198,7 @@ namespace Devices.Communication.Lorsatix.Protocol.Command
          uint flag = (IsReadyDataCompressed ? PSLIP_FLAG_LZF : 0);
          if ( HaltFlag )
          {
-            flag |= 4;
+            flag |= PSLIP_FLAG_HALT;
          }
 
             // creates a 4 byte array
