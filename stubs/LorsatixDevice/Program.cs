@@ -25,6 +25,7 @@ namespace LorsatixDevice
         {
             using var port = new SerialPort(args[0], 115200);
             port.Open();
+            Console.WriteLine("ready");
             new Device(port, args.Contains("--refuse-baud")).Run();
         }
     }
