@@ -1,4 +1,8 @@
 using Common;
+using DataAcquisition;
+using DataAcquisition.Interfaces;
+using DataAcquisition.Lorsatix;
+using DataAcquisition.Lorsatix.Pid;
 using Devices.Common.Interfaces.Devices;
 using Devices.Communication.Lorsatix.Devices;
 using Devices.Communication.Lorsatix.Interfaces;
@@ -146,6 +150,38 @@ namespace PowerLog.Tests
             Assert.True(written.Success);
             Assert.Equal("6204", written.XDoc.Descendants("bus_write_packet").Single().Attribute("response").Value);
             Assert.Equal("5092", session.StartCanDiagnosticSession().Result.XDoc.Descendants("bus_write_packet").Single().Attribute("response").Value);
+        }
+
+        [Fact]
+        public void ProviderStreamsLivePidsIntoTheDaqChannelUntilStopped()
+        {
+            using var device = new LorsatixStandIn();
+            using var session = device.OpenSession(out _);
+            var daq = DILocator.Instance.One<IDataAcquisition>();
+            var channel = StreamingSessionOpener.CreateLorsatixStreamingDaqChannel(daq, session, StreamingSessionOpener.GetSetNamesForConnectedVehicle(session), true);
+
+            IPid[] pids = null;
+            channel.EnumeratePids((p, e) => pids = p.ToArray());
+            var streamed = pids.OfType<LorsatixScalarPid>().ToArray();
+            Assert.Equal(2, streamed.Length);
+            Assert.All(streamed, p => Assert.Equal(0, p.ParamAddr.Value % 2));
+
+            var samples = new List<DaqSample<double>>();
+            channel.ApplyChanges(PidChangeset.Start(streamed));
+            channel.Start(s => { lock (samples) samples.AddRange(s.OfType<DaqSample<double>>()); });
+            for (int i = 0; i < 100 && !streamed.All(p => samples.ToArray().Count(x => x.Pid == p) > 3); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(session.PidDataStreamingIsActive);
+            channel.Dispose();
+
+            Assert.False(session.PidDataStreamingIsActive);
+            foreach (var pid in streamed)
+            {
+                var values = samples.ToArray().Where(x => x.Pid == pid).Select(x => x.Value).ToList();
+                Assert.True(values.Distinct().Count() > 1, pid.Name);
+            }
         }
     }
 }
