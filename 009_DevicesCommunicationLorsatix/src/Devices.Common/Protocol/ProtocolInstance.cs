@@ -1,3 +1,4 @@
+using Common;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -142,6 +143,7 @@ namespace Devices.Common.Protocol
     /// <summary>
     /// Writes each command through a buffer of its packet size.
     /// </summary>
+    [IOCBinder(typeof(ICommandStreamWriter), IOCBinderPolicy.Transient)]
     public class CommandStreamWriter : ICommandStreamWriter
     {
         private ushort MessageIndex;
@@ -158,6 +160,7 @@ namespace Devices.Common.Protocol
         }
     }
 
+    [IOCBinder(typeof(ICommandCoordinator), IOCBinderPolicy.Transient)]
     public class CommandCoordinator : ICommandCoordinator
     {
         private readonly BlockingCollection<ProtocolMessage> Inbox = new BlockingCollection<ProtocolMessage>();
@@ -193,6 +196,7 @@ namespace Devices.Common.Protocol
     /// <summary>
     /// Runs the jobs on one thread of their own, in the order they came.
     /// </summary>
+    [IOCBinder(typeof(IProtocolSequencer), IOCBinderPolicy.Transient)]
     public class ProtocolSequencer : IProtocolSequencer
     {
         private readonly BlockingCollection<Action> Jobs = new BlockingCollection<Action>();
