@@ -50,8 +50,8 @@ namespace LorsatixDevice
         private readonly Queue<byte[]> Answer = new Queue<byte[]>();
         private uint AnswerSequence;
         private List<(uint address, byte size)> StreamPids;
-        private int NextPid;
-        private DateTime StreamStart, LastSample;
+        private int NextPid, SamplesSent;
+        private DateTime LastSample;
 
         public Device(SerialPort port, bool refuseBaud)
         {
@@ -186,7 +186,7 @@ namespace LorsatixDevice
         {
             var now = DateTime.UtcNow;
             var (address, size) = StreamPids[NextPid];
-            uint value = (uint)((now - StreamStart).TotalMilliseconds / 10 + address) & (size >= 4 ? uint.MaxValue : (1u << (8 * size)) - 1);
+            uint value = (uint)(SamplesSent++ / StreamPids.Count + address) & (size >= 4 ? uint.MaxValue : (1u << (8 * size)) - 1);
             var sample = new byte[LorsatixPidDataMessage.SampleLength];
             BinaryHelper.WriteBigEndianShort(sample, 0, (ushort)NextPid);
             sample[2] = size;
@@ -231,8 +231,8 @@ namespace LorsatixDevice
                     int count = int.Parse(Arg("param_count"));
                     StreamPids = Enumerable.Range(0, count).Select(i => (Convert.ToUInt32(Arg($"p{i:X2}"), 16), Convert.ToByte(Arg($"s{i:X2}"), 16))).ToList();
                     Streaming = count > 0;
-                    NextPid = 0;
-                    StreamStart = LastSample = DateTime.UtcNow;
+                    NextPid = SamplesSent = 0;
+                    LastSample = DateTime.UtcNow;
                     break;
                 case "file_list_directory":
                     string dir = Arg("dir").TrimEnd('/') + "/";

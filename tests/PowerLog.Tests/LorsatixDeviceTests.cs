@@ -2,6 +2,9 @@ using Common;
 using DataAcquisition;
 using DataAcquisition.Interfaces;
 using DataAcquisition.Lorsatix;
+using DataAcquisition.Lorsatix.Message;
+using DataAcquisition.Lorsatix.Pid.Loader;
+using DataAcquisition.Message;
 using DataAcquisition.Lorsatix.Pid;
 using Devices.Common.Interfaces.Devices;
 using Devices.Communication.Lorsatix.Devices;
@@ -152,6 +155,22 @@ namespace PowerLog.Tests
             Assert.Equal("5092", session.StartCanDiagnosticSession().Result.XDoc.Descendants("bus_write_packet").Single().Attribute("response").Value);
         }
 
+        // Streams the PIDs until each has a few values; the values of each PID.
+        private static Dictionary<IPid, List<double>> Stream(IDaqChannel channel, LorsatixRpcSession session, params IPid[] pids)
+        {
+            var samples = new List<DaqSample<double>>();
+            channel.ApplyChanges(PidChangeset.Start(pids));
+            channel.Start(s => { lock (samples) samples.AddRange(s.OfType<DaqSample<double>>()); });
+            for (int i = 0; i < 100 && !pids.All(p => samples.ToArray().Count(x => x.Pid == p) > 3); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(session.PidDataStreamingIsActive);
+            channel.Dispose();
+            Assert.False(session.PidDataStreamingIsActive);
+            return pids.ToDictionary(p => p, p => samples.ToArray().Where(x => x.Pid == p).Select(x => x.Value).ToList());
+        }
+
         [Fact]
         public void ProviderStreamsLivePidsIntoTheDaqChannelUntilStopped()
         {
@@ -166,22 +185,31 @@ namespace PowerLog.Tests
             Assert.Equal(2, streamed.Length);
             Assert.All(streamed, p => Assert.Equal(0, p.ParamAddr.Value % 2));
 
-            var samples = new List<DaqSample<double>>();
-            channel.ApplyChanges(PidChangeset.Start(streamed));
-            channel.Start(s => { lock (samples) samples.AddRange(s.OfType<DaqSample<double>>()); });
-            for (int i = 0; i < 100 && !streamed.All(p => samples.ToArray().Count(x => x.Pid == p) > 3); i++)
+            foreach (var values in Stream(channel, session, streamed))
             {
-                Thread.Sleep(50);
+                Assert.True(values.Value.Distinct().Count() > 1, values.Key.Name);
             }
-            Assert.True(session.PidDataStreamingIsActive);
-            channel.Dispose();
+        }
 
-            Assert.False(session.PidDataStreamingIsActive);
-            foreach (var pid in streamed)
-            {
-                var values = samples.ToArray().Where(x => x.Pid == pid).Select(x => x.Value).ToList();
-                Assert.True(values.Distinct().Count() > 1, pid.Name);
-            }
+        [Fact]
+        public void BitfieldTransformerAppendedToTheLorsatixChannelSplitsTheStreamedFlags()
+        {
+            using var device = new LorsatixStandIn();
+            using var session = device.OpenSession(out _);
+            var daq = DILocator.Instance.One<IDataAcquisition>();
+            var channel = daq.Locate(DataAcquisition.Common.DataAcquisitionActorNames.LorsatixProvider).Append(DataAcquisitionActorNames.Bitfield).Build();
+            channel.SendMessage(new LorsatixCommEstablishedMessage(session));
+            channel.SendMessage(new PidLoaderDetailsMessage { PidLoaderDetails = new PidLoaderDetails { SetNames = StreamingSessionOpener.GetSetNamesForConnectedVehicle(session) } });
+
+            IPid[] pids = null;
+            channel.EnumeratePids((p, e) => pids = p.ToArray());
+            var mil = pids.Single(p => p.Name.StartsWith("Malfunction Indicator Lamp"));
+            var cell = pids.Single(p => p.Name == "Fuel Trim Cell");
+            Assert.Equal(DataAcquisitionActorNames.Bitfield, mil.ProviderName);
+
+            var values = Stream(channel, session, mil, cell);
+            Assert.Equal(new[] { 0.0, 1 }, values[mil].Distinct().OrderBy(v => v));
+            Assert.All(values[cell], v => Assert.InRange(v, 0, 15));
         }
     }
 }
