@@ -51,6 +51,7 @@ namespace Devices.Common.Protocol
         private void OnDataAvailable()
         {
             var buffer = new byte[4096];
+            lock (Collector)
             using (var data = new MemoryStream())
             {
                 int read;
@@ -69,9 +70,12 @@ namespace Devices.Common.Protocol
 
         public void FlushChannel(bool now)
         {
-            OnDataAvailable();
-            Collector.Reset();
-            Coordinator.Clear();
+            lock (Collector)
+            {
+                OnDataAvailable();
+                Collector.Reset();
+                Coordinator.Clear();
+            }
         }
 
         public void SendQuick(ProtocolCommand command)
