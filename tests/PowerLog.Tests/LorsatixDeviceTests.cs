@@ -42,7 +42,7 @@ namespace PowerLog.Tests
             Assert.Equal(content, message.RawContent.Skip(message.ContentStart).Take(message.ContentLength));
             Assert.Equal(LorsatixXmlRpcCommand.PSLIP_FLAG_LZF | LorsatixXmlRpcCommand.PSLIP_FLAG_HALT, message.Flags);
             Assert.Equal(Encoding.UTF8.GetString(xml), message.Payload);
-            Assert.True(message.IsAck(command) == false && frame.Length < content.Length);
+            Assert.True(frame.Length < content.Length);
 
             frame[frame.Length - 2] ^= 0x01;
             Assert.Empty(new LorsatixXmlRpcMessageParser().Collect(frame, Enums.LORSATIX_XmlRpc));

@@ -20,6 +20,7 @@ namespace PowerLog.Tests
         private readonly string Folder = Path.Combine(Path.GetTempPath(), "lorsatix-" + Guid.NewGuid().ToString("N"));
         private readonly Process Socat;
         private readonly Process Device;
+        private LorsatixDeviceContainer Container;
 
         public LorsatixStandIn(bool startDevice = true, bool refuseBaud = false)
         {
@@ -48,13 +49,14 @@ namespace PowerLog.Tests
         {
             var port = new SerialPort(HostPort, (int)VALTANIASerialManager.BaudRates.B_115200);
             port.Open();
-            var container = new LorsatixDeviceContainer(SerialPortDevice.Create(port, 65536, true, null, new SerilogLog(), new LorsatixDeviceDetails { PrettyName = "LorsatixDevice 1" }));
+            var container = Container = new LorsatixDeviceContainer(SerialPortDevice.Create(port, 65536, true, null, new SerilogLog(), new LorsatixDeviceDetails { PrettyName = "LorsatixDevice 1" }));
             protocol = (ILorsatixProtocol)new LorsatixProtocolStarter().Setup(container.Data, container.Observer, container.Configurator);
             return (LorsatixRpcSession)protocol.StartSession();
         }
 
         public void Dispose()
         {
+            Container?.Data.Dispose();
             foreach (var process in new[] { Device, Socat })
             {
                 if (process != null && !process.HasExited)
