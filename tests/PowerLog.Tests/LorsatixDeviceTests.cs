@@ -126,6 +126,7 @@ namespace PowerLog.Tests
 
             Assert.True(session.DeleteFileExt("/logs/new.bin").Result.Success);
             Assert.False(session.ReadFileExt("/logs/new.bin").Result.Success);
+            Assert.Contains("FileNotFound", Assert.ThrowsAny<Exception>(() => session.GetCrc("/logs/new.bin").GetAwaiter().GetResult()).Message);
         }
 
         [Fact]
