@@ -88,6 +88,14 @@ namespace Common
         }
 
         /// <summary>
+        /// A new instance of the first class bound to <typeparamref name="T"/>, even where that binding is shared.
+        /// </summary>
+        public T New<T>()
+        {
+            return _bindings.TryGetValue(typeof(T), out var bindings) ? (T)Create(new Binding { Implementation = bindings[0].Implementation }) : One<T>();
+        }
+
+        /// <summary>
         /// Fills the imports of an instance that was created elsewhere.
         /// </summary>
         public void Satisfy(object instance)

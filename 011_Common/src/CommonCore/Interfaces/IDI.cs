@@ -7,6 +7,8 @@ namespace Common.Interfaces
     {
         T One<T>();
 
+        T New<T>();
+
         void Satisfy(object instance);
     }
 }

@@ -7,7 +7,7 @@ namespace Devices.Communication.Cerberus.Extensions
 {
     public static class VehiclePidsExtensions
     {
-        public static List<PidInfo> GetAllPids(this VehiclePids vehiclePids)
+        public static List<PidInfo> GetAllPids(this Models.VehiclePids vehiclePids)
         {
             var pidList = new List<PidInfo>();
             pidList.AddRange(vehiclePids.GetAllECUPids());
@@ -16,7 +16,7 @@ namespace Devices.Communication.Cerberus.Extensions
         }
 
 
-        public static List<PidInfo> GetAllECUPids(this VehiclePids vehiclePids)
+        public static List<PidInfo> GetAllECUPids(this Models.VehiclePids vehiclePids)
         {
             var pidList = new List<PidInfo>();
             if (vehiclePids.ECUs != null && vehiclePids.ECUs.Any())
@@ -31,7 +31,7 @@ namespace Devices.Communication.Cerberus.Extensions
             }
             return pidList;
         }
-        public static List<PidInfo> GetAllSensorPids(this VehiclePids vehiclePids)
+        public static List<PidInfo> GetAllSensorPids(this Models.VehiclePids vehiclePids)
         {
             var pidList = new List<PidInfo>();
             if (vehiclePids.Sensors != null)

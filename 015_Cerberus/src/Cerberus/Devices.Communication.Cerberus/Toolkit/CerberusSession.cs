@@ -55,7 +55,7 @@ namespace Devices.Communication.Cerberus.Toolkit
                 }
             }
         }
-        public VehicleInfo CachedVehicleInfo { get; private set; }
+        public Models.VehicleInfo CachedVehicleInfo { get; private set; }
         private ICerberusProtocol Protocol;
         private bool IsDisposed;
 
@@ -118,7 +118,7 @@ namespace Devices.Communication.Cerberus.Toolkit
                 try
                 {
                     // after client is constructed, connect to server endpoint and request proto stream
-                    VehicleInterfaceClient = new vehicleInterfaceClient("vehicle");
+                    VehicleInterfaceClient = new vehicleInterfaceClient(new System.ServiceModel.BasicHttpBinding(), new System.ServiceModel.EndpointAddress($"http://{IPAddress}:{Port}/"));
                     SequenceId = VehicleInterfaceClient.StartRemoteConnection(Port);
 
                     ServerSocket.Connect(RemoteEndPoint);
@@ -264,7 +264,7 @@ namespace Devices.Communication.Cerberus.Toolkit
            
         }
 
-        public VehiclePids GetSupportedPids()
+        public Models.VehiclePids GetSupportedPids()
         {
             AssertActiveConnection();
 
@@ -272,7 +272,7 @@ namespace Devices.Communication.Cerberus.Toolkit
             return CerberusAdapter.ConvertToVehiclePids(vehiclePids);
         }
 
-        public async Task<VehiclePids> GetSupportedPidsAsync()
+        public async Task<Models.VehiclePids> GetSupportedPidsAsync()
         {
             AssertActiveConnection();
 
@@ -280,14 +280,13 @@ namespace Devices.Communication.Cerberus.Toolkit
             return CerberusAdapter.ConvertToVehiclePids(vehiclePids);
         }
 
-        public void CheckPidsSupport(ref VehiclePids vehiclePids)
+        public void CheckPidsSupport(ref Models.VehiclePids vehiclePids)
         {
             AssertActiveConnection();
 
             var cerberusVehiclePids = CerberusAdapter.ConvertToCerberusVehiclePids(vehiclePids);
             VehicleInterfaceClient.CheckPidSupport(ref cerberusVehiclePids);
-
-            throw new NotImplementedException("Pid query progress is not implemented");
+            vehiclePids = CerberusAdapter.ConvertToVehiclePids(cerberusVehiclePids);
         }
 
         public IEnumerable<EASDevice> GetEASModules()
@@ -304,17 +303,17 @@ namespace Devices.Communication.Cerberus.Toolkit
             return mapSets?.MapSet?.Select(EASAdapter.ConvertCerberusMapSet);
         }
 
-        public void UpdateEASPid(EASPid pid)
+        public void UpdateEASPid(Models.EAS.EASPid pid)
         {
             AssertActiveConnection();
             var cerberusPid = EASAdapter.ConvertEASPid(pid);
             VehicleInterfaceClient.UpdateEASPid(cerberusPid);
         }
 
-        public VehicleInfo GetVehicleInfo()
+        public Models.VehicleInfo GetVehicleInfo()
         {
             AssertActiveConnection();
-            VehicleInfo info = null;
+            Models.VehicleInfo info = null;
             var cerberusVehicle = VehicleInterfaceClient.GetToolInfo()?.CurrentVehicle;
 
             // For some reason getting cached vin doesn't always include ECU info
@@ -339,6 +338,14 @@ namespace Devices.Communication.Cerberus.Toolkit
         protected virtual void OnPropertyChanged(string propertyName = null)
         {
             if (propertyName != null)
+            {
+                // without a WPF Application (no PresentationFramework loaded, or no Current) raise it here
+                if (Type.GetType("System.Windows.Application, PresentationFramework", false)?.GetProperty("Current").GetValue(null) == null)
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+                else
+                    RaiseOnDispatcher();
+            }
+            void RaiseOnDispatcher()
             {
                 if (Application.Current?.Dispatcher?.Thread == Thread.CurrentThread)
                 {

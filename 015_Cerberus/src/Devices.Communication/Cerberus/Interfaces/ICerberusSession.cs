@@ -13,14 +13,14 @@ namespace Devices.Communication.Cerberus.Interfaces
 
         event PropertyChangedEventHandler PropertyChanged;
 
-        void CheckPidsSupport(ref VehiclePids vehiclePids);
+        void CheckPidsSupport(ref Models.VehiclePids vehiclePids);
         bool Connect();
         void Disconnect();
-        void UpdateEASPid(EASPid pid);
-        VehiclePids GetSupportedPids();
-        Task<VehiclePids> GetSupportedPidsAsync();
+        void UpdateEASPid(Models.EAS.EASPid pid);
+        Models.VehiclePids GetSupportedPids();
+        Task<Models.VehiclePids> GetSupportedPidsAsync();
         IEnumerable<EASDevice> GetEASModules();
         IEnumerable<EASMapSet> GetEASMapSets();
-        VehicleInfo GetVehicleInfo();
+        Models.VehicleInfo GetVehicleInfo();
     }
 }

@@ -1,3 +1,5 @@
+using Status = Cerberus.RemoteConnection.Status;
+
 namespace Devices.Communication.Cerberus
 {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -7,6 +9,7 @@ namespace Devices.Communication.Cerberus
         public vehicleInterfaceClient() {
         }
         
+#if NETFRAMEWORK
         public vehicleInterfaceClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName) {
         }
@@ -18,6 +21,7 @@ namespace Devices.Communication.Cerberus
         public vehicleInterfaceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(endpointConfigurationName, remoteAddress) {
         }
+#endif
         
         public vehicleInterfaceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
