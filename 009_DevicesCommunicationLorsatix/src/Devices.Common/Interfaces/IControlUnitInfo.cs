@@ -6,5 +6,8 @@ namespace Devices.Common.Interfaces
     public interface IControlUnitInfo
     {
         string Protocol { get; }
+
+        /// <summary>The calibration id of the tune written to it, where the device reports one.</summary>
+        string TunedCalId => null;
     }
 }

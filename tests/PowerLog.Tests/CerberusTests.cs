@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using CerberusDevice;
+using vehicleInterfaceClient = Devices.Communication.Cerberus.vehicleInterfaceClient;
+using Devices.Communication.Cerberus.Extensions;
+using Devices.Communication.Cerberus.Models;
+using Devices.Communication.Cerberus.Models.EAS;
+using Devices.Communication.Cerberus.Models.Pids;
+using Devices.Communication.Cerberus.Toolkit;
+using Xunit;
+
+namespace PowerLog.Tests
+{
+    /// <summary>
+    /// The Cerberus session against the stand-in handheld (stubs/CerberusDevice) on a free port of this machine.
+    /// </summary>
+    public class CerberusTests : IDisposable
+    {
+        private readonly int Port;
+        private readonly Handheld Device;
+        private readonly List<CerberusSession> Sessions = new List<CerberusSession>();
+
+        public CerberusTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Device = new Handheld(Port);
+            Device.Start();
+        }
+
+        public void Dispose()
+        {
+            Sessions.ForEach(s => s.Disconnect());
+            Device.Dispose();
+        }
+
+        private CerberusSession Connected()
+        {
+            var session = new CerberusSession { Port = Port };
+            Sessions.Add(session);
+            Assert.True(session.Connect());
+            return session;
+        }
+
+        private static bool Within(int milliseconds, Func<bool> condition)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (!condition() && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void ConnectionStaysUpOnItsHeartbeatEndsOnDisconnectAndDropsOnAnotherSequence()
+        {
+            var first = Connected();
+            var changes = new List<string>();
+            first.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
+            Thread.Sleep(300);
+            Assert.True(first.IsConnected);
+            first.Disconnect();
+            Assert.False(first.IsConnected);
+            Assert.Equal(new[] { nameof(CerberusSession.IsConnected) }, changes);
+            Assert.True(first.HeartBeatThread.Join(5000));
+
+            var second = Connected();
+            Thread.Sleep(300);
+            Assert.True(second.IsConnected);
+            // another host opens a remote connection: the device now answers with that heartbeat's sequence
+            var other = new vehicleInterfaceClient(new BasicHttpBinding(), new EndpointAddress($"http://127.0.0.1:{Port}/"));
+            Assert.NotEqual("", other.StartRemoteConnection(Port));
+            Assert.True(Within(6000, () => !second.IsConnected));
+        }
+
+        [Fact]
+        public void VehicleInfoHasVinAndEcusWithCalibrationIdsAndIsNullWithoutEcus()
+        {
+            var session = Connected();
+
+            var vehicle = session.GetVehicleInfo();
+            Assert.Equal(("1GC1KVEG0GF123456", "Chevrolet", "Silverado 2500HD", "2016"), (vehicle.Vin, vehicle.Make, vehicle.Model, vehicle.Year));
+            var ecm = vehicle.ECU.Cast<ECUInfo>().First();
+            Assert.Equal(("ECM", "CAN", 0x7E0u, "12656789"), (ecm.Acronym, ecm.Protocol, ecm.ID, ecm.TunedCalId));
+            Assert.Equal("12656790", ecm.SecondaryCalIds.Single().CalId);
+            Assert.Equal(new[] { "12656789", "24276543" }, vehicle.ECU.Select(e => e.TunedCalId));
+
+            Device.KeyOn = false;
+            Assert.Null(session.GetVehicleInfo());
+        }
+
+        [Fact]
+        public void FullPidListConvertsToVehiclePidsAndSupportIsAskedOfTheVehicle()
+        {
+            var session = Connected();
+
+            var pids = session.GetSupportedPids();
+            Assert.Equal("1GC1KVEG0GF123456", pids.Vin);
+            Assert.Equal(new ulong?[] { 12, 13, 5 }, pids.GetAllECUPids().Select(p => p.Address));
+            var egt = pids.GetAllSensorPids().Single();
+            Assert.Equal(((ulong?)1001, (ulong?)1, "EXT_SENSORS", "EAS"), (egt.SerialNumber, egt.Address, egt.SetName, pids.Sensors.Single().Group));
+            Assert.Equal(4, pids.GetAllPids().Count);
+
+            var ask = new VehiclePids
+            {
+                ECUs = new[] { new ECUPids { ID = 0x7E0, Acronym = "ECM", Pids = new ulong[] { 11, 3, 12 }.Select(a => new PidInfo { Id = a, SetName = "SAE" }).ToList() } },
+            };
+            session.CheckPidsSupport(ref ask);
+            Assert.Equal(new ulong?[] { 11, 12 }, ask.GetAllECUPids().Select(p => p.Address));
+        }
+
+        [Fact]
+        public void EasModulesAndMapSetsAreListedAndASensorUpdateReadsBack()
+        {
+            var session = Connected();
+
+            var module = session.GetEASModules().Single();
+            Assert.Equal((1001u, true), (module.Serial, module.Connected));
+            var sensor = module.Pids.Single();
+            Assert.Equal((EASEnumType.EAS_EGT, "K-type", "EGT"), (sensor.Type, sensor.Mapset, sensor.Strings.UserStrings.ShortName));
+            var pressure = session.GetEASMapSets().Last();
+            Assert.Equal(("0-100psi", EASPullupType.EASPullup1K), (pressure.MapSetId, pressure.Pullup));
+
+            sensor.Mapset = pressure.MapSetId;
+            sensor.UnitType = pressure.Unit;
+            sensor.Pullup = pressure.Pullup;
+            sensor.SensorMapping = pressure.SensorMapping;
+            session.UpdateEASPid(sensor);
+
+            var updated = session.GetEASModules().Single().Pids.Single();
+            Assert.Equal(("0-100psi", "psi", EASPullupType.EASPullup1K), (updated.Mapset, updated.UnitType, updated.Pullup));
+            Assert.Equal(new[] { 0f, 100f }, updated.SensorMapping.Select(p => p.Output));
+        }
+
+        [Fact]
+        public void DefaultPidListResetsAndStatusHasDemoModeAndBattery()
+        {
+            var session = Connected();
+
+            session.ResetDefaultPids();
+            Assert.Equal(1, Device.DefaultPidListResets);
+            Device.DemoMode = true;
+            var status = session.GetStatus();
+            Assert.Equal((true, 12.6f), (status.DemoMode, status.Battery.BatteryVolt));
+        }
+    }
+}
