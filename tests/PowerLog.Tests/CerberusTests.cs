@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -12,6 +13,7 @@ using Devices.Communication.Cerberus.Models;
 using Devices.Communication.Cerberus.Models.EAS;
 using Devices.Communication.Cerberus.Models.Pids;
 using Devices.Communication.Cerberus.Toolkit;
+using Ixravo.PowerCal.ViewModels;
 using Xunit;
 
 namespace PowerLog.Tests
@@ -150,6 +152,43 @@ namespace PowerLog.Tests
             Device.DemoMode = true;
             var status = session.GetStatus();
             Assert.Equal((true, 12.6f), (status.DemoMode, status.Battery.BatteryVolt));
+        }
+
+        [Fact]
+        public void ConnectionViewModelReadsAndCachesSupportedPidsUnlessTheBatteryIsLow()
+        {
+            var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PowerLog.Tests", "Cerberus", "1GC1KVEG0GF123456.pcal");
+            Directory.CreateDirectory(Path.GetDirectoryName(cache));
+            File.Delete(cache);
+            var viewModel = new CerberusConnectionViewModel();
+            try
+            {
+                // below 12 V and not in demo mode the vehicle's PIDs are not read
+                Device.BatteryVolts = 11.5f;
+                viewModel.CerberusConnection = new CerberusSession { Port = Port };
+                Assert.True(viewModel.StartConnection());
+                Assert.False(File.Exists(cache));
+                viewModel.EndConnection();
+                Assert.False(viewModel.IsDeviceConnected);
+
+                Device.DemoMode = true;
+                viewModel.CerberusConnection = new CerberusSession { Port = Port };
+                Assert.True(viewModel.StartConnection());
+                Assert.True(File.Exists(cache));
+                var cached = viewModel.GetVehicleSupportedPids();
+                Assert.Equal(new ulong[] { 12, 13, 5, 1 }, cached.Pids.Select(p => p.Address));
+                Assert.Equal("RPM", cached.Pids.First().Identifier);
+
+                // the database's ECM PIDs that the device's list lacks, asked of the vehicle
+                var checkedPids = viewModel.CheckSupportedPidsAsync().Result.Pids.Where(p => p.SetName == "SAE").ToDictionary(p => p.Address, p => p.IsSupported);
+                Assert.Equal(new Dictionary<ulong, bool> { { 3, false }, { 11, true }, { 17, true } }, checkedPids);
+                viewModel.EndConnection();
+                Assert.False(viewModel.IsDeviceConnected);
+            }
+            finally
+            {
+                File.Delete(cache);
+            }
         }
     }
 }
