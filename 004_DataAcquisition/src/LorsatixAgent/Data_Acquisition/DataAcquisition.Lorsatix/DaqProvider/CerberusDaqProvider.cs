@@ -40,7 +40,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
         public string Name
         {
-            get { return DataAcquisitionActorNames.CerberusProvider; }
+            get { return Common.DataAcquisitionActorNames.CerberusProvider; }
         }
 
         [Import]
@@ -103,7 +103,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
             {
                 SetNames = setNamesForConnectedVehicle
             };
-            var diagsDbLoader = PidLoaderLocator.Locate(DataAcquisitionActorNames.LorsatixProvider) as BasicPidLoader;
+            var diagsDbLoader = PidLoaderLocator.Locate(Common.DataAcquisitionActorNames.LorsatixProvider) as BasicPidLoader;
             string diagsDbVersion = diagsDbLoader.DiagsDbVersion;
             var lorsatixPids = diagsDbLoader.LoadOrSupplementPids<object>(PidLoaderDetails, null).Cast<LorsatixPid>().Distinct();
             var supportedPids = QuerySupportedPids(lorsatixPids, diagsDbVersion);
