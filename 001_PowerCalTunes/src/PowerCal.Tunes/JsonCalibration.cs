@@ -92,7 +92,7 @@ namespace PowerCal.Tunes
                     }
                 }
 
-                string lInternalJsonString = Encoding.ASCII.GetString(lData, 0, liDataLength);
+                string lInternalJsonString = Encoding.UTF8.GetString(lData, 0, liDataLength);
                 Array.Clear(lData, 0, liDataLength);
                 lCalibration = _ReadFromInternalJsonString(lInternalJsonString);
             }
@@ -299,7 +299,7 @@ namespace PowerCal.Tunes
                     }
                 }
 
-                string lInternalJsonString = Encoding.ASCII.GetString(lData, 0, liDataLength);
+                string lInternalJsonString = Encoding.UTF8.GetString(lData, 0, liDataLength);
                 Array.Clear(lData, 0, liDataLength);
                 lCalibration = _ReadFromInternalJsonString(lInternalJsonString);
             }

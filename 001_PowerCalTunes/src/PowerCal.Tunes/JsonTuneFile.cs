@@ -18,7 +18,8 @@ namespace PowerCal.Tunes
             {
                 Name = pTune?.Name,
                 Description = pTune?.Description,
-                ModuleType = pTune.ModuleType
+                ModuleType = pTune.ModuleType,
+                Notes = pTune.Notes is null ? null : new List<string>(pTune.Notes)
             };
             TuneCalibration = new JsonCalibration(pTune?.Calibration);
             FixedCalibration = new JsonCalibration(pTune?.FixedCalibration);

@@ -2,6 +2,7 @@ using Calibrations.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Calibrations.Images;
 using Calibrations.Interfaces;
 using Calibrations.Properties;
@@ -36,6 +37,21 @@ namespace Calibrations.CalibrationItems
 		{
 			_Value = string.Empty;
 			EditorType = Scalar.ScalarEditorType.Text;
+		}
+
+		protected StringScalar(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+			_Value = info.GetString("Value");
+			MaximumLength = info.GetUInt32("MaximumLength");
+			EditorType = Scalar.ScalarEditorType.Text;
+		}
+
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("Value", Value);
+			info.AddValue("MaximumLength", MaximumLength);
 		}
 
 		public override void ConvertUnits(IUnit toUnit)

@@ -1,11 +1,13 @@
 using PowerCal.Model.Enums;
 using PowerCal.Tunes.Interfaces;
+#if CALIBRATION_VIEWMODELS
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Enums;
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+#endif
 
 namespace PowerCal.Tunes.Legacy
 {
@@ -72,6 +74,7 @@ namespace PowerCal.Tunes.Legacy
         }
 
 
+#if CALIBRATION_VIEWMODELS
         public void ApplyChange(IBaseTuneItemViewModel calibrationItem)
         {
             if (calibrationItem is ScalarTuneItemViewModel)
@@ -87,8 +90,10 @@ namespace PowerCal.Tunes.Legacy
                 ApplyChange((MapTuneItemViewModel)calibrationItem);
             }
         }
+#endif
         #endregion
 
+#if CALIBRATION_VIEWMODELS
         public void ApplyChange(ScalarTuneItemViewModel calibrationItem)
         {
             if (!ValidateCanApplyChange(calibrationItem)) return;
@@ -192,6 +197,7 @@ namespace PowerCal.Tunes.Legacy
 
             return false;
         }
+#endif
 
     }
 }

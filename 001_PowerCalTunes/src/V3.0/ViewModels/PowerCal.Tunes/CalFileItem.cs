@@ -3,10 +3,12 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Calibrations.CalibrationItems;
 using Calibrations.Interfaces;
+#if CALIBRATION_VIEWMODELS
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+#endif
 using PowerCal.Model.Enums;
 using PowerCal.Tunes.Interfaces;
 
@@ -95,6 +97,7 @@ namespace PowerCal.Tunes
         #endregion
 
         #region Utilities
+#if CALIBRATION_VIEWMODELS
         public void ApplyChange(IBaseTuneItemViewModel calibrationItem)
         {
             if (calibrationItem is ScalarTuneItemViewModel)
@@ -353,6 +356,7 @@ namespace PowerCal.Tunes
             }
             return canContinue;
         }
+#endif
 
         private bool SetUnitCompatibility(ICalibrationItem pCalibrationItem)
         {

@@ -170,7 +170,7 @@ namespace Calibrations.CalibrationItems
             info.AddValue("AlternateName", AlternateName);
 
             info.AddValue("Address", Address);
-            info.AddValue("DataType", DataType);
+            info.AddValue("DataType", DataType?.AssemblyQualifiedName);
             info.AddValue("Description", Description);
             info.AddValue("DisplayFormat", DisplayFormat);
             info.AddValue("IsReadOnly", IsReadOnly);
@@ -194,7 +194,7 @@ namespace Calibrations.CalibrationItems
             AlternateName = info.GetString("AlternateName");
 
             Address = info.GetInt64("Address");
-            DataType = (Type)info.GetValue("DataType", typeof(Type));
+            DataType = info.GetString("DataType") is string dataType ? Type.GetType(dataType) : null;
             Description = info.GetString("Description");
             DisplayFormat = info.GetString("DisplayFormat");
             IsReadOnly = info.GetBoolean("IsReadOnly");

@@ -1,6 +1,4 @@
 using Calibrations;
-using Calibrations.VoltageRepresentations;
-using CalibrationRequirements;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using Calibrations;
-using CalibrationRequirements;
 using System.Xml.Serialization;
 
 namespace PowerCal.Tunes.Interfaces
