@@ -127,6 +127,9 @@ namespace PowerLog.Tests
             var idle = Item<Scalar>(calibration, "IDLE_RPM");
             Assert.Equal((650.0, "°C"), (idle.Value, idle.PhysicalUnits));
             Assert.Equal(new double[] { 0, 500, 1500, 3000 }, ((Column<double>)Item<Function>(calibration, "FAN").ValueColumn).Values.Select(v => v.Value));
+            var fan = (Column<double>)Item<Function>(calibration, "FAN").ValueColumn;
+            fan[1] = 750; // a loaded item stays editable
+            Assert.Equal(750, fan[1]);
             Assert.Equal(18.0, Item<Calibrations.CalibrationItems.Map>(calibration, "SPARK").Values.Rows[2][0]);
 
             var file = new JsonTuneFile();
@@ -160,6 +163,8 @@ namespace PowerLog.Tests
         public void SavesACalFileOfModifiedItemsAndLoadsItBack()
         {
             var tune = OpenTune();
+            var fixedIdle = Item<Scalar>(tune.FixedCalibration, "IDLE_RPM");
+            fixedIdle.PhysicalUnits = Item<Scalar>(tune.Calibration, "IDLE_RPM").PhysicalUnits = "degC";
             var calFile = new CalFile { Comments = "idle" };
             calFile.Items.Add(new CalFileItem("IDLE_RPM", tune.Calibration.FindCalibrationItem("IDLE_RPM"), tune.FixedCalibration.FindCalibrationItem("IDLE_RPM"), ModificationSaveType.PreserveDifference));
             calFile.Items.Add(new CalFileItem("FAN", tune.Calibration.FindCalibrationItem("FAN"), tune.FixedCalibration.FindCalibrationItem("FAN"), ModificationSaveType.Save, true));
@@ -170,8 +175,11 @@ namespace PowerLog.Tests
             Assert.True(loaded.Load(path));
             Assert.Equal(new[] { "IDLE_RPM", "FAN" }, loaded.Items.Select(i => i.CalItemId));
             var idle = loaded.Items[0];
-            Assert.Equal((ModificationSaveType.PreserveDifference, 650.0, 600.0, "°C"), (idle.SaveType, ((Scalar)idle.TuneItem).Value, ((Scalar)idle.FixedItem).Value, idle.TuneItem.PhysicalUnits));
-            Assert.NotNull(idle.TuneItem.Units);
+            Assert.Equal((ModificationSaveType.PreserveDifference, 650.0, 600.0), (idle.SaveType, ((Scalar)idle.TuneItem).Value, ((Scalar)idle.FixedItem).Value));
+            // Tuned and fixed item convert their units each on its own, as a cal file applied in another unit needs.
+            idle.TuneItem.ConvertUnits(idle.TuneItem.Units.ConvertibleOptions.First(u => u.UnitAbbreviation == "degF"));
+            idle.FixedItem.ConvertUnits(idle.TuneItem.Units.CurrentUnit);
+            Assert.Equal((1202.0, 1112.0), (((Scalar)idle.TuneItem).Value, ((Scalar)idle.FixedItem).Value));
             Assert.True(loaded.Items[1].ForceLoadAsSaveType);
             Assert.Equal(new double[] { 60, 80, 100, 120 }, ((Column<double>)((Function)loaded.Items[1].TuneItem).KeyColumn).Values.Select(v => v.Value));
         }

@@ -106,7 +106,7 @@ namespace PowerCal.Tunes
                 foreach(var item in _items)
                 {
                     item.TuneItem.Units = string.IsNullOrWhiteSpace(item.TuneItem.PhysicalUnits) ? null : new CalibrationUnit(unitConverter, item.TuneItem.PhysicalUnits);
-                    item.FixedItem.Units = item.TuneItem.Units;
+                    item.FixedItem.Units = string.IsNullOrWhiteSpace(item.FixedItem.PhysicalUnits) ? null : new CalibrationUnit(unitConverter, item.FixedItem.PhysicalUnits);
                 }
             }
             catch (Exception)

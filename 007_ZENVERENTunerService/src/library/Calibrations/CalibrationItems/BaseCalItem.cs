@@ -188,6 +188,7 @@ namespace Calibrations.CalibrationItems
         }
         protected BaseCalItem(SerializationInfo info, StreamingContext context)
         {
+            _Init();
             Id = info.GetString("Id");
             Name = info.GetString("Name");
             ModuleType = info.GetString("ModuleType");
