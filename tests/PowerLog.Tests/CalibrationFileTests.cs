@@ -35,10 +35,16 @@ namespace PowerLog.Tests
 
         private static T Item<T>(Calibration calibration, string id) where T : class => calibration.FindCalibrationItem(id) as T;
 
+        private class LoadPidLink : ILinkedPidRepository
+        {
+            public LinkedPidData[] GetPidLinks(string psParamName, string psModule) =>
+                psParamName == "Load axis" && psModule == "E38AB" ? new[] { new LinkedPidData { Name = "Engine load" } } : new LinkedPidData[0];
+        }
+
         [Fact]
         public void OpensABinaryCalibrationWithItsTemplateThroughTheLoaderChain()
         {
-            var image = Loader().Load(Path.Combine(Folder, Image));
+            var image = new BinaryCalibrationImageLoader(new LoadPidLink(), Folder).Load(Path.Combine(Folder, Image));
             var calibration = image.LoadCalibration();
 
             Assert.Empty(calibration.LoadErrors);
@@ -53,6 +59,8 @@ namespace PowerLog.Tests
             Assert.Equal(new object[] { 10.0, 12.0 }, spark.Values.Rows[0].ItemArray);
             Assert.Equal(new object[] { 18.0, 20.0 }, spark.Values.Rows[2].ItemArray);
             Assert.Equal(new[] { "20", "50", "80" }, spark.RowHeaders.Select(h => h.Value.ToString()));
+            Assert.Equal("Engine load", Assert.Single(spark.RowNormalizer.LinkedPids).Name);
+            Assert.Empty(spark.ColumnNormalizer.LinkedPids);
 
             var unsupported = Path.Combine(TempFolder(), "E38AB12345678.hex");
             File.WriteAllBytes(unsupported, new byte[16]);

@@ -23,9 +23,12 @@ namespace Calibrations.Images
     {
         private readonly byte[] _data;
         private readonly Templates.Template _template;
+        private readonly Func<string, string, IEnumerable<LinkedPidData>> _getLinkedPids;
 
-        public BinaryCalibrationImage(string calibrationFilePath, Templates.Template template, bool isControllerBigEndian, ILinkedPidRepository linkedPidRepo)
+        /// <param name="getLinkedPids">The PIDs linked to a parameter of a module (the loader's <c>GetLinkedPids</c>).</param>
+        public BinaryCalibrationImage(string calibrationFilePath, Templates.Template template, bool isControllerBigEndian, ILinkedPidRepository linkedPidRepo, Func<string, string, IEnumerable<LinkedPidData>> getLinkedPids)
         {
+            _getLinkedPids = getLinkedPids;
             _data = File.ReadAllBytes(calibrationFilePath);
             _template = template;
             CalibrationId = Path.GetFileNameWithoutExtension(calibrationFilePath);
@@ -303,6 +306,10 @@ namespace Calibrations.Images
             if (!string.IsNullOrWhiteSpace(configuration?.DisplayFormat))
             {
                 item.DisplayFormat = configuration.DisplayFormat;
+            }
+            foreach (var pid in _getLinkedPids(name, ModuleType))
+            {
+                item.LinkedPids.Add(pid);
             }
             foreach (var group in groups?.Group ?? new Templates.Group[0])
             {

@@ -59,7 +59,7 @@ namespace Calibrations.Images
                 || (calibrationId.Length > 5 && Path.GetFileNameWithoutExtension(t).Equals(calibrationId.Substring(0, 5), StringComparison.OrdinalIgnoreCase)));
             var request = new TemplateRequest(calibrationId, CalibrationOem.PCM, overrideTemplate ?? userTemplate);
             Template template = new PowerCalTemplateRepository(_templateFolder, new XmlTemplateParser()).GetTemplate(request);
-            return new BinaryCalibrationImage(calibrationFilePath, template, _isControllerBigEndian, linkedPidRepo);
+            return new BinaryCalibrationImage(calibrationFilePath, template, _isControllerBigEndian, linkedPidRepo, GetLinkedPids);
         }
     }
 }
