@@ -2,7 +2,9 @@
 // A connection that starts with an HTTP request gets the SOAP operations the session calls, each answer computed from
 // the request and the device's state (a vehicle with two ECUs, its PIDs, one EAS module); any other connection is the
 // heartbeat: each raw HeartBeat is answered with '<' '!' length(int16, big-endian) and a RemoteMessage holding the
-// heartbeat of the device's current remote connection (the one the last StartRemoteConnection opened).
+// heartbeat of the device's current remote connection (the one the last StartRemoteConnection opened). On the same
+// connection a StreamPidData request, framed as the answers are, starts a PidData sample of each PID it names every
+// 50 ms (the value computed from the address and the sample's number), or stops the stream when it names none.
 // Usage: dotnet CerberusDevice.dll <port> [--demo] [--battery <volts>]
 using System;
 using System.Collections.Generic;
@@ -53,6 +55,9 @@ namespace CerberusDevice
         public bool KeyOn { get; set; } = true;
         public int DefaultPidListResets { get; private set; }
         public string Sequence { get; private set; }
+        /// <summary>The PID addresses streamed on the heartbeat's connection; none when not streaming.</summary>
+        public uint[] StreamedPids { get; private set; } = new uint[0];
+        private const uint SamplePeriodMs = 50;
 
         // ECU id -> (PID address, acronym, in the device's own list); the vehicle supports all of them.
         private readonly Dictionary<uint, (uint Address, string Acronym, bool Listed)[]> EcuPids = new Dictionary<uint, (uint, string, bool)[]>
@@ -144,18 +149,56 @@ namespace CerberusDevice
 
         private void ServeHeartBeat(Stream stream, int first)
         {
-            while (first >= 0)
+            Timer streaming = null;
+            try
             {
-                // a HeartBeat is one length-delimited string field: tag, length, bytes
-                var message = new List<byte> { (byte)first, (byte)stream.ReadByte() };
-                message.AddRange(ReadExactly(stream, message[1]));
-                var heartBeat = HeartBeat.Parser.ParseFrom(message.ToArray());
-                var reply = new RemoteMessage();
-                reply.Details.Add(Any.Pack(new HeartBeat { Sequence = Sequence ?? heartBeat.Sequence }));
-                var body = reply.ToByteArray();
-                stream.Write(new byte[] { (byte)'<', (byte)'!', (byte)(body.Length >> 8), (byte)body.Length }.Concat(body).ToArray());
-                first = stream.ReadByte();
+                while (first >= 0)
+                {
+                    if (first == '<')
+                    {
+                        // a request framed as the answers are: stream the PIDs it names, or stop when it names none
+                        var header = ReadExactly(stream, 3);
+                        var request = RemoteMessage.Parser.ParseFrom(ReadExactly(stream, header[1] << 8 | header[2])).Details.Single().Unpack<StreamPidData>();
+                        streaming?.Dispose();
+                        StreamedPids = request.PidAddress.ToArray();
+                        var sample = 0;
+                        streaming = StreamedPids.Length == 0 ? null : new Timer(_ => Send(stream, Samples(request.PidAddress, sample++)), null, 0, SamplePeriodMs);
+                        first = stream.ReadByte();
+                        continue;
+                    }
+                    // a HeartBeat is one length-delimited string field: tag, length, bytes
+                    var message = new List<byte> { (byte)first, (byte)stream.ReadByte() };
+                    message.AddRange(ReadExactly(stream, message[1]));
+                    var heartBeat = HeartBeat.Parser.ParseFrom(message.ToArray());
+                    Send(stream, new[] { new HeartBeat { Sequence = Sequence ?? heartBeat.Sequence } });
+                    first = stream.ReadByte();
+                }
             }
+            finally
+            {
+                streaming?.Dispose();
+            }
+        }
+
+        // The n-th sample of each streamed PID: its address plus n, so each value changes with each sample.
+        private static IEnumerable<IMessage> Samples(IEnumerable<uint> addresses, int n) =>
+            addresses.Select((address, index) => new PidData { PidIndex = index, SignedValue = address + n, TimeOffsetMs = index == 0 ? SamplePeriodMs : 0 });
+
+        // '<' '!', the length (int16, big-endian) and a RemoteMessage holding the details
+        private static void Send(Stream stream, IEnumerable<IMessage> details)
+        {
+            var reply = new RemoteMessage();
+            reply.Details.AddRange(details.Select(Any.Pack));
+            var body = reply.ToByteArray();
+            try
+            {
+                lock (stream)
+                {
+                    stream.Write(new byte[] { (byte)'<', (byte)'!', (byte)(body.Length >> 8), (byte)body.Length }.Concat(body).ToArray());
+                }
+            }
+            catch (IOException) { } // the session went away while a sample was on its way
+            catch (ObjectDisposedException) { }
         }
 
         private static byte[] ReadExactly(Stream stream, int count)
@@ -260,7 +303,8 @@ namespace CerberusDevice
             return new VehiclePids
             {
                 VIN = vehicle.VIN, Make = vehicle.Make, Model = vehicle.Model, Year = vehicle.Year,
-                ECU = (vehicle.ECU ?? new ECUInfo[0]).Select(e => new ECU
+                // only the ECUs that have PIDs to list (the provider reads each listed ECU's PIDs)
+                ECU = (vehicle.ECU ?? new ECUInfo[0]).Where(e => EcuPids[e.ID].Any(p => p.Listed || !listedOnly)).Select(e => new ECU
                 {
                     ID = e.ID, Acronym = e.Acronym, Protocol = e.Protocol,
                     PidSupport = new PidSupport { Pid = EcuPids[e.ID].Where(p => p.Listed || !listedOnly).Select(p => new Pid { Id = p.Address, Acronym = p.Acronym, Name = p.Acronym, Module = e.Acronym, SetName = "SAE", Type = PidEnumType.PID, Bytes = 2 }).ToArray() },

@@ -7,6 +7,11 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using CerberusDevice;
+using Common;
+using DataAcquisition;
+using DataAcquisition.Interfaces;
+using DataAcquisition.Lorsatix.Pid;
+using DataAcquisition.Message;
 using vehicleInterfaceClient = Devices.Communication.Cerberus.vehicleInterfaceClient;
 using Devices.Communication.Cerberus.Extensions;
 using Devices.Communication.Cerberus.Models;
@@ -189,6 +194,34 @@ namespace PowerLog.Tests
             {
                 File.Delete(cache);
             }
+        }
+
+        [Fact]
+        public void ProviderStreamsLivePidsIntoTheDaqChannelUntilDisposed()
+        {
+            var session = Connected();
+            // as the device session control builds the channel of the connected device
+            var channel = DILocator.Instance.One<IDataAcquisition>().Locate(session.DaqProviderName).Build();
+            channel.SendMessage(new SetStreamingDeviceMessage(session) { ClearCachedPidSupportData = true });
+            IPid[] pids = null;
+            channel.EnumeratePids((p, e) => pids = p.ToArray());
+            var rpm = pids.Cast<LorsatixPid>().Single(p => p.Acronym == "RPM");
+            var ect = pids.Cast<LorsatixPid>().Single(p => p.Acronym == "ECT");
+
+            var samples = new List<DaqSample<double>>();
+            channel.ApplyChanges(PidChangeset.Start(new IPid[] { rpm, ect }));
+            channel.Start(s => { lock (samples) samples.AddRange(s.OfType<DaqSample<double>>()); });
+            Assert.True(Within(3000, () => samples.ToArray().Count(x => x.Pid == rpm) > 3));
+            Assert.Equal(new uint[] { 5, 12 }, Device.StreamedPids);
+            Assert.True(session.PidDataStreamingIsActive);
+            channel.Dispose();
+            Assert.False(session.PidDataStreamingIsActive);
+            Assert.True(Within(2000, () => Device.StreamedPids.Length == 0));
+
+            // the stand-in's n-th sample is the address plus n, resolved by the database's converters
+            var values = samples.ToArray().GroupBy(x => x.Pid).ToDictionary(g => g.Key, g => g.Select(x => x.Value).ToList());
+            Assert.Equal(Enumerable.Range(0, values[rpm].Count).Select(n => (12 + n) / 4.0), values[rpm]);
+            Assert.Equal(Enumerable.Range(0, values[ect].Count).Select(n => 5 + n - 40.0), values[ect]);
         }
     }
 }

@@ -18,6 +18,7 @@ using Devices.Communication.Cerberus.Interfaces;
 using Devices.Communication.Cerberus.Models;
 using Devices.Communication.Cerberus.Models.EAS;
 using Google.Protobuf;
+using System.Reactive.Subjects;
 using DeviceStatus = Cerberus.RemoteConnection.Status;
 using VehicleInfo = Devices.Communication.Cerberus.Models.VehicleInfo;
 using System.Threading;
@@ -42,6 +43,8 @@ namespace Devices.Communication.Cerberus.Toolkit
         public int Port { get; set; } = int.Parse(ConfigurationManager.AppSettings["DefaultCerberusPort"]);
         private ILog Logger { get; set; } = DILocator.Instance.One<ILog>();
         private string SequenceId;
+        private readonly object SendLock = new object();
+        private Subject<IDataMessage> PidDataStream;
         private volatile bool _IsConnected = false;
         public bool IsConnected 
         {
@@ -80,14 +83,41 @@ namespace Devices.Communication.Cerberus.Toolkit
         public string DaqProviderName => "CerberusDaqProvider";
         public string Id => string.Empty;
         public string Vin => CachedVehicleInfo?.Vin ?? "";
-        public bool PidDataStreamingIsActive => false;
+        public bool PidDataStreamingIsActive => PidDataStream != null;
 
         public bool ProtocolInstanceMatches(IDaqDeviceProtocol protocol)
         {
             return Protocol == protocol;
         }
+        public IObservable<IDataMessage> StartStreamingPidData(IEnumerable<uint> pidAddresses)
+        {
+            AssertActiveConnection();
+            var request = new StreamPidData();
+            request.PidAddress.AddRange(pidAddresses);
+            PidDataStream = new Subject<IDataMessage>();
+            SendRequest(request);
+            return PidDataStream;
+        }
+
         public void StopStreamingPidData()
         {
+            if (PidDataStream != null && IsConnected)
+            {
+                SendRequest(new StreamPidData());
+            }
+            PidDataStream = null;
+        }
+
+        // a request goes to the device framed as its answers are: '<' '!', big-endian 16-bit length, RemoteMessage
+        private void SendRequest(IMessage request)
+        {
+            var message = new RemoteMessage();
+            message.Details.Add(Google.Protobuf.WellKnownTypes.Any.Pack(request));
+            var body = message.ToByteArray();
+            lock (SendLock)
+            {
+                SendHeartBeat(new byte[] { (byte)'<', (byte)'!', (byte)(body.Length >> 8), (byte)body.Length }.Concat(body).ToArray());
+            }
         }
 
         private void AssertActiveConnection()
@@ -176,10 +206,17 @@ namespace Devices.Communication.Cerberus.Toolkit
 
             while (IsConnected)
             {
-                if (!SendHeartBeat(hb_sequence_array)) return;
+                lock (SendLock)
+                {
+                    if (!SendHeartBeat(hb_sequence_array)) return;
+                }
                 if (!ReceivedSuccessfulHeartBeatResponse()) return;
 
-                Thread.Sleep(Timeout);
+                // until the next heartbeat, hand on the samples of a PID data stream as they come
+                for (var next = DateTime.UtcNow.AddMilliseconds(Timeout); DateTime.UtcNow < next; Thread.Sleep(10))
+                {
+                    if (ServerSocket.Available >= 4 && ReceiveMessage() == null) return;
+                }
             }
         }
 
@@ -201,6 +238,18 @@ namespace Devices.Communication.Cerberus.Toolkit
 
         private bool ReceivedSuccessfulHeartBeatResponse()
         {
+            // samples of a PID data stream may come before the heartbeat's answer
+            for (var message = ReceiveMessage(); message != null; message = ReceiveMessage())
+            {
+                var heartBeats = message.Details.Where(x => x.Is(HeartBeat.Descriptor)).Select(x => x.Unpack<HeartBeat>()).ToList();
+                if (heartBeats.Any()) return heartBeats.Any(x => x.Sequence == SequenceId);
+            }
+            return false;
+        }
+
+        /// <returns>The device's next message, its PID samples handed on to the stream; null when none could be read.</returns>
+        private RemoteMessage ReceiveMessage()
+        {
             var header = GetHeartBeatHeader();
             int bytesLeftToRead;
             int bytesReceived;
@@ -216,13 +265,18 @@ namespace Devices.Communication.Cerberus.Toolkit
                     bytesReceived = ServerSocket.Receive(data, offset, bytesLeftToRead, SocketFlags.None);
 
                     // failed to read any bytes from socket, connection lost?
-                    if (bytesReceived <= 0) return false;
+                    if (bytesReceived <= 0) return null;
 
                     bytesLeftToRead -= bytesReceived;
                 }
-                return RemoteMessage.Parser.ParseFrom(data).Details.Where(x => x.Is(HeartBeat.Descriptor)).Select(x => x.Unpack<HeartBeat>()).Any(x => x.Sequence == SequenceId);
+                var message = RemoteMessage.Parser.ParseFrom(data);
+                foreach (var sample in message.Details.Where(x => x.Is(PidData.Descriptor)))
+                {
+                    PidDataStream?.OnNext(sample.Unpack<PidData>());
+                }
+                return message;
             }
-            return false;
+            return null;
         }
 
         private byte[] GetHeartBeatHeader()

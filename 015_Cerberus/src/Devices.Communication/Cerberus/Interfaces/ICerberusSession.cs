@@ -1,6 +1,8 @@
 using Devices.Common.Interfaces.Devices;
+using Devices.Common.Interfaces.Protocol;
 using Devices.Communication.Cerberus.Models;
 using Devices.Communication.Cerberus.Models.EAS;
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -22,5 +24,6 @@ namespace Devices.Communication.Cerberus.Interfaces
         IEnumerable<EASDevice> GetEASModules();
         IEnumerable<EASMapSet> GetEASMapSets();
         Models.VehicleInfo GetVehicleInfo();
+        IObservable<IDataMessage> StartStreamingPidData(IEnumerable<uint> pidAddresses);
     }
 }

@@ -24,11 +24,12 @@ using System.Threading.Tasks;
 
 using CerberusLogging = Serilog.ILogger;
 using DataAcquisition.Common;
+using DataAcquisition.Message;
 
 namespace DataAcquisition.Lorsatix.DaqProvider
 {
     [Export(typeof(IDaqInjectableComponent))]
-    public class CerberusDaqProvider : IDaqProvider
+    public class CerberusDaqProvider : IDaqProvider, IDaqMessageHandler
     {
         protected PidSubscriptionRoster Roster;
         protected bool Started = false;
@@ -126,13 +127,25 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
         public void Start()
         {
+            if (Started)
+                return;
 
+            Started = true;
+            StartDaq();
         }
 
 
         private void StartDaq()
         {
+            ActivePids = Roster.GetActivePids()
+                .Where(p => p.ProviderName == Common.DataAcquisitionActorNames.LorsatixProvider)
+                .Cast<LorsatixPid>().OrderBy(p => p.ParamAddr).ToArray();
+            if (ActivePids.Length == 0)
+                return;
 
+            LastPidSampleTime = new DateTime();
+            var observable = CerberusSession.StartStreamingPidData(ActivePids.Where(x => x.ParamAddr.HasValue).Select(x => (uint)x.ParamAddr.Value));
+            DataStreamSubscription = observable?.Subscribe(HandleDeviceMessageReceived);
         }
 
         private IEnumerable<IPid> QuerySupportedPids(IEnumerable<LorsatixPid> dbPids, string dbVersion)
@@ -300,7 +313,11 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
         private void HandleDeviceMessageReceived(IDataMessage pidDataMessage)
         {
+            LorsatixPid pid = ActivePids[pidDataMessage.PidIndex];
 
+            double rawValue = pid.Sign != 0 ? pidDataMessage.SignedValue : pidDataMessage.UnsignedValue;
+            var sample = new DaqSample<double>(pid, ProcessTimestamp(pidDataMessage), pid.ResolveValue(rawValue));
+            DataAvailable?.Invoke(new[] { new CachedSample(sample) });
         }
 
         /// <returns>Returns Calculated sample time</returns>
@@ -317,7 +334,19 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
         private void StopDaq()
         {
+            CerberusSession?.StopStreamingPidData();
+            DataStreamSubscription?.Dispose();
+            DataStreamSubscription = null;
+        }
 
+        public void OnMessage(IDaqActorMessage message)
+        {
+            if (message is SetStreamingDeviceMessage setDeviceMessage)
+            {
+                CerberusSession = (ICerberusSession)setDeviceMessage.DaqDeviceSession;
+                if (setDeviceMessage.ClearCachedPidSupportData)
+                    ClearCachedPidSupportData();
+            }
         }
 
         // Public implementation of Dispose pattern callable by consumers.
