@@ -7,6 +7,7 @@ using Calibrations;
 using DataLogging.Common.Models.Pids;
 using Ixravo.PowerCal.ViewModels.Pids;
 using WindowsCommon;
+using Ixravo.PowerCal.ViewModels;
 
 namespace DataAcquisition.Controls.ViewModels
 {

@@ -9,7 +9,8 @@ using PowerCal.UI.Controls;
 using Ixravo.UI.Utils.DragDrop;
 using Ixravo.PowerCal.ViewModels.StripChart;
 using Ixravo.PowerCal.ViewModels.Gauges;
-using DataLogging.Common.PidData;
+using static DataLogging.Common.PidData;
+using PowerCal.UI.Controls.Interfaces;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 
 namespace PowerCal.UI.Controls.Gauges
@@ -79,7 +80,7 @@ namespace PowerCal.UI.Controls.Gauges
                     var viewModel = vi as IBasePidItemViewModel;
                     if (viewModel != null)
                     {
-                        lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.SingleLine);
+                        lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.DigitalGauge);
                     }
                 }
 
@@ -100,7 +101,7 @@ namespace PowerCal.UI.Controls.Gauges
             if (viewModel != null && AcceptsItem(viewModel))
             {
                 GaugeGroupViewModel lGaugeGroupVM = new GaugeGroupViewModel();
-                lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.SingleLine);
+                lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.DigitalGauge);
                 DataContext.AddGroup(lGaugeGroupVM, true);
             }
         }
@@ -114,7 +115,7 @@ namespace PowerCal.UI.Controls.Gauges
                 var viewModel = (object)lArg as IBasePidItemViewModel;
                 if (viewModel != null)
                 {
-                    lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.SingleLine);
+                    lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.DigitalGauge);
                 }
             }
 
