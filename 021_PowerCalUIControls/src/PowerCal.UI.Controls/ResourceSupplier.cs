@@ -29,9 +29,9 @@ namespace PowerCal.UI.Controls
 
         protected readonly string[] xamlFiles = new string[]
         {
-            "pack://application:,,,/PowerCal.UI.Controls;component/Themes/{0}/{0}.xaml",
-            "pack://application:,,,/PowerCal.UI.Controls;component/Themes/{0}/Vars.xaml",
-            "pack://application:,,,/PowerCal.UI.Controls;component/Themes/ControlBehaviors.xaml"
+            "pack://application:,,,/PowerLog;component/Themes/{0}/{0}.xaml",
+            "pack://application:,,,/PowerLog;component/Themes/{0}/Vars.xaml",
+            "pack://application:,,,/PowerLog;component/Themes/ControlBehaviors.xaml"
         };
 
         public ResourceSupplier()
