@@ -2,8 +2,6 @@ using Common.Interfaces;
 using DataAcquisition.Common;
 using DataAcquisition.Lorsatix.MockStreaming;
 using DataAcquisition.Lorsatix.Pid;
-using DataAcquisition.Lorsatix.ResponseMessages;
-using DataAcquisition.Events;
 using DataAcquisition.Interfaces;
 using DataAcquisition.Models;
 using Devices.Common.Interfaces;
@@ -281,6 +279,11 @@ public class MockLorsatixProtocol : ILorsatixProtocol
 
 public class MockStreamingLorsatixRpcSession : IDaqDeviceSession
 {
+    public MockStreamingLorsatixRpcSession(MockLorsatixProtocol mockProtocol)
+    {
+        MockProtocol = mockProtocol;
+    }
+
     private MockLorsatixProtocol? MockProtocol { get; set; }
     public bool PidDataStreamingIsActive { get; private set; }
     public int MaxStreamingPidCount => int.MaxValue;

@@ -16,8 +16,6 @@ using DataAcquisition.Message;
 using DataLogging.Common.Helpers;
 using Devices.Common.Interfaces.Devices;
 using Devices.Common.Interfaces.Protocol;
-using Devices.Lorsatix;
-using Devices.Lorsatix.Interfaces;
 using Ixravo.Utils;
 using Common.Interfaces;
 using System.Configuration;
@@ -26,9 +24,9 @@ namespace DataAcquisition.Controls.MockStreaming
 {
     [Export(typeof(IDaqInjectableComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class MockLorsatixDaqProvider : IDaqProvider, IDisposable
+    public class MockLorsatixDaqProvider : IDaqProvider, IDaqMessageHandler, IDisposable
     {
-        public string Name => DataAcquisitionActorNames.MockLorsatixProvider;
+        public string Name => Common.DataAcquisitionActorNames.MockLorsatixProvider;
 
         /// <summary>
         /// Handle invoked when new data has been polled and/or decoded.
@@ -108,9 +106,9 @@ namespace DataAcquisition.Controls.MockStreaming
                 SetNames = setNames
             };
 
-            var loader = PidLoaderLocator.Locate(DataAcquisitionActorNames.LorsatixProvider) as BasicPidLoader;
+            var loader = PidLoaderLocator.Locate(Common.DataAcquisitionActorNames.LorsatixProvider) as BasicPidLoader;
             var diagsDbVersion = loader.DiagsDbVersion;
-            var localPids = loader.LoadOrSupplementPids(PidLoaderDetails)
+            var localPids = loader.LoadOrSupplementPids(PidLoaderDetails, null)
                                 .Cast<LorsatixPid>()
                                 .Distinct();
 
@@ -185,7 +183,7 @@ namespace DataAcquisition.Controls.MockStreaming
         private void StartDaq()
         {
             ActivePids = Roster.GetActivePids()
-                .Where(p => p.ProviderName == DataAcquisitionActorNames.LorsatixProvider)
+                .Where(p => p.ProviderName == Common.DataAcquisitionActorNames.LorsatixProvider)
                 .Cast<LorsatixPid>()
                 .OrderBy(p => p.ParamAddr)
                 .ToArray();
