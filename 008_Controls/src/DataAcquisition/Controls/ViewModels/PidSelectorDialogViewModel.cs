@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using DataAcquisition.Interfaces;
 using WindowsCommon;
+using Ixravo.PowerCal.ViewModels;
 
 namespace DataAcquisition.Controls.ViewModels
 {
