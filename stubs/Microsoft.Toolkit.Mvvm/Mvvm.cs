@@ -61,6 +61,10 @@ namespace Microsoft.Toolkit.Mvvm.Input
         public AsyncRelayCommand(Func<Task> execute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute)) { }
 
         public AsyncRelayCommand(Func<Task> execute, Func<bool> canExecute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute, canExecute)) { }
+
+        public AsyncRelayCommand(Func<System.Threading.CancellationToken, Task> execute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute)) { }
+
+        public AsyncRelayCommand(Func<System.Threading.CancellationToken, Task> execute, Func<bool> canExecute) : base(new CommunityToolkit.Mvvm.Input.AsyncRelayCommand(execute, canExecute)) { }
     }
 }
 

@@ -161,6 +161,9 @@ namespace Calibrations.CalibrationItems
 
 		public int Quadrant { get; set; }
 
+		/// <summary>The values of Quadrant; BOTTOM is the bit of the bottom quadrants.</summary>
+		public enum MapQuadrant { TOP_LEFT = 1, TOP_RIGHT = 2, BOTTOM = 2, BOTTOM_LEFT = 3, BOTTOM_RIGHT = 4 }
+
 		public void InvalidateColumnHeaders()
 		{
 			_columnHeaders.Clear();

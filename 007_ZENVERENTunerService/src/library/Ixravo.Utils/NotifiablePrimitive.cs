@@ -39,6 +39,12 @@ namespace Ixravo.Utils
             }
         }
 
+        object INotifiablePrimitive.Value
+        {
+            get => Value;
+            set => Value = (T)Convert.ChangeType(value, typeof(T));
+        }
+
         public static explicit operator T(NotifiablePrimitive<T> primitive) => primitive.Value;
     }
 }

@@ -10,8 +10,8 @@ namespace Ixravo.UI.Utils
 
         public static Point BroughtIntoRect(Point pt, Rect rect, int borderSafety = 0)
         {
-            double xConstrained = Math.Max(rect.Left + borderSafety, Math.Min(rect.Right - borderSafety, pt.X));
-            double yConstrained = Math.Max(rect.Top + borderSafety, Math.Min(rect.Bottom - borderSafety, pt.Y));
+            double xConstrained = System.Math.Max(rect.Left + borderSafety, System.Math.Min(rect.Right - borderSafety, pt.X));
+            double yConstrained = System.Math.Max(rect.Top + borderSafety, System.Math.Min(rect.Bottom - borderSafety, pt.Y));
 
             return new Point(xConstrained, yConstrained);
         }

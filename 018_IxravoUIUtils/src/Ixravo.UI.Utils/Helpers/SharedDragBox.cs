@@ -73,13 +73,13 @@ namespace Ixravo.UI.Utils
         void HandleDrop(Point stopPoint)
         {
             var minPoint = new Point(
-                Math.Min(StartDrag.X, stopPoint.X),
-                Math.Min(StartDrag.Y, stopPoint.Y)
+                System.Math.Min(StartDrag.X, stopPoint.X),
+                System.Math.Min(StartDrag.Y, stopPoint.Y)
                 );
 
             var maxPoint = new Point(
-                Math.Max(StartDrag.X, stopPoint.X),
-                Math.Max(StartDrag.Y, stopPoint.Y)
+                System.Math.Max(StartDrag.X, stopPoint.X),
+                System.Math.Max(StartDrag.Y, stopPoint.Y)
                 );
 
             foreach (FrameworkElement element in Controls)

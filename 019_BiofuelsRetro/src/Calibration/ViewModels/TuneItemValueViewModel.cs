@@ -1,10 +1,8 @@
-using Calibrations.Defines;
 using Calibrations.Exceptions;
 using Ixravo.PowerCal.ViewModels.Enums;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.TuneItemDataModels;
 using Ixravo.Math.Types;
-using SciChart.Charting.Common.Extensions;
 using SciChart.Core.Extensions;
 using Serilog;
 using System;
@@ -167,7 +165,7 @@ namespace Ixravo.PowerCal.ViewModels
 		public string DisplayFormat => DisplayMode switch
 		{
 			CalibrationDisplayMode.Fixed => FixedMetaData?.DisplayFormat, 
-			CalibrationDisplayMode.Tuned => TuneMetaData?.DisplayFormat,
+			CalibrationDisplayMode.Tune => TuneMetaData?.DisplayFormat,
 			_ => TuneMetaData?.DisplayFormat,
 		};
 
@@ -200,13 +198,13 @@ namespace Ixravo.PowerCal.ViewModels
 			_lastCurrentValueStateField = TuneValueData.Value;
 		}
 
-		private void TuneValueData_ValueInfoChanged(object sender, EventArgs e)
+		private void TuneValueData_ValueInfoChanged(object sender, System.EventArgs e)
 		{
 			_lastCurrentValueStateField = TuneValueData.Value;
 			RefreshTune();
 		}
 
-		private void FixedValueData_ValueInfoChanged(object sender, EventArgs e)
+		private void FixedValueData_ValueInfoChanged(object sender, System.EventArgs e)
 		{
 			RefreshFixed();
 		}

@@ -1,3 +1,4 @@
+using Index = UtilsStd.Index;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,10 +9,8 @@ using System.Threading.Tasks;
 using Calibrations;
 using Calibrations.CalibrationItems;
 using Calibrations.CalibrationItems.EventArgs;
-using Calibrations.Conversions;
 using Calibrations.Exceptions;
 using Calibrations.Interfaces;
-using Calibrations.Utils;
 
 using Microsoft.Toolkit.Mvvm.Input;
 
@@ -754,7 +753,7 @@ namespace Ixravo.PowerCal.ViewModels.Functions
                 }
             }
 
-            ClipboardHelper.SetParameterData(new ParameterClipboardData(TunableCalItem, FixedCalItem, lCopiedData));
+            ClipboardHelper.SetParameterData(new ParameterClipboardData(TunableCalItem, FixedCalItem, lCopiedData, CopiedValueType.Function));
         }
 
         /// <summary>
@@ -790,7 +789,7 @@ namespace Ixravo.PowerCal.ViewModels.Functions
                 }
             }
 
-            ClipboardHelper.SetParameterData(new ParameterClipboardData(TunableCalItem, FixedCalItem, lCopiedData));
+            ClipboardHelper.SetParameterData(new ParameterClipboardData(TunableCalItem, FixedCalItem, lCopiedData, CopiedValueType.Function));
         }
 
         /// <summary>
@@ -1151,7 +1150,7 @@ namespace Ixravo.PowerCal.ViewModels.Functions
         /// </summary>
         public void DeselectAll()
         {
-            DeselectAllEvent?.Invoke(this, new EventArgs());
+            DeselectAllEvent?.Invoke(this, new System.EventArgs());
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Index = UtilsStd.Index;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +14,6 @@ using Calibrations.Interfaces;
 using Microsoft.Toolkit.Mvvm.Input;
 using Ixravo.Math;
 using static Ixravo.Math.DataSmoothing;
-using Ixravo.PowerCal.ViewModels.BusinessViews;
 using Ixravo.PowerCal.ViewModels.Enums;
 using Ixravo.PowerCal.ViewModels.EventArgs;
 using Ixravo.PowerCal.ViewModels.Functions;
@@ -154,7 +154,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
         {
             get
             {
-                var columns = TunedMap?.ColumnHeaders;
+                IEnumerable<Map.NormalizerDisplayValue> columns = TunedMap?.ColumnHeaders;
 
                 // if quadrants 1 or 4
                 if ((this.Quadrant & 2) == 0)
@@ -181,7 +181,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
         {
             get
             {
-                var columns = FixedMap?.ColumnHeaders;
+                IEnumerable<Map.NormalizerDisplayValue> columns = FixedMap?.ColumnHeaders;
 
                 // if quadrants 1 or 4
                 if ((this.Quadrant & 2) == 0)
@@ -216,7 +216,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
         {
             get
             {
-                var rows = TunedMap?.RowHeaders;
+                IEnumerable<Map.NormalizerDisplayValue> rows = TunedMap?.RowHeaders;
 
                 // if quadrants 1 or 2
                 if ((this.Quadrant) <= 2)
@@ -242,7 +242,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
         {
             get
             {
-                var rows = FixedMap?.RowHeaders;
+                IEnumerable<Map.NormalizerDisplayValue> rows = FixedMap?.RowHeaders;
 
                 // if quadrants 1 or 2
                 if ((this.Quadrant) <= 2)
@@ -1232,13 +1232,13 @@ namespace Ixravo.PowerCal.ViewModels.Maps
             }
 
             DataSmoothing.AverageSmooth(
-                valueMatrix: values,
-                top: iTop,
-                bottom: iBottom,
-                left: iLeft,
-                right: iRight,
-                smoothPasses: piSmoothStrength,
-                useOriginalValuesOnly: false);
+                values,
+                iTop,
+                iBottom,
+                iLeft,
+                iRight,
+                piSmoothStrength,
+                false);
 
             SuppressUpdates();
             for (int y = iTop; y <= iBottom; ++y)
@@ -1710,13 +1710,13 @@ namespace Ixravo.PowerCal.ViewModels.Maps
 
             switch (blendDirection)
             {
-                case BlendDirection.EntireSelectionX:
+                case BlendDirection.Horizontal:
                     if (this.CurrentSelection?.SelectionXLength > 2)
                     {
                         return true;
                     }
                     break;
-                case BlendDirection.EntireSelectionY:
+                case BlendDirection.Vertical:
                     if (this.CurrentSelection?.SelectionYLength > 2)
                     {
                         return true;

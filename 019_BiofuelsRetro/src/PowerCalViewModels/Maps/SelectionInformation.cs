@@ -18,7 +18,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
         public int SelectionXLength { get; }
         public int SelectionYLength { get; }
 
-        public SelectionInformation(IEnumerable<Index> selectedIndexes, bool hasMultipleSelections)
+        public SelectionInformation(IEnumerable<Index> selectedIndexes, bool hasMultipleSelections = false)
         {
             SelectedIndexes = selectedIndexes;
             HasMultipleSelections = hasMultipleSelections;

@@ -15,6 +15,8 @@ namespace Calibrations.Exceptions
             Critical = 1,
             Unusable = 2,
             InvalidAddress = 4,
+            InvalidText = 8,
+            FixedItemError = 16,
         }
 
         public string CalibrationItemName { get; set; }

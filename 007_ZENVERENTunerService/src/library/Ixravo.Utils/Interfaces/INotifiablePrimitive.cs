@@ -7,6 +7,7 @@ namespace Ixravo.Utils.Interfaces
     /// </summary>
     public interface INotifiablePrimitive
     {
+        object Value { get; set; }
         event EventHandler<ValueChangedEventArgs> ValueChanged;
         event EventHandler<PreviewValueChangedEventArgs> PreviewValueChange;
     }

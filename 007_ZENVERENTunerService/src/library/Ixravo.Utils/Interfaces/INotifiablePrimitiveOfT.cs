@@ -5,6 +5,6 @@ namespace Ixravo.Utils.Interfaces
     /// </summary>
     public interface INotifiablePrimitive<T> : INotifiablePrimitive
     {
-        T Value { get; set; }
+        new T Value { get; set; }
     }
 }

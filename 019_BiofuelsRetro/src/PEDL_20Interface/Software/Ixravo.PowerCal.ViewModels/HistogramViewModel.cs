@@ -1,3 +1,4 @@
+using Index = UtilsStd.Index;
 using Common;
 using DataAcquisition.Common;
 using DataAcquisition.Interfaces;
@@ -431,8 +432,8 @@ namespace Ixravo.PowerCal.ViewModels
             {
                 if (!double.IsNaN(cellValue))
                 {
-                    newMinValue = Math.Min(newMinValue, cellValue);
-                    newMaxValue = Math.Max(newMaxValue, cellValue);
+                    newMinValue = System.Math.Min(newMinValue, cellValue);
+                    newMaxValue = System.Math.Max(newMaxValue, cellValue);
                 }
             }
 

@@ -147,7 +147,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
                 Data.Value.TuneValue = value;
 
-                if (Data.TuneItem.EditorType == Scalar.ScalarEditorType.table)
+                if (Data.TuneItem.EditorType == Scalar.ScalarEditorType.OnOff)
                 {
                     if (value == 1.0)
                     {
@@ -501,7 +501,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
             if (success == false && !string.IsNullOrEmpty(errorMessage))
             {
-                error = new CalibrationItemException(this.TunableCalItem.Name, CalibrationItemException.ErrorType.UnrecoverableItem);
+                error = new CalibrationItemException(this.TunableCalItem.Name, CalibrationItemException.ErrorType.Unusable);
                 error.AddInternalMessage(errorMessage);
 
                 this.InvalidateFixedCalItem();

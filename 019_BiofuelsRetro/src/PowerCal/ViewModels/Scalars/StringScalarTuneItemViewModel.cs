@@ -169,7 +169,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
         private void Load()
         {
-            if (this.Data.TuneItem.EditorType == Scalar.ScalarEditorType.dropDown)
+            if (this.Data.TuneItem.EditorType == Scalar.ScalarEditorType.DropDown)
             {
                 List<StringDropDownData> tuneDDList = new List<StringDropDownData>();
                 foreach (var strng in this.Data.Value.TuneValueInfo.DisplayValueOptions )
@@ -278,7 +278,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
             if (success == false && !string.IsNullOrEmpty(errorMessage))
             {
-                error = new CalibrationItemException(this.TunableCalItem.Name, CalibrationItemException.ErrorType.UnrecoverableItem);
+                error = new CalibrationItemException(this.TunableCalItem.Name, CalibrationItemException.ErrorType.Unusable);
                 error.AddInternalMessage(errorMessage);
 
                 this.InvalidateFixedCalItem();

@@ -60,7 +60,7 @@ namespace Ixravo.PowerCal.ViewModels.Support
 			double s1 = Domain[pieceEnd];
 			double r0 = Range[pieceStart];
 			double r1 = Range[pieceEnd];
-			double scale = DomainAscendDirection > 0 ? Math.Abs((v - s0)) / Math.Abs(s1 - s0) : (1.0 - (Math.Abs((v - s1)) / Math.Abs(s1 - s0)));
+			double scale = DomainAscendDirection > 0 ? System.Math.Abs((v - s0)) / System.Math.Abs(s1 - s0) : (1.0 - (System.Math.Abs((v - s1)) / System.Math.Abs(s1 - s0)));
 			double result = r0 * (1 - scale) + r1 * scale;
 			if (double.IsNaN(result))
 			{
@@ -73,7 +73,7 @@ namespace Ixravo.PowerCal.ViewModels.Support
 		private int BSearch(double v)
 		{
 			int start = 0, stop = PieceCount - 1;
-			int pos = Math.Max(1, start + ((stop - start) / 2)); 
+			int pos = System.Math.Max(1, start + ((stop - start) / 2)); 
 			while (start >= 0 && start < stop && stop <= PieceCount-1)
 			{
 				//pieces are: //: (Domain[pos-1],Range[pos-1]) to (Domain[pos],Range[pos])
@@ -90,14 +90,14 @@ namespace Ixravo.PowerCal.ViewModels.Support
 
 				if (v < expectedMax && DomainAscendDirection > 0 || v > expectedMax && DomainAscendDirection < 0) 
 				{
-					stop -= Math.Max(1, ((stop - start) / 2)); //split out left
+					stop -= System.Math.Max(1, ((stop - start) / 2)); //split out left
 				}
 				else
 				{
-					start += Math.Max(1, ((stop - start) / 2));//split out right
+					start += System.Math.Max(1, ((stop - start) / 2));//split out right
 				}
 
-				pos = Math.Max(1, start + ((stop - start) / 2));
+				pos = System.Math.Max(1, start + ((stop - start) / 2));
 			}
 
 			return pos;

@@ -41,8 +41,8 @@ namespace Ixravo.PowerCal.ViewModels.Support
 				throw new ArgumentOutOfRangeException( "rangeMin", rangeMin, "Range min cannot be larger than max" );
 			}
 
-			Domain = new[] { domainMin, domainMax, Math.Abs( domainMax - domainMin ) };
-			Range = new[] { rangeMin, rangeMax, Math.Abs( rangeMax - rangeMin ) };
+			Domain = new[] { domainMin, domainMax, System.Math.Abs( domainMax - domainMin ) };
+			Range = new[] { rangeMin, rangeMax, System.Math.Abs( rangeMax - rangeMin ) };
 		}
 
 		/// <summary>

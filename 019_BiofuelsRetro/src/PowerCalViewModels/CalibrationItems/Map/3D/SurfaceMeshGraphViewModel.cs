@@ -1,3 +1,4 @@
+using Index = UtilsStd.Index;
 using static Calibrations.CalibrationItems.Map;
 using Ixravo.PowerCal.ViewModels.Enums;
 using Ixravo.PowerCal.ViewModels.Extensions;
@@ -223,8 +224,8 @@ namespace Ixravo.PowerCal.ViewModels
                         }
 
                         datapoints[y, x] = value;
-                        min = Math.Min(value, min);
-                        max = Math.Max(value, max);
+                        min = System.Math.Min(value, min);
+                        max = System.Math.Max(value, max);
                     }
                 }
 
@@ -379,7 +380,7 @@ namespace Ixravo.PowerCal.ViewModels
         }
     }
 
-    public class MeshSelectionChangedEventArgs : EventArgs
+    public class MeshSelectionChangedEventArgs : System.EventArgs
     {
         public object Origin { get; }
         public SelectionInformation SelectionInformation { get; }
@@ -390,7 +391,7 @@ namespace Ixravo.PowerCal.ViewModels
         }
     }
 
-    public class MeshValueChangedEventArgs : EventArgs
+    public class MeshValueChangedEventArgs : System.EventArgs
     {
         public int X { get; }
         public int Z { get; }

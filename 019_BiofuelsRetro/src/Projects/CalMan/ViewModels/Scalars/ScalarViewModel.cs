@@ -556,7 +556,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
             }
         }
 
-        public class ScalarCollectionChangedEventArgs : EventArgs
+        public class ScalarCollectionChangedEventArgs : System.EventArgs
         {
             public ScalarCollectionChangedEventArgs(NotifyCollectionChangedAction pAction,
                 IEnumerable<BaseScalarTuneItemViewModel> pItems)

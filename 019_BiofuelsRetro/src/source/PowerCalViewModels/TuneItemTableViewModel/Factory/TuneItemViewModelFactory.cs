@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Documents;
 using Calibrations.CalibrationItems;
-using Calibrations.Conversions;
 using Calibrations.Interfaces;
 using Ixravo.PowerCal.ViewModels.Factory;
 using Ixravo.PowerCal.ViewModels.Functions;

@@ -1,4 +1,3 @@
-using Calibrations.CalibrationItems.MetaData;
 using Calibrations.Interfaces;
 using System;
 

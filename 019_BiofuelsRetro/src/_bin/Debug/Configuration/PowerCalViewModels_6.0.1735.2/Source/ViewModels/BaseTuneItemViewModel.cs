@@ -532,8 +532,8 @@ namespace Ixravo.PowerCal.ViewModels
 		protected abstract void SetupDivideCommand();
 		protected abstract void SetupAddPercentageCommand();
 		protected abstract void SetupSubtractPercentageCommand();
-		protected abstract void SetupCopyCommand();
-		public abstract Task Paste();
+		protected virtual void SetupCopyCommand() { }
+		public virtual Task Paste() => Task.CompletedTask;
 		public abstract bool UpdateFixedCalItem(ICalibrationItem pNewFixedCalItem, out CalibrationItemException error);
 		protected virtual void SetupUndoCommand()
 		{
@@ -543,7 +543,7 @@ namespace Ixravo.PowerCal.ViewModels
 		{
 			CalibrationCommands.RedoCommand = new RelayCommand(() => UndoManager.GlobalUndoManager.Redo(this), () => IsEnabled);
 		}
-		protected abstract Func<bool> PasteCommandsCanExecute(object p0);
+		protected virtual Func<bool> PasteCommandsCanExecute(object p0) => () => false;
 
 		protected virtual IRelayCommand CreatePastingCommand(Func<Task> method)
 		{
@@ -604,7 +604,7 @@ namespace Ixravo.PowerCal.ViewModels
 			await PasteWithModifier((dataValue, clipboardValue) => dataValue * clipboardValue * decimalPercent);
 		}
 
-		public abstract Task PasteWithModifier(Func<double, double, double> modifier);
+		public virtual Task PasteWithModifier(Func<double, double, double> modifier) => Task.CompletedTask;
 
 		#endregion
 		#endregion
@@ -613,7 +613,7 @@ namespace Ixravo.PowerCal.ViewModels
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
-		public void NotifyPropertyChanged(string psProperty)
+		public void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string psProperty = null)
 		{
 			if (this.PropertyChangeNotificationSuspended)
 			{
