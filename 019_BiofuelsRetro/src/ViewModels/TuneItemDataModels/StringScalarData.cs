@@ -26,7 +26,7 @@ namespace Ixravo.PowerCal.ViewModels.TuneItemDataModels
             var fixedValueMetaData = new StringScalarValueInfo()
                                     {
                                          CalItem = pFixed,
-                                         Address = pFixed.Address,
+                                         Address = pFixed?.Address ?? 0,
                                     };
 
             var tuneValueMetaData = new StringScalarValueInfo()

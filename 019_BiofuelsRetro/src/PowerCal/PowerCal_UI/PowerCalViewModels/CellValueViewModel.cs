@@ -292,7 +292,7 @@ namespace Ixravo.PowerCal.ViewModels
      var fixedValue = Convert.ToDouble( _fixedValue.Value );
      var difference = Convert.ToDouble( _tuneValue.Value ) - fixedValue;
 
-     if ( _fixedValue.Equals( 0d ) )
+     if ( fixedValue == 0 )
      {
       _return = ConvertFrom( 0 );
      }

@@ -1,0 +1,185 @@
+using Calibrations.CalibrationItems;
+using Calibrations.CalibrationItems.Conversions;
+using Ixravo.PowerCal.ViewModels;
+using Ixravo.PowerCal.ViewModels.Enums;
+using Ixravo.PowerCal.ViewModels.Functions;
+using Ixravo.PowerCal.ViewModels.Interfaces;
+using Ixravo.PowerCal.ViewModels.Maps;
+using Ixravo.PowerCal.ViewModels.Scalars;
+using System;
+using System.Data;
+using System.Linq;
+using Xunit;
+
+namespace PowerLog.Tests
+{
+    public class CalibrationEditorTests
+    {
+        private static Column<double> DoubleColumn(long address, params double[] values)
+        {
+            var column = new Column<double>(values.Length) { Address = address, DataType = typeof(ushort), Step = 2 };
+            column.SetValues(values);
+            return column;
+        }
+
+        internal static Function Normalizer(string id, long address, params double[] values) =>
+            new Function { Id = id, Name = id, ModuleType = "E38", Count = values.Length, ValueColumn = DoubleColumn(address, values) };
+
+        internal static Map SparkMap(double[,] cells)
+        {
+            var values = new DataTable();
+            for (int x = 0; x < cells.GetLength(1); x++)
+            {
+                values.Columns.Add(new DataColumn(x.ToString(), typeof(double)));
+            }
+            for (int y = 0; y < cells.GetLength(0); y++)
+            {
+                values.Rows.Add(Enumerable.Range(0, cells.GetLength(1)).Select(x => (object)cells[y, x]).ToArray());
+            }
+            return new Map
+            {
+                Id = "spark", Name = "Spark advance", ModuleType = "E38", Address = 0x400, DataType = typeof(ushort),
+                RowCount = cells.GetLength(0), ColumnCount = cells.GetLength(1), Values = values, Quadrant = 2,
+                MinValue = -100, MaxValue = 1000,
+                ColumnNormalizer = Normalizer("rpm", 0x500, Enumerable.Range(1, cells.GetLength(1)).Select(i => i * 1000.0).ToArray()),
+                RowNormalizer = Normalizer("load", 0x600, Enumerable.Range(1, cells.GetLength(0)).Select(i => i * 10.0).ToArray()),
+            };
+        }
+
+        [Fact]
+        public void TheFactoryBuildsAViewModelForEachKindOfItemWithItsFixedCounterpart()
+        {
+            var factory = TuneItemViewModelFactory.Instance;
+            factory.ClearRegistry();
+            var scalar = (ScalarTuneItemViewModel)factory.New(
+                new Scalar { Id = "idle", Name = "Idle", ModuleType = "E38", Value = 850, MinValue = 0, MaxValue = 2000 },
+                new Scalar { Id = "idle", Name = "Idle", ModuleType = "E38", Value = 800, MinValue = 0, MaxValue = 2000 });
+            Assert.Equal((850.0, 800.0), (scalar.Value, scalar.FixedValue));
+            Assert.True(scalar.IsChangedFromFixed);
+
+            var text = (StringScalarTuneItemViewModel)factory.New(new StringScalar { Id = "vin", Name = "VIN", ModuleType = "E38", Value = "ABC" });
+            Assert.Equal("ABC", text.GetValue());
+
+            var map = (MapTuneItemViewModel)factory.New(SparkMap(new double[,] { { 1, 2 }, { 3, 4 } }), SparkMap(new double[,] { { 1, 2 }, { 3, 5 } }));
+            Assert.Equal(new[] { 1000.0, 2000 }, map.XAxisValues.Select(v => v.Value));
+            Assert.True(map.IsChangedFromFixed);
+            Assert.IsType<FunctionTuneItemViewModelEx>(map.XAxisNormalizer);
+            Assert.Same(map, factory.New(map.TunableCalItem, null, true, tryReusing: true));
+        }
+
+        internal static MapTuneItemViewModel MapViewModel(double[,] tune, double[,] fix)
+        {
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            return (MapTuneItemViewModel)TuneItemViewModelFactory.Instance.New(SparkMap(tune), SparkMap(fix));
+        }
+
+        internal static SelectionInformation Select(int left, int top, int width, int height) =>
+            new SelectionInformation(
+                (from y in Enumerable.Range(top, height) from x in Enumerable.Range(left, width) select new UtilsStd.Index(x, y)).ToList(),
+                width, height);
+
+        internal static double[,] Cells(MapTuneItemViewModel map) =>
+            Matrix(map.Values.Rows.Count, map.Values.Columns.Count, (y, x) => ((MapValueViewModel)map.Values.Rows[y][x]).CurrentValue);
+
+        internal static double[,] Matrix(int rows, int columns, Func<int, int, double> cell)
+        {
+            var result = new double[rows, columns];
+            for (int y = 0; y < rows; y++)
+                for (int x = 0; x < columns; x++)
+                    result[y, x] = cell(y, x);
+            return result;
+        }
+
+        [Fact]
+        public void MapCommandsEditTheSelectionAndAreUndoneAndRedone()
+        {
+            var map = MapViewModel(new double[,] { { 10, 10, 10 }, { 20, 20, 20 }, { 30, 60, 90 } }, new double[,] { { 10, 10, 10 }, { 20, 20, 20 }, { 30, 30, 30 } });
+            var commands = map.CalibrationCommands;
+            var spark = (Map)map.TunableCalItem;
+
+            map.CurrentSelection = Select(0, 0, 2, 1);
+            commands.AddCommand.Execute(5.0);
+            commands.MultiplyCommand.Execute(2.0);
+            commands.AddPercentCommand.Execute(10.0);
+            Assert.Equal(new double[,] { { 33, 33, 10 }, { 20, 20, 20 }, { 30, 60, 90 } }, Cells(map));
+            Assert.Equal(33.0, (double)spark.Values.Rows[0][1], 9);
+
+            map.CurrentSelection = Select(1, 1, 1, 1);
+            commands.SubtractCommand.Execute(4.0);
+            commands.DivideCommand.Execute(2.0);
+            commands.SubtractPercentCommand.Execute(50.0);
+            commands.IncrementCommand.Execute(IncrementType.Minor);
+            Assert.Equal(5.0, ((MapValueViewModel)map.Values.Rows[1][1]).CurrentValue, 9);
+            commands.SetValueCommand.Execute(7.0);
+            commands.DecrementCommand.Execute(IncrementType.Major);
+            Assert.Equal(6.0, ((MapValueViewModel)map.Values.Rows[1][1]).CurrentValue, 9);
+
+            commands.UndoCommand.Execute(null);
+            commands.UndoCommand.Execute(null);
+            Assert.Equal(5.0, ((MapValueViewModel)map.Values.Rows[1][1]).CurrentValue, 9);
+            commands.RedoCommand.Execute(null);
+            Assert.Equal(7.0, ((MapValueViewModel)map.Values.Rows[1][1]).CurrentValue, 9);
+
+            map.CurrentSelection = Select(1, 2, 1, 1);
+            commands.SetValueCommand.Execute(1.0);
+            map.CurrentSelection = Select(0, 2, 2, 1);
+            Assert.False(commands.LinearBlendCommand.CanExecute("Horizontal"));
+            map.CurrentSelection = Select(0, 2, 3, 1);
+            Assert.True(commands.LinearBlendCommand.CanExecute("Horizontal"));
+            Assert.False(commands.LinearBlendCommand.CanExecute("Vertical"));
+            commands.LinearBlendCommand.Execute("Horizontal");
+            Assert.Equal(new double[] { 30, 60, 90 }, Enumerable.Range(0, 3).Select(x => ((MapValueViewModel)map.Values.Rows[2][x]).CurrentValue));
+
+            map.CurrentSelection = Select(0, 0, 3, 3);
+            commands.SmoothingCommand.Execute(1.0);
+            Assert.NotEqual(7.0, ((MapValueViewModel)map.Values.Rows[1][1]).CurrentValue);
+            commands.UndoCommand.Execute(null);
+            Assert.Equal(7.0, ((MapValueViewModel)map.Values.Rows[1][1]).CurrentValue, 9);
+
+            commands.RestoreFixedValuesCommand.Execute(true);
+            Assert.Equal(new double[,] { { 10, 10, 10 }, { 20, 20, 20 }, { 30, 30, 30 } }, Cells(map));
+            Assert.False(map.IsChangedFromFixed);
+        }
+
+        private static Function Curve(params double[] values) => new Function
+        {
+            Id = "curve", Name = "Fan curve", ModuleType = "E38", Count = values.Length, MinValue = 0, MaxValue = 100,
+            KeyColumn = DoubleColumn(0x700, 10, 20, 30, 40), ValueColumn = DoubleColumn(0x710, values),
+        };
+
+        private static double[] FunctionValues(FunctionTuneItemViewModelEx function) =>
+            Enumerable.Range(0, function.FunctionValues.Rows.Count)
+                .Select(y => (double)((ICellValueViewModel)function.FunctionValues.Rows[y][function.ValuesColumnIndex]).Value).ToArray();
+
+        [Fact]
+        public void FunctionCommandsEditAColumnRunUnlessReadOnly()
+        {
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var function = (FunctionTuneItemViewModelEx)TuneItemViewModelFactory.Instance.New(Curve(5, 0, 0, 20), Curve(0, 0, 0, 20));
+            var commands = function.CalibrationCommands;
+            int column = function.ValuesColumnIndex;
+
+            function.CurrentSelection = new SelectionInformation(Enumerable.Range(0, 4).Select(y => new UtilsStd.Index(column, y)).ToList(), 1, 4);
+            Assert.True(commands.LinearBlendCommand.CanExecute(null));
+            commands.LinearBlendCommand.Execute(null);
+            Assert.Equal(new double[] { 5, 10, 15, 20 }, FunctionValues(function));
+            Assert.Equal(new double[] { 5, 10, 15, 20 }, Enumerable.Range(0, 4).Select(i => (double)function.TunableCalItem.ValueColumn.GetAt(i).Value));
+
+            function.CurrentSelection = new SelectionInformation(new[] { new UtilsStd.Index(column, 3) }, 1, 1);
+            commands.AddCommand.Execute(10.0);
+            Assert.Equal(30.0, FunctionValues(function)[3]);
+            commands.UndoCommand.Execute(null);
+            Assert.Equal(20.0, FunctionValues(function)[3]);
+            commands.UndoCommand.Execute(null);
+            Assert.Equal(new double[] { 5, 0, 0, 20 }, FunctionValues(function));
+
+            var first = (ICellValueViewModel)function.FunctionValues.Rows[0][column];
+            first.CurrentDisplayMode = CalibrationDisplayMode.PercentageChanged;
+            Assert.Equal(0.0, (double)first.Value);
+
+            function.IsReadOnly = true;
+            Assert.False(commands.AddCommand.CanExecute(1.0));
+            Assert.False(commands.LinearBlendCommand.CanExecute(null));
+        }
+    }
+}
