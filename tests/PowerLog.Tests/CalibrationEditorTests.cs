@@ -181,5 +181,41 @@ namespace PowerLog.Tests
             Assert.False(commands.AddCommand.CanExecute(1.0));
             Assert.False(commands.LinearBlendCommand.CanExecute(null));
         }
+
+        [Fact]
+        public void ScalarEditsAreClampedRoundedAndValidated()
+        {
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            Scalar Idle(double value, string conversion, string inverse)
+            {
+                var idle = new Scalar
+                {
+                    Id = "idle", Name = "Idle", ModuleType = "E38", DataType = typeof(ushort), Value = value, MinValue = 500, MaxValue = 1500,
+                    Conversion = new ExpressionConversion(conversion, inverse),
+                };
+                idle.ValueDisplayOptions.Add(new Scalar.ScalarDisplayValue(600, "Low"));
+                idle.ValueDisplayOptions.Add(new Scalar.ScalarDisplayValue(900, "High"));
+                return idle;
+            }
+            var scalar = (ScalarTuneItemViewModel)TuneItemViewModelFactory.Instance.New(Idle(850, "x*0.25", "x/0.25"), Idle(800, "x*0.5", "x/0.5"));
+
+            scalar.CalibrationCommands.SetValueCommand.Execute(900.1);
+            Assert.Equal(900.0, scalar.Value);
+            scalar.CalibrationCommands.AddCommand.Execute(1000.0);
+            Assert.Equal(1500.0, scalar.Value);
+            scalar.CalibrationCommands.UndoCommand.Execute(null);
+            Assert.Equal(900.0, scalar.Value);
+            Assert.Equal(new[] { "Low", "High" }, scalar.DropDownDataOptions.Select(o => o.Description));
+            Assert.Equal(new byte[] { 0x10, 0x0E }, scalar.RawTunedValue);
+            Assert.Equal(new byte[] { 0x40, 0x06 }, scalar.RawFixedValue);
+
+            var vin = new StringScalar { Id = "vin", Name = "VIN", ModuleType = "E38", Value = "ABC", MinimumLength = 2, MaximumLength = 4, DisallowedCharacters = "Q" };
+            var text = (StringScalarTuneItemViewModel)TuneItemViewModelFactory.Instance.New(vin);
+            text.Value = "ABCDEF";
+            Assert.Equal("ABCD", text.Value);
+            text.Value = "X";
+            text.Value = "QQQ";
+            Assert.Equal("ABCD", vin.Value);
+        }
     }
 }

@@ -523,7 +523,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
         protected virtual Byte[] GetRawFileValue(Scalar pScalarItem)
         {
-            double rawVal = this.TunableCalItem.Conversion.ToRaw(pScalarItem.DataType, pScalarItem.Value);
+            double rawVal = pScalarItem.Conversion.ToRaw(pScalarItem.DataType, pScalarItem.Value);
             Byte[] fileBytes = new Byte[Marshal.SizeOf(pScalarItem.DataType)];
             NumericTypeConversion.GetBytesAsType(rawVal, pScalarItem.DataType).CopyTo(fileBytes, 0);
             return fileBytes;

@@ -58,7 +58,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 			Calibrations.CalibrationItems.Scalar pScalarCalItem = pScalarItem as Calibrations.CalibrationItems.Scalar;
 			if( pScalarCalItem != null )
 			{
-				double dblRawTempValue = TunableCalItem.Conversion.ToRaw( pScalarCalItem.DataType,
+				double dblRawTempValue = pScalarCalItem.Conversion.ToRaw( pScalarCalItem.DataType,
 																		pScalarCalItem.Value );
 				byte[] pTempTuneBytes = new byte[System.Runtime.InteropServices.Marshal.SizeOf( pScalarCalItem.DataType )];
 				NumericTypeConversion.GetBytesAsType( dblRawTempValue, pScalarCalItem.DataType ).CopyTo( pTempTuneBytes, 0 );
