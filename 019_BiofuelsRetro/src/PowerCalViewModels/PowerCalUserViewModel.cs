@@ -194,11 +194,11 @@ namespace Ixravo.PowerCal.ViewModels
 
                     // Retrieve max number of offline days allowed, if present.
                     AllowedOfflineDays = Convert.ToInt32(pToken.Claims.Where(t =>
-                        t.Type == "OfflineLoginDays").FirstOrDefault().Value);
+                        t.Type == "OfflineLoginDays").FirstOrDefault()?.Value);
 
                     // Retrieve last login date.
                     LastLoggedIn = Convert.ToDateTime(pToken.Claims.Where(t =>
-                        t.Type == "LastLoggedIn").FirstOrDefault().Value);
+                        t.Type == "LastLoggedIn").FirstOrDefault()?.Value);
 
                     // Retrieve roles associated with the user.
                     var wVal = pToken.Claims.Where(c => c.Type.ToLower().Contains("role"));
