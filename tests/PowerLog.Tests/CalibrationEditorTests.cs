@@ -6,6 +6,7 @@ using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+using Ixravo.PowerCal.ViewModels.Support;
 using System;
 using System.Data;
 using System.Linq;
@@ -216,6 +217,29 @@ namespace PowerLog.Tests
             text.Value = "X";
             text.Value = "QQQ";
             Assert.Equal("ABCD", vin.Value);
+        }
+
+        [Fact]
+        public void CellTracingScalesAThreePointNormalizerPieceByPiece()
+        {
+            var scale = new LinearPiecewiseScale(new[] { Tuple.Create(1000.0, 0.0), Tuple.Create(2000.0, 1.0), Tuple.Create(4000.0, 2.0) });
+            Assert.Equal(0.5, scale.Scale(1500), 9);
+            Assert.Equal(1.5, scale.Scale(3000), 9);
+            var falling = new LinearPiecewiseScale(new[] { Tuple.Create(80.0, 0.0), Tuple.Create(40.0, 1.0) });
+            Assert.Equal(0.25, falling.Scale(70), 9);
+            Assert.Throws<ArgumentException>(() => new LinearPiecewiseScale(new[] { Tuple.Create(1.0, 0.0), Tuple.Create(3.0, 1.0), Tuple.Create(2.0, 2.0) }));
+        }
+
+        [Fact]
+        public void HistogramCellsAreCalculatedEachWay()
+        {
+            var values = new[] { 3.0, 1, 2 };
+            Assert.Equal(new[] { 2.0, 3, 2, 3, 1 }, new Func<System.Collections.Generic.IEnumerable<double>, double>[]
+            {
+                BasicHistogramCalculations.CalculateAverage, BasicHistogramCalculations.CalculateCount, BasicHistogramCalculations.CalculateLastValue,
+                BasicHistogramCalculations.CalculateMax, BasicHistogramCalculations.CalculateMin,
+            }.Select(calculate => calculate(values)));
+            Assert.True(double.IsNaN(BasicHistogramCalculations.CalculateCount(new double[0])));
         }
     }
 }

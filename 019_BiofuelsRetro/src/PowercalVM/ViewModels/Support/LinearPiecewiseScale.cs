@@ -25,8 +25,8 @@ namespace Ixravo.PowerCal.ViewModels.Support
 		{
 			Domain = domainRangePiecewisePairs.Select(d => d.Item1).ToArray();
 			Range = domainRangePiecewisePairs.Select(d => d.Item2).ToArray();
-			DomainAscendDirection = GetLinearity(Domain);
-			RangeAscendDirection = GetLinearity(Range);
+			DomainAscendDirection = GetLinearity(Domain, 0);
+			RangeAscendDirection = GetLinearity(Range, 0);
 			if (DomainAscendDirection == 0)
 			{
 				throw new ArgumentException("Domain piece must be in order!");
@@ -203,11 +203,11 @@ namespace Ixravo.PowerCal.ViewModels.Support
 			return Domain.Length;
 		}
 
-		private int GetLinearity( double[] sequence )
+		private int GetLinearity( double[] sequence, int first = 1 )
 		{
 			var result =
 				Enumerable
-					.Range( 1, sequence.Length - 3 )
+					.Range( first, sequence.Length - 1 - 2 * first )
 					.Select(
 						el => sequence[el] < sequence[el + 1] ? 1 :
 						sequence[el] > sequence[el + 1] ? -1 : 0 );
