@@ -241,5 +241,38 @@ namespace PowerLog.Tests
             }.Select(calculate => calculate(values)));
             Assert.True(double.IsNaN(BasicHistogramCalculations.CalculateCount(new double[0])));
         }
+
+        [Fact]
+        public void AMapComparedWithItsFixedCalibrationShowsEachValueAndTracksWhatIsUnsaved()
+        {
+            var fix = SparkMap(new double[,] { { 10, 0 }, { 20, 40 } });
+            fix.DisplayFormat = "0.00";
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var map = (MapTuneItemViewModel)TuneItemViewModelFactory.Instance.New(SparkMap(new double[,] { { 10, 5 }, { 20, 50 } }), fix);
+            var cell = (MapValueViewModel)map.Values.Rows[1][1];
+            Assert.True(map.IsChangedFromFixed);
+            Assert.Equal("0.00", map.FixedValueMetadata.DisplayFormat);
+
+            Assert.Equal(50.0, cell.DisplayValue);
+            map.ToggleFixedTuned();
+            Assert.Equal((40.0, "40.00"), (cell.DisplayValue, cell.DisplayValueFormattedString));
+            map.ToggleDiffMode();
+            Assert.Equal(10.0, cell.DisplayValue);
+            map.TogglePercentageDiff();
+            Assert.Equal(25.0, cell.DisplayValue, 9);
+            Assert.Equal(0.0, ((MapValueViewModel)map.Values.Rows[0][1]).DisplayValue);
+            map.TogglePercentageDiff();
+
+            Assert.False(map.IsDirty);
+            map.CurrentSelection = Select(1, 1, 1, 1);
+            map.CalibrationCommands.SetValueCommand.Execute(40.0);
+            Assert.True(map.IsDirty);
+            map.SetSavePoint();
+            Assert.False(map.IsDirty);
+            map.CurrentSelection = Select(1, 0, 1, 1);
+            map.CalibrationCommands.RestoreFixedValuesCommand.Execute(false);
+            Assert.True(map.IsDirty);
+            Assert.False(map.IsChangedFromFixed);
+        }
     }
 }

@@ -37,7 +37,7 @@ namespace Ixravo.PowerCal.ViewModels
 
 		public TuneItemMetaData TuneMetaData => TuneValueData.MetaData;
 
-		public TuneItemMetaData FixedMetaData => TuneValueData.MetaData;
+		public TuneItemMetaData FixedMetaData => FixedValueData.MetaData;
 
 		public long TuneAddress => TuneValueData.Address;
 

@@ -361,7 +361,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
         {
             get
             {
-                return this.Data.TuneValueMetadata;
+                return this.Data.FixedValueMetadata;
             }
         }
 
