@@ -274,5 +274,33 @@ namespace PowerLog.Tests
             Assert.True(map.IsDirty);
             Assert.False(map.IsChangedFromFixed);
         }
+
+        [Fact]
+        public void TheSurfaceMeshFollowsTheMapsQuadrantAndItsEdits()
+        {
+            var cells = new double[,] { { 1, 2, 3 }, { 4, 5, 6 } };
+            var map = MapViewModel(cells, cells);
+            var mesh = map.SurfaceMeshViewModel.CreateMesh();
+            Assert.Equal((3, 2, 3000.0, 20.0), (mesh.XSize, mesh.ZSize, mesh.GetX(2), mesh.GetZ(1)));
+            Assert.Equal((1.0, 6.0), (mesh[0, 0], mesh[1, 2]));
+            Assert.False(map.SurfaceMeshViewModel.FlipXAxis || map.SurfaceMeshViewModel.FlipZAxis);
+
+            var edits = new System.Collections.Generic.List<MeshValueChangedEventArgs>();
+            map.SurfaceMeshViewModel.MeshValueChanged += (s, e) => edits.Add(e);
+            map.CurrentSelection = Select(2, 1, 1, 1);
+            map.CalibrationCommands.SetValueCommand.Execute(9.0);
+            Assert.Equal((2, 1, 9.0), (edits[0].X, edits[0].Z, edits[0].NewValue));
+
+            var topLeft = SparkMap(cells);
+            topLeft.Quadrant = 1;
+            topLeft.ColumnNormalizer.Quadrant = 1;
+            topLeft.RowNormalizer.Quadrant = 1;
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var flipped = (MapTuneItemViewModel)TuneItemViewModelFactory.Instance.New(topLeft);
+            mesh = flipped.SurfaceMeshViewModel.CreateMesh();
+            Assert.Equal(new double[,] { { 4, 5, 6 }, { 1, 2, 3 } }, Cells(flipped));
+            Assert.Equal((1.0, 6.0), (mesh[0, 0], mesh[1, 2]));
+            Assert.True(flipped.SurfaceMeshViewModel.FlipXAxis && flipped.SurfaceMeshViewModel.FlipZAxis);
+        }
     }
 }
