@@ -6,6 +6,7 @@ using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+using Ixravo.PowerCal.ViewModels.SerializeHelp;
 using Ixravo.PowerCal.ViewModels.Support;
 using System;
 using System.Data;
@@ -301,6 +302,26 @@ namespace PowerLog.Tests
             Assert.Equal(new double[,] { { 4, 5, 6 }, { 1, 2, 3 } }, Cells(flipped));
             Assert.Equal((1.0, 6.0), (mesh[0, 0], mesh[1, 2]));
             Assert.True(flipped.SurfaceMeshViewModel.FlipXAxis && flipped.SurfaceMeshViewModel.FlipZAxis);
+        }
+
+        [Fact]
+        public void AMapViewModelIsSavedToJsonAndReadBackButNoForeignType()
+        {
+            var tune = SparkMap(new double[,] { { 1, 2 }, { 3, 4 } });
+            var fix = SparkMap(new double[,] { { 1, 2 }, { 3, 5 } });
+            tune.ColumnNormalizer = tune.RowNormalizer = fix.ColumnNormalizer = fix.RowNormalizer = null;
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var json = TuneItemViewModelSerializer.Serialize(TuneItemViewModelFactory.Instance.New(tune, fix));
+
+            var copy = (MapTuneItemViewModel)TuneItemViewModelSerializer.Deserialize(json);
+            Assert.Equal(new double[,] { { 1, 2 }, { 3, 4 } }, Cells(copy));
+            Assert.Equal(5.0, ((MapValueViewModel)copy.Values.Rows[1][1]).FixedValue);
+            Assert.Equal("Spark advance", copy.Name);
+
+            var foreign = json.Replace("\"$type\":\"Calibrations.CalibrationItems.Conversions.ExpressionConversion, PowerLog\"",
+                "\"$type\":\"System.Diagnostics.Process, System.Diagnostics.Process\"");
+            Assert.NotEqual(json, foreign);
+            Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => TuneItemViewModelSerializer.Deserialize(foreign));
         }
     }
 }
