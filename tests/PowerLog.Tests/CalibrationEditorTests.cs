@@ -8,6 +8,7 @@ using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
 using Ixravo.PowerCal.ViewModels.SerializeHelp;
 using Ixravo.PowerCal.ViewModels.Support;
+using PowerCalViewModels.Replay;
 using System;
 using System.Data;
 using System.Linq;
@@ -322,6 +323,22 @@ namespace PowerLog.Tests
                 "\"$type\":\"System.Diagnostics.Process, System.Diagnostics.Process\"");
             Assert.NotEqual(json, foreign);
             Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => TuneItemViewModelSerializer.Deserialize(foreign));
+        }
+
+        [Fact]
+        public void RecordedArithmeticIsReplayedOnAnotherMap()
+        {
+            ActionReplayService.ClearReplayableActions();
+            var first = MapViewModel(new double[,] { { 1, 2 }, { 3, 4 } }, new double[,] { { 1, 2 }, { 3, 4 } });
+            first.CurrentSelection = Select(0, 1, 2, 1);
+            first.CalibrationCommands.MultiplyCommand.Execute(10.0);
+            var second = MapViewModel(new double[,] { { 5, 6 }, { 7, 8 } }, new double[,] { { 5, 6 }, { 7, 8 } });
+
+            var recorded = Assert.Single(ActionReplayService.LastActionHero());
+            recorded.ApplyTo(second);
+            Assert.Equal(new double[,] { { 5, 6 }, { 70, 80 } }, Cells(second));
+            ActionReplayService.Pop();
+            Assert.Equal(0, ActionReplayService.StackSize);
         }
     }
 }
