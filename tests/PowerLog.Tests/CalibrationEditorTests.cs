@@ -7,6 +7,7 @@ using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
 using Ixravo.PowerCal.ViewModels.SerializeHelp;
+using Ixravo.PowerCal.ViewModels.StatusBar;
 using Ixravo.PowerCal.ViewModels.Support;
 using PowerCalViewModels.Replay;
 using System;
@@ -339,6 +340,43 @@ namespace PowerLog.Tests
             Assert.Equal(new double[,] { { 5, 6 }, { 70, 80 } }, Cells(second));
             ActionReplayService.Pop();
             Assert.Equal(0, ActionReplayService.StackSize);
+        }
+
+        [Fact]
+        public void ATreeGroupAggregatesItsItemsFlags()
+        {
+            var same = new double[,] { { 1, 2 }, { 3, 4 } };
+            var first = MapViewModel(same, same);
+            var second = MapViewModel(same, same);
+            var group = new AssetTreeItemViewModel { GroupName = "Spark" };
+            group.Add(first);
+            group.Add(second);
+            Assert.False(group.IsDirty || group.IsChangedFromFixed);
+            Assert.Equal("Spark_TreeItemGroup", group.Name);
+
+            first.CurrentSelection = Select(0, 0, 1, 1);
+            first.CalibrationCommands.SetValueCommand.Execute(9.0);
+            Assert.True(group.IsDirty && group.IsChangedFromFixed);
+            first.CalibrationCommands.UndoCommand.Execute(null);
+            Assert.False(group.IsDirty || group.IsChangedFromFixed);
+
+            first.IsEnabled = false;
+            Assert.True(group.IsEnabled);
+            second.IsEnabled = false;
+            Assert.False(group.IsEnabled);
+        }
+
+        [Fact]
+        public void TheStatusBarShowsWhetherTheEditorIsOnline()
+        {
+            var statusBar = new StatusBarViewModel();
+            var online = OnlineStatusItem.Instance;
+            Assert.Equal("Offline", statusBar.CurrentStatus);
+            online.SetToolTipMessage("The server can't be reached");
+            online.SetOnlineStatus(PowerCal.Interfaces.Enums.OnlineStatus.Online);
+            Assert.Equal(("Online", (string)null), (statusBar.CurrentStatus, online.ToolTipMessage));
+            online.SetOnlineStatus(PowerCal.Interfaces.Enums.OnlineStatus.Offline);
+            Assert.Equal("Offline", statusBar.CurrentStatus);
         }
     }
 }
