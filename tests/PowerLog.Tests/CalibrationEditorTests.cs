@@ -9,6 +9,8 @@ using Ixravo.PowerCal.ViewModels.Scalars;
 using Ixravo.PowerCal.ViewModels.SerializeHelp;
 using Ixravo.PowerCal.ViewModels.StatusBar;
 using Ixravo.PowerCal.ViewModels.Support;
+using Ixravo.UI.Utils.WpfClipboard;
+using Ixravo.UI.Utils.WpfClipboard.DataFormatParsers;
 using PowerCalViewModels.Replay;
 using System;
 using System.Data;
@@ -377,6 +379,18 @@ namespace PowerLog.Tests
             Assert.Equal(("Online", (string)null), (statusBar.CurrentStatus, online.ToolTipMessage));
             online.SetOnlineStatus(PowerCal.Interfaces.Enums.OnlineStatus.Offline);
             Assert.Equal("Offline", statusBar.CurrentStatus);
+        }
+
+        [Fact]
+        public void CopiedValuesTravelAsCommaAndTabSeparatedText()
+        {
+            var pasted = new TabSeparatedValueSerializer().DeSerialize("1\t2\r\n3\t4");
+            Assert.Equal(new double[,] { { 1, 3 }, { 2, 4 } }, pasted);
+            var nl = Environment.NewLine;
+            Assert.Equal($"1,2{nl}3,4{nl}", new CommaSeparatedValueSerializer().Serialize(new ParameterClipboardData("Text", pasted)));
+            Assert.Equal($"1\t2{nl}3\t4", new TabSeparatedValueSerializer().Serialize(new ParameterClipboardData("Text", pasted)));
+            Assert.Equal(pasted, new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3,4\r\n"));
+            Assert.Null(new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3\r\n"));
         }
     }
 }
