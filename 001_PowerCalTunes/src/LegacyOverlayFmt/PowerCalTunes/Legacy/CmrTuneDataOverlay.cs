@@ -1,13 +1,11 @@
 using PowerCal.Model.Enums;
 using PowerCal.Tunes.Interfaces;
-#if CALIBRATION_VIEWMODELS
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Enums;
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
-#endif
 
 namespace PowerCal.Tunes.Legacy
 {
@@ -74,7 +72,6 @@ namespace PowerCal.Tunes.Legacy
         }
 
 
-#if CALIBRATION_VIEWMODELS
         public void ApplyChange(IBaseTuneItemViewModel calibrationItem)
         {
             if (calibrationItem is ScalarTuneItemViewModel)
@@ -90,17 +87,15 @@ namespace PowerCal.Tunes.Legacy
                 ApplyChange((MapTuneItemViewModel)calibrationItem);
             }
         }
-#endif
         #endregion
 
-#if CALIBRATION_VIEWMODELS
         public void ApplyChange(ScalarTuneItemViewModel calibrationItem)
         {
             if (!ValidateCanApplyChange(calibrationItem)) return;
 
             // we don't want to override the users display mode choice
             CalibrationDisplayMode mode = calibrationItem.CurrentDisplayMode;
-            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.ModifiedValue;
+            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.Tune;
             try
             {
                 calibrationItem.Value = _valueMatrix[0, 0];
@@ -117,7 +112,7 @@ namespace PowerCal.Tunes.Legacy
 
             // we don't want to override the users display mode choice
             CalibrationDisplayMode mode = calibrationItem.CurrentDisplayMode;
-            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.ModifiedValue;
+            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.Tune;
 
             // we might be doing something dumb like applying 1D values
             // to a 2D function so lets not be too strict about that
@@ -197,7 +192,6 @@ namespace PowerCal.Tunes.Legacy
 
             return false;
         }
-#endif
 
     }
 }

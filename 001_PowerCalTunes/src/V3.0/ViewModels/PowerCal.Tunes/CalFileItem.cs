@@ -3,12 +3,10 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Calibrations.CalibrationItems;
 using Calibrations.Interfaces;
-#if CALIBRATION_VIEWMODELS
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
-#endif
 using PowerCal.Model.Enums;
 using PowerCal.Tunes.Interfaces;
 
@@ -97,7 +95,6 @@ namespace PowerCal.Tunes
         #endregion
 
         #region Utilities
-#if CALIBRATION_VIEWMODELS
         public void ApplyChange(IBaseTuneItemViewModel calibrationItem)
         {
             if (calibrationItem is ScalarTuneItemViewModel)
@@ -126,7 +123,7 @@ namespace PowerCal.Tunes
 
             var originalDisplayMode = calibrationItem.CurrentDisplayMode;
             //set target mode to native when applying cal file; required for correct operation of item modifier.
-            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Native;
+            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune;
 			try
 			{
 				//Convert units if needed. 
@@ -169,7 +166,7 @@ namespace PowerCal.Tunes
 
             var originalDisplayMode = calibrationItem.CurrentDisplayMode;
             //set target mode to native when applying cal file; required for correct operation of item modifier.
-            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Native;
+            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune;
 
             calibrationItem.StartUndoTransaction();
             try
@@ -356,7 +353,6 @@ namespace PowerCal.Tunes
             }
             return canContinue;
         }
-#endif
 
         private bool SetUnitCompatibility(ICalibrationItem pCalibrationItem)
         {

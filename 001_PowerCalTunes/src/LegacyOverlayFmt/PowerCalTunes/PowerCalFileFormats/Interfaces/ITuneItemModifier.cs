@@ -1,11 +1,9 @@
 using PowerCal.Model.Enums;
-#if CALIBRATION_VIEWMODELS
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
-#endif
 
 namespace PowerCal.Tunes.Interfaces
 {
@@ -44,12 +42,10 @@ namespace PowerCal.Tunes.Interfaces
         bool SupportsModificationTypes
         { get; }
 
-#if CALIBRATION_VIEWMODELS
         /// <summary>
         /// Invokes the proper ApplyChange overload based on the runtime type of the calibrationItem ViewModel
         /// </summary>
         /// <param name="calibrationItem"></param>
         void ApplyChange(IBaseTuneItemViewModel calibrationItem);
-#endif
     }
 }
