@@ -389,14 +389,14 @@ namespace Ixravo.PowerCal.ViewModels
 
 			for (int i = 0; xpidIndex == -1 && i < PidLinks[0].Count; i++)
 			{
-				var lorsatixPids = buffer.Pids.OfType<LorsatixPid>().ToArray();
-				xpidIndex = Array.FindIndex(lorsatixPids, pid => string.Equals(pid.Id, PidLinks[0][i].Name, StringComparison.OrdinalIgnoreCase));
+				var lorsatixPids = buffer.Pids.Select(p => p as LorsatixPid).ToArray();
+				xpidIndex = Array.FindIndex(lorsatixPids, pid => string.Equals(pid?.Id, PidLinks[0][i].Name, StringComparison.OrdinalIgnoreCase));
 			}
 
 			for (int i = 0; ypidIndex == -1 && i < PidLinks[1].Count; i++)
 			{
-				var lorsatixPids = buffer.Pids.OfType<LorsatixPid>().ToArray();
-				ypidIndex = Array.FindIndex(lorsatixPids, pid => string.Equals(pid.Id, PidLinks[1][i].Name, StringComparison.OrdinalIgnoreCase));
+				var lorsatixPids = buffer.Pids.Select(p => p as LorsatixPid).ToArray();
+				ypidIndex = Array.FindIndex(lorsatixPids, pid => string.Equals(pid?.Id, PidLinks[1][i].Name, StringComparison.OrdinalIgnoreCase));
 			}
 
             return xpidIndex != -1 && ypidIndex != -1;

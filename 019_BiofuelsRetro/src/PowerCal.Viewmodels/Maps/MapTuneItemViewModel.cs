@@ -628,6 +628,9 @@ namespace Ixravo.PowerCal.ViewModels.Maps
                         case CalibrationDisplayMode.Diff:
                             values[x, y] = ((MapValueViewModel)Values.Rows[CurrentSelection.TopLeftAnchor.Y + y][CurrentSelection.TopLeftAnchor.X + x]).CurrentValue - ((MapValueViewModel)Values.Rows[CurrentSelection.TopLeftAnchor.Y + y][CurrentSelection.TopLeftAnchor.X + x]).FixedValue;
                             break;
+                        case CalibrationDisplayMode.PercentageChanged:
+                            values[x, y] = ((MapValueViewModel)Values.Rows[CurrentSelection.TopLeftAnchor.Y + y][CurrentSelection.TopLeftAnchor.X + x]).PercentageChangedValue;
+                            break;
                     }
                 }
             }
@@ -659,6 +662,9 @@ namespace Ixravo.PowerCal.ViewModels.Maps
                             break;
                         case CalibrationDisplayMode.Diff:
                             values[x, tmp] = ((MapValueViewModel)Values.Rows[CurrentSelection.TopLeftAnchor.Y + y][CurrentSelection.TopLeftAnchor.X + x]).CurrentValue - ((MapValueViewModel)Values.Rows[CurrentSelection.TopLeftAnchor.Y + y][CurrentSelection.TopLeftAnchor.X + x]).FixedValue;
+                            break;
+                        case CalibrationDisplayMode.PercentageChanged:
+                            values[x, tmp] = ((MapValueViewModel)Values.Rows[CurrentSelection.TopLeftAnchor.Y + y][CurrentSelection.TopLeftAnchor.X + x]).PercentageChangedValue;
                             break;
                     }
                 }

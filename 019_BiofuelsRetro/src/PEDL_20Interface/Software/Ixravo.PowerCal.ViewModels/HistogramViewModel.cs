@@ -454,7 +454,7 @@ namespace Ixravo.PowerCal.ViewModels
                 return null;
             }
 
-            string sFormat = "";
+            string sFormat = "{0:F2}";
             if (!string.IsNullOrWhiteSpace(pPid.Unit))
             {
                 sFormat = _unitConversions.FromUnit(pPid.Unit).StringFormat;
