@@ -1,9 +1,12 @@
 using NorveLor.PowerLog.Interfaces;
 using NorveLor.PowerLog.Models;
 using NorveLor.PowerLog.Properties;
+using NorveLor.PowerLog.ViewModels;
+using PowerCal.Interfaces.Services;
 using Serilog.Core;
 using System;
 using System.IO;
+using System.Reflection;
 using UnitConversion.Unit;
 using Xunit;
 
@@ -11,6 +14,14 @@ namespace PowerLog.Tests
 {
     public class PreferencesModelTests : IDisposable
     {
+        // The user's answer to every confirmation the view model asks for.
+        public class Answer : DispatchProxy
+        {
+            public static bool Yes;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => Yes;
+        }
+
         private readonly string _folder = Directory.CreateTempSubdirectory("preferences").FullName;
 
         public PreferencesModelTests()
@@ -67,6 +78,36 @@ namespace PowerLog.Tests
             Assert.Equal((6, 3), (changed.Previous.MaxStripChartAxisDecimals, preferences.MaxStripChartAxisDecimals));
             Assert.Equal(_folder + "/Documents/PowerLog/Layouts", preferences.LayoutPath);
             Assert.True(Directory.Exists(preferences.LogPath));
+            Assert.False(preferences.IsDirty);
+        }
+
+        [Fact]
+        public void SaveKeepsTheChangesAndClosesDiscardDropsThemAndDefaultsNeedConsent()
+        {
+            var viewModel = new PreferencesViewModel(DispatchProxy.Create<IDialogService, Answer>(), new PreferencesModel(Logger.None));
+            var closed = 0;
+            viewModel.CloseRequested += () => closed++;
+            var preferences = viewModel.PreferencesModel;
+
+            preferences.MaxStripChartPids = 4;
+            viewModel.ResetCommand.Execute(null);
+            Assert.Equal((10, 0), (preferences.MaxStripChartPids, closed));
+
+            preferences.MaxStripChartPids = 6;
+            viewModel.SaveCommand.Execute(null);
+            Settings.Default.Reload();
+            Assert.Equal((6, 1), (Settings.Default.MaxStripChartPids, closed));
+
+            Answer.Yes = false;
+            viewModel.RestoreDefaultsCommand.Execute(null);
+            Assert.Equal(6, preferences.MaxStripChartPids);
+
+            var home = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", _folder); // the default folders are under ~/Documents
+            Answer.Yes = true;
+            viewModel.RestoreDefaultsCommand.Execute(null);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Assert.Equal(10, preferences.MaxStripChartPids);
             Assert.False(preferences.IsDirty);
         }
     }

@@ -62,7 +62,7 @@ namespace NorveLor.PowerLog.Properties
             set => this[nameof(MainWindowStateName)] = value;
         }
 
-        [UserScopedSetting, DefaultSettingValue(@"%LOCALAPPDATA%\PowerLog\DockManagerLayout.xml")]
+        [UserScopedSetting, DefaultSettingValue("DockManagerLayout.xml")]
         public string DockManagerLayoutFilePath
         {
             get => (string)this[nameof(DockManagerLayoutFilePath)];
