@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DataAcquisition.Interfaces;
 using WindowsCommon;
+using Ixravo.PowerCal.ViewModels;
 
 namespace DataAcquisition.Controls.ViewModels
 {

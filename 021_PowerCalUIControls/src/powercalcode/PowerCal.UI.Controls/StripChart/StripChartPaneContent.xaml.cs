@@ -17,6 +17,7 @@ using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Pids;
 using Ixravo.PowerCal.ViewModels.StripChart;
 using Serilog;
+using PowerCal.UI.Controls.Interfaces;
 using Color = System.Windows.Media.Color;
 
 namespace PowerCal.UI.Controls.StripChart
@@ -215,7 +216,7 @@ namespace PowerCal.UI.Controls.StripChart
                                 Serial = lorsatixPid.SerialNumber,
                                 SetName = lorsatixPid.SetName,
                                 ColorHex = ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B)),
-                                ChartType = DataLogging.Common.PidData.ChartTypes.Chart
+                                ChartType = DataLogging.Common.PidData.ChartTypes.StripChart
                             }
                         };
 
@@ -277,7 +278,7 @@ namespace PowerCal.UI.Controls.StripChart
                             var chartType = default(PidData.ChartTypes);
                             if (gaugeItem is ILegacyGaugeToggle legacyGauge)
                             {
-                                chartType = legacyGauge.IsLegacyGauge == true ? PidData.ChartTypes.LegacyGauge : PidData.ChartTypes.GraphicalGauge;
+                                chartType = legacyGauge.IsLegacyGauge == true ? PidData.ChartTypes.LegacyDigitalGauge : PidData.ChartTypes.DigitalGauge;
                             }
 
                             if (gaugeItem.PidItem.Pid is LorsatixPid lorsatixPid)
