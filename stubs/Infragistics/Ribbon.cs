@@ -1,6 +1,7 @@
 // Stand-in for Infragistics' XamRibbon (InfragisticsWPF Ribbon), which no registry here serves: a menu with the
-// application menu and its button tools above the ribbon's tabs.
+// application menu and its button tools above the ribbon's tabs, each tab's groups of tools side by side.
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
@@ -55,7 +56,28 @@ namespace Infragistics.Windows.Ribbon
         }
     }
 
+    [ContentProperty("RibbonGroups")]
     public class RibbonTabItem : TabItem
     {
+        public RibbonTabItem()
+        {
+            var panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            Content = new ItemsControl { ItemsSource = RibbonGroups, ItemsPanel = new ItemsPanelTemplate(panel) };
+        }
+
+        public ObservableCollection<RibbonGroup> RibbonGroups { get; } = new ObservableCollection<RibbonGroup>();
+    }
+
+    /// <summary>
+    /// A captioned group of tools (or other controls), side by side.
+    /// </summary>
+    public class RibbonGroup : ToolBar
+    {
+        public string Caption
+        {
+            get { return Header as string; }
+            set { Header = value; }
+        }
     }
 }
