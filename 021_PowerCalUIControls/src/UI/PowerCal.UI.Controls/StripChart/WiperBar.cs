@@ -7,24 +7,24 @@ using Ixravo.PowerCal.ViewModels;
 namespace PowerCal.UI.Controls.StripChart
 {
     /// <summary>
-    /// The strip charts' zoom bar, the view of the <see cref="WiperBarViewModel"/> it gets as its data context: the
-    /// whole log from left to right, the window the charts show as a band and the cursor as a line. The mouse wheel
-    /// zooms the window about the pointer, a click centres the window there.
+    /// The wiper bar under the strip charts, the view of the <see cref="WiperBarViewModel"/> it gets as its data
+    /// context: the whole log from left to right, the window the charts show as a band and the cursor as a line. The
+    /// mouse wheel zooms the window about the pointer, a click centres the window there.
     /// </summary>
-    public class StripChartZoomBar : FrameworkElement
+    public class WiperBar : FrameworkElement
     {
         private static readonly Pen CursorPen = new Pen(Brushes.Red, 1);
         private static readonly Pen WindowPen = new Pen(Brushes.SteelBlue, 1);
 
-        public StripChartZoomBar()
+        public WiperBar()
         {
             Height = 24;
-            DataContextChanged += StripChartZoomBar_DataContextChanged;
+            DataContextChanged += WiperBar_DataContextChanged;
         }
 
         private WiperBarViewModel ViewModel => DataContext as WiperBarViewModel;
 
-        private void StripChartZoomBar_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void WiperBar_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.OldValue is WiperBarViewModel previous)
             {
