@@ -18,6 +18,7 @@ using Devices.Communication.Cerberus.Interfaces;
 using Devices.Communication.Cerberus.Models;
 using Devices.Communication.Cerberus.Models.EAS;
 using Google.Protobuf;
+using System.Reactive.Subjects;
 using DeviceStatus = Cerberus.RemoteConnection.Status;
 using VehicleInfo = Devices.Communication.Cerberus.Models.VehicleInfo;
 using System.Threading;
@@ -42,6 +43,8 @@ namespace Devices.Communication.Cerberus.Toolkit
         public int Port { get; set; } = int.Parse(ConfigurationManager.AppSettings["DefaultCerberusPort"]);
         private ILog Logger { get; set; } = DILocator.Instance.One<ILog>();
         private string SequenceId;
+        private readonly object SendLock = new object();
+        private Subject<IDataMessage> PidDataStream;
         private volatile bool _IsConnected = false;
         public bool IsConnected 
         {
@@ -55,7 +58,7 @@ namespace Devices.Communication.Cerberus.Toolkit
                 }
             }
         }
-        public VehicleInfo CachedVehicleInfo { get; private set; }
+        public Models.VehicleInfo CachedVehicleInfo { get; private set; }
         private ICerberusProtocol Protocol;
         private bool IsDisposed;
 
@@ -80,14 +83,41 @@ namespace Devices.Communication.Cerberus.Toolkit
         public string DaqProviderName => "CerberusDaqProvider";
         public string Id => string.Empty;
         public string Vin => CachedVehicleInfo?.Vin ?? "";
-        public bool PidDataStreamingIsActive => false;
+        public bool PidDataStreamingIsActive => PidDataStream != null;
 
         public bool ProtocolInstanceMatches(IDaqDeviceProtocol protocol)
         {
             return Protocol == protocol;
         }
+        public IObservable<IDataMessage> StartStreamingPidData(IEnumerable<uint> pidAddresses)
+        {
+            AssertActiveConnection();
+            var request = new StreamPidData();
+            request.PidAddress.AddRange(pidAddresses);
+            PidDataStream = new Subject<IDataMessage>();
+            SendRequest(request);
+            return PidDataStream;
+        }
+
         public void StopStreamingPidData()
         {
+            if (PidDataStream != null && IsConnected)
+            {
+                SendRequest(new StreamPidData());
+            }
+            PidDataStream = null;
+        }
+
+        // a request goes to the device framed as its answers are: '<' '!', big-endian 16-bit length, RemoteMessage
+        private void SendRequest(IMessage request)
+        {
+            var message = new RemoteMessage();
+            message.Details.Add(Google.Protobuf.WellKnownTypes.Any.Pack(request));
+            var body = message.ToByteArray();
+            lock (SendLock)
+            {
+                SendHeartBeat(new byte[] { (byte)'<', (byte)'!', (byte)(body.Length >> 8), (byte)body.Length }.Concat(body).ToArray());
+            }
         }
 
         private void AssertActiveConnection()
@@ -118,7 +148,7 @@ namespace Devices.Communication.Cerberus.Toolkit
                 try
                 {
                     // after client is constructed, connect to server endpoint and request proto stream
-                    VehicleInterfaceClient = new vehicleInterfaceClient("vehicle");
+                    VehicleInterfaceClient = new vehicleInterfaceClient(new System.ServiceModel.BasicHttpBinding(), new System.ServiceModel.EndpointAddress($"http://{IPAddress}:{Port}/"));
                     SequenceId = VehicleInterfaceClient.StartRemoteConnection(Port);
 
                     ServerSocket.Connect(RemoteEndPoint);
@@ -176,10 +206,17 @@ namespace Devices.Communication.Cerberus.Toolkit
 
             while (IsConnected)
             {
-                if (!SendHeartBeat(hb_sequence_array)) return;
+                lock (SendLock)
+                {
+                    if (!SendHeartBeat(hb_sequence_array)) return;
+                }
                 if (!ReceivedSuccessfulHeartBeatResponse()) return;
 
-                Thread.Sleep(Timeout);
+                // until the next heartbeat, hand on the samples of a PID data stream as they come
+                for (var next = DateTime.UtcNow.AddMilliseconds(Timeout); DateTime.UtcNow < next; Thread.Sleep(10))
+                {
+                    if (ServerSocket.Available >= 4 && ReceiveMessage() == null) return;
+                }
             }
         }
 
@@ -201,6 +238,18 @@ namespace Devices.Communication.Cerberus.Toolkit
 
         private bool ReceivedSuccessfulHeartBeatResponse()
         {
+            // samples of a PID data stream may come before the heartbeat's answer
+            for (var message = ReceiveMessage(); message != null; message = ReceiveMessage())
+            {
+                var heartBeats = message.Details.Where(x => x.Is(HeartBeat.Descriptor)).Select(x => x.Unpack<HeartBeat>()).ToList();
+                if (heartBeats.Any()) return heartBeats.Any(x => x.Sequence == SequenceId);
+            }
+            return false;
+        }
+
+        /// <returns>The device's next message, its PID samples handed on to the stream; null when none could be read.</returns>
+        private RemoteMessage ReceiveMessage()
+        {
             var header = GetHeartBeatHeader();
             int bytesLeftToRead;
             int bytesReceived;
@@ -216,13 +265,18 @@ namespace Devices.Communication.Cerberus.Toolkit
                     bytesReceived = ServerSocket.Receive(data, offset, bytesLeftToRead, SocketFlags.None);
 
                     // failed to read any bytes from socket, connection lost?
-                    if (bytesReceived <= 0) return false;
+                    if (bytesReceived <= 0) return null;
 
                     bytesLeftToRead -= bytesReceived;
                 }
-                return RemoteMessage.Parser.ParseFrom(data).Details.Where(x => x.Is(HeartBeat.Descriptor)).Select(x => x.Unpack<HeartBeat>()).Any(x => x.Sequence == SequenceId);
+                var message = RemoteMessage.Parser.ParseFrom(data);
+                foreach (var sample in message.Details.Where(x => x.Is(PidData.Descriptor)))
+                {
+                    PidDataStream?.OnNext(sample.Unpack<PidData>());
+                }
+                return message;
             }
-            return false;
+            return null;
         }
 
         private byte[] GetHeartBeatHeader()
@@ -264,7 +318,7 @@ namespace Devices.Communication.Cerberus.Toolkit
            
         }
 
-        public VehiclePids GetSupportedPids()
+        public Models.VehiclePids GetSupportedPids()
         {
             AssertActiveConnection();
 
@@ -272,7 +326,7 @@ namespace Devices.Communication.Cerberus.Toolkit
             return CerberusAdapter.ConvertToVehiclePids(vehiclePids);
         }
 
-        public async Task<VehiclePids> GetSupportedPidsAsync()
+        public async Task<Models.VehiclePids> GetSupportedPidsAsync()
         {
             AssertActiveConnection();
 
@@ -280,14 +334,13 @@ namespace Devices.Communication.Cerberus.Toolkit
             return CerberusAdapter.ConvertToVehiclePids(vehiclePids);
         }
 
-        public void CheckPidsSupport(ref VehiclePids vehiclePids)
+        public void CheckPidsSupport(ref Models.VehiclePids vehiclePids)
         {
             AssertActiveConnection();
 
             var cerberusVehiclePids = CerberusAdapter.ConvertToCerberusVehiclePids(vehiclePids);
             VehicleInterfaceClient.CheckPidSupport(ref cerberusVehiclePids);
-
-            throw new NotImplementedException("Pid query progress is not implemented");
+            vehiclePids = CerberusAdapter.ConvertToVehiclePids(cerberusVehiclePids);
         }
 
         public IEnumerable<EASDevice> GetEASModules()
@@ -304,17 +357,17 @@ namespace Devices.Communication.Cerberus.Toolkit
             return mapSets?.MapSet?.Select(EASAdapter.ConvertCerberusMapSet);
         }
 
-        public void UpdateEASPid(EASPid pid)
+        public void UpdateEASPid(Models.EAS.EASPid pid)
         {
             AssertActiveConnection();
             var cerberusPid = EASAdapter.ConvertEASPid(pid);
             VehicleInterfaceClient.UpdateEASPid(cerberusPid);
         }
 
-        public VehicleInfo GetVehicleInfo()
+        public Models.VehicleInfo GetVehicleInfo()
         {
             AssertActiveConnection();
-            VehicleInfo info = null;
+            Models.VehicleInfo info = null;
             var cerberusVehicle = VehicleInterfaceClient.GetToolInfo()?.CurrentVehicle;
 
             // For some reason getting cached vin doesn't always include ECU info
@@ -339,6 +392,14 @@ namespace Devices.Communication.Cerberus.Toolkit
         protected virtual void OnPropertyChanged(string propertyName = null)
         {
             if (propertyName != null)
+            {
+                // without a WPF Application (no PresentationFramework loaded, or no Current) raise it here
+                if (Type.GetType("System.Windows.Application, PresentationFramework", false)?.GetProperty("Current").GetValue(null) == null)
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+                else
+                    RaiseOnDispatcher();
+            }
+            void RaiseOnDispatcher()
             {
                 if (Application.Current?.Dispatcher?.Thread == Thread.CurrentThread)
                 {

@@ -1,6 +1,8 @@
 using Devices.Common.Interfaces.Devices;
+using Devices.Common.Interfaces.Protocol;
 using Devices.Communication.Cerberus.Models;
 using Devices.Communication.Cerberus.Models.EAS;
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -13,14 +15,15 @@ namespace Devices.Communication.Cerberus.Interfaces
 
         event PropertyChangedEventHandler PropertyChanged;
 
-        void CheckPidsSupport(ref VehiclePids vehiclePids);
+        void CheckPidsSupport(ref Models.VehiclePids vehiclePids);
         bool Connect();
         void Disconnect();
-        void UpdateEASPid(EASPid pid);
-        VehiclePids GetSupportedPids();
-        Task<VehiclePids> GetSupportedPidsAsync();
+        void UpdateEASPid(Models.EAS.EASPid pid);
+        Models.VehiclePids GetSupportedPids();
+        Task<Models.VehiclePids> GetSupportedPidsAsync();
         IEnumerable<EASDevice> GetEASModules();
         IEnumerable<EASMapSet> GetEASMapSets();
-        VehicleInfo GetVehicleInfo();
+        Models.VehicleInfo GetVehicleInfo();
+        IObservable<IDataMessage> StartStreamingPidData(IEnumerable<uint> pidAddresses);
     }
 }
