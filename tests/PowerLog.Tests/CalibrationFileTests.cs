@@ -3,6 +3,11 @@ using Calibrations.CalibrationItems;
 using Calibrations.Exceptions;
 using Calibrations.Images;
 using Calibrations.Interfaces;
+using Ixravo.PowerCal.ViewModels;
+using Ixravo.PowerCal.ViewModels.Enums;
+using Ixravo.PowerCal.ViewModels.Interfaces;
+using Ixravo.PowerCal.ViewModels.Maps;
+using Ixravo.PowerCal.ViewModels.Scalars;
 using NorvoRix.Security;
 using PowerCal.Model.Enums;
 using PowerCal.Tunes;
@@ -190,6 +195,71 @@ namespace PowerLog.Tests
             Assert.Equal((1202.0, 1112.0), (((Scalar)idle.TuneItem).Value, ((Scalar)idle.FixedItem).Value));
             Assert.True(loaded.Items[1].ForceLoadAsSaveType);
             Assert.Equal(new double[] { 60, 80, 100, 120 }, ((Column<double>)((Function)loaded.Items[1].TuneItem).KeyColumn).Values.Select(v => v.Value));
+        }
+
+        private static IBaseTuneItemViewModel ViewModel(Tune tune, string id) =>
+            TuneItemViewModelFactory.Instance.New(tune.Calibration.FindCalibrationItem(id), tune.FixedCalibration.FindCalibrationItem(id));
+
+        private static double[,] Cells(Tune tune) =>
+            CalibrationEditorTests.Matrix(3, 2, (y, x) => (double)Item<Calibrations.CalibrationItems.Map>(tune.Calibration, "SPARK").Values.Rows[y][x]);
+
+        [Fact]
+        public void AppliesSavedScalarFunctionAndMapItemsToTheViewModelsOfAnOpenTune()
+        {
+            var saved = OpenTune(); // idle 650 over 600
+            Item<Scalar>(saved.Calibration, "IDLE_RPM").PhysicalUnits = null; // a loaded unit applies only to an item with units
+            ((Column<double>)Item<Function>(saved.Calibration, "FAN").ValueColumn)[1] = 750;
+            var savedSpark = Item<Calibrations.CalibrationItems.Map>(saved.Calibration, "SPARK");
+            savedSpark.Values.Rows[0][0] = 20.0;
+            savedSpark.Values.Rows[2][1] = 25.0;
+            var calFile = new CalFile();
+            foreach (var (id, type) in new[] { ("IDLE_RPM", ModificationSaveType.PreserveDifference), ("FAN", ModificationSaveType.Save), ("SPARK", ModificationSaveType.PreserveDifference) })
+            {
+                calFile.Items.Add(new CalFileItem(id, saved.Calibration.FindCalibrationItem(id), saved.FixedCalibration.FindCalibrationItem(id), type));
+            }
+            var path = Path.Combine(TempFolder(), "applied.cal");
+            Assert.True(calFile.Save(path));
+            var items = new CalFile();
+            Assert.True(items.Load(path));
+
+            var open = OpenTune();
+            var fan = (Column<double>)Item<Function>(open.Calibration, "FAN").ValueColumn;
+            fan[1] = 600;
+            Item<Calibrations.CalibrationItems.Map>(open.Calibration, "SPARK").Values.Rows[0][0] = 11.0;
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var idle = (ScalarTuneItemViewModel)ViewModel(open, "IDLE_RPM");
+            var map = (MapTuneItemViewModel)ViewModel(open, "SPARK");
+            map.CurrentDisplayMode = CalibrationDisplayMode.Diff; // the user's choice stays
+            for (int i = 0; i < 3; i++)
+            {
+                items.Items[i].ApplyChange(new IBaseTuneItemViewModel[] { idle, ViewModel(open, "FAN"), map }[i]);
+            }
+            Assert.Equal(700, idle.Value);
+            Assert.Equal(new double[] { 0, 750, 1500, 3000 }, fan.Values.Select(v => v.Value));
+            Assert.Equal(new double[,] { { 21, 12 }, { 14, 16 }, { 18, 25 } }, Cells(open));
+            Assert.Equal(CalibrationDisplayMode.Diff, map.CurrentDisplayMode);
+
+            map.CalibrationCommands.UndoCommand.Execute(null); // one step undoes the whole item
+            Assert.Equal(new double[,] { { 11, 12 }, { 14, 16 }, { 18, 20 } }, Cells(open));
+            items.Items[2].SaveType = ModificationSaveType.Save;
+            items.Items[2].ForceLoadAsSaveType = true;
+            items.Items[2].ApplyChange(map);
+            Assert.Equal(new double[,] { { 20, 12 }, { 14, 16 }, { 18, 25 } }, CalibrationEditorTests.Cells(map));
+        }
+
+        [Fact]
+        public void AppliesALegacyCmrOverlayToAMapInTheCalibrationsRowOrder()
+        {
+            var open = OpenTune();
+            Item<Calibrations.CalibrationItems.Map>(open.Calibration, "SPARK").Quadrant = 1; // shown upside down
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var map = (MapTuneItemViewModel)ViewModel(open, "SPARK");
+            var overlay = new CmrTuneDataOverlay("SPARK", 3, 2);
+            Buffer.BlockCopy(new double[] { 1, 2, 3, 4, 5, 6 }, 0, overlay.Values, 0, 6 * sizeof(double));
+
+            overlay.ApplyChange(map);
+            Assert.Equal(new double[,] { { 1, 2 }, { 3, 4 }, { 5, 6 } }, Cells(open));
+            Assert.Equal(new double[] { 5, 6 }, Enumerable.Range(0, 2).Select(x => ((MapValueViewModel)map.Values.Rows[0][x]).CurrentValue));
         }
 
         // The cipher that CmrCalFileDecryptor reverses: swap the nibbles, add (index + 1 + length), with one more

@@ -6,6 +6,7 @@ using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+using Ixravo.UI.Utils.Extensions;
 
 namespace PowerCal.Tunes.Legacy
 {
@@ -149,6 +150,31 @@ namespace PowerCal.Tunes.Legacy
             finally
             {
                 calibrationItem.EndUndoTransaction();
+                calibrationItem.CurrentDisplayMode = mode;
+            }
+        }
+
+        public void ApplyChange(MapTuneItemViewModel calibrationItem)
+        {
+            if (!ValidateCanApplyChange(calibrationItem)) return;
+
+            // we don't want to override the users display mode choice
+            CalibrationDisplayMode mode = calibrationItem.CurrentDisplayMode;
+            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.Tune;
+
+            calibrationItem.SuppressUpdates();
+            try
+            {
+                // the matrix is laid out as the calibration item, whose row each cell knows
+                foreach (var cell in calibrationItem.Values.Enumerate<MapValueViewModel>())
+                {
+                    calibrationItem.AddUndoRedoActions(cell, cell.CurrentValue, _valueMatrix[cell.Row, cell.Column]);
+                    cell.CurrentValue = _valueMatrix[cell.Row, cell.Column];
+                }
+            }
+            finally
+            {
+                calibrationItem.Unsuppress();
                 calibrationItem.CurrentDisplayMode = mode;
             }
         }

@@ -7,6 +7,7 @@ using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+using Ixravo.UI.Utils.Extensions;
 using PowerCal.Model.Enums;
 using PowerCal.Tunes.Interfaces;
 
@@ -257,6 +258,54 @@ namespace PowerCal.Tunes
             finally
             {
                 calibrationItem.EndUndoTransaction();
+                calibrationItem.CurrentDisplayMode = originalDisplayMode;
+            }
+        }
+
+        public void ApplyChange(MapTuneItemViewModel calibrationItem)
+        {
+            if (!ValidateCanApplyChange(calibrationItem))
+            {
+                return;
+            }
+
+            var calItemOwning = (Map)TuneItem;
+            var calItemSource = (Map)FixedItem;
+
+            var originalDisplayMode = calibrationItem.CurrentDisplayMode;
+            //set target mode to native when applying cal file; required for correct operation of item modifier.
+            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune;
+
+            calibrationItem.SuppressUpdates();
+            try
+            {
+                //Convert units if needed. 
+                if (SetUnitCompatibility(calibrationItem.TunableCalItem))
+                {
+                    //each cell knows its row in the calibration item (upside-down maps are shown reversed)
+                    foreach (var cell in calibrationItem.Values.Enumerate<MapValueViewModel>())
+                    {
+                        var owningValue = (double)calItemOwning.Values.Rows[cell.Row][cell.Column];
+                        var sourceValue = (double)calItemSource.Values.Rows[cell.Row][cell.Column];
+                        //if the value has changed or forceLoad is true, update the value in the MAP
+                        if (ForceLoadAsSaveType || owningValue != sourceValue)
+                        {
+                            var valueToSet = SaveType switch
+                            {
+                                ModificationSaveType.Save => owningValue,
+                                ModificationSaveType.PreserveDifference => cell.CurrentValue + (owningValue - sourceValue),
+                                ModificationSaveType.PreserveChange when sourceValue != 0 && owningValue != 0 => cell.CurrentValue * (owningValue / sourceValue),
+                                _ => cell.CurrentValue,
+                            };
+                            calibrationItem.AddUndoRedoActions(cell, cell.CurrentValue, valueToSet);
+                            cell.CurrentValue = valueToSet;
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                calibrationItem.Unsuppress();
                 calibrationItem.CurrentDisplayMode = originalDisplayMode;
             }
         }
