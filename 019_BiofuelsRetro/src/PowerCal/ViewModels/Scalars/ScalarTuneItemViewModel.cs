@@ -147,7 +147,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
                 Data.Value.TuneValue = value;
 
-                if (Data.TuneItem.EditorType == Scalar.ScalarEditorType.table)
+                if (Data.TuneItem.EditorType == Scalar.ScalarEditorType.OnOff)
                 {
                     if (value == 1.0)
                     {
@@ -501,7 +501,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
             if (success == false && !string.IsNullOrEmpty(errorMessage))
             {
-                error = new CalibrationItemException(this.TunableCalItem.Name, CalibrationItemException.ErrorType.UnrecoverableItem);
+                error = new CalibrationItemException(this.TunableCalItem.Name, CalibrationItemException.ErrorType.Unusable);
                 error.AddInternalMessage(errorMessage);
 
                 this.InvalidateFixedCalItem();
@@ -523,7 +523,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
         protected virtual Byte[] GetRawFileValue(Scalar pScalarItem)
         {
-            double rawVal = this.TunableCalItem.Conversion.ToRaw(pScalarItem.DataType, pScalarItem.Value);
+            double rawVal = pScalarItem.Conversion.ToRaw(pScalarItem.DataType, pScalarItem.Value);
             Byte[] fileBytes = new Byte[Marshal.SizeOf(pScalarItem.DataType)];
             NumericTypeConversion.GetBytesAsType(rawVal, pScalarItem.DataType).CopyTo(fileBytes, 0);
             return fileBytes;
