@@ -12,10 +12,24 @@ namespace SciChart.Charting.Model.DataSeries
         bool IsSelected { get; set; }
     }
 
-    public class XyDataSeries<TX, TY>
+    public interface IDataSeries
+    {
+        string SeriesName { get; set; }
+        int Count { get; }
+        IComparable YMax { get; }
+        IComparable YMin { get; }
+    }
+
+    public class XyDataSeries<TX, TY> : IDataSeries
         where TX : IComparable
         where TY : IComparable
     {
+        public string SeriesName { get; set; }
+        public IComparable YMax => YValues.Count == 0 ? default(TY) : YValues.Max();
+        public IComparable YMin => YValues.Count == 0 ? default(TY) : YValues.Min();
+
+        public void Append(TX x, TY y, IPointMetadata metadata) => Append(new[] { x }, new[] { y }, new[] { metadata });
+
         private readonly object _lock = new object();
 
         public IList<TX> XValues { get; } = new List<TX>();

@@ -14,8 +14,6 @@ using DataAcquisition.Interfaces;
 using DataAcquisition.Models;
 using DataLogging.Common.Models;
 using NorveLor.Preferences.Interfaces;
-using Ixravo.PowerCal.ViewModels.Behaviors;
-using Ixravo.PowerCal.ViewModels.DataAcquisition;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Pids;
 using Ixravo.PowerCal.ViewModels.StripChart;
@@ -33,7 +31,7 @@ using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Data.Model;
 using SciChart.Core.Extensions;
 using UnitConversion.Unit;
-using Utils;
+using PowerCal.UI.Controls.Interfaces;
 
 namespace PowerCal.UI.Controls.StripChart
 {
@@ -660,10 +658,10 @@ namespace PowerCal.UI.Controls.StripChart
         private void ScrollChartIfNeeded(TimeSpan newDaqCursorTime)
         {
             MasterVM.AdjustDaqWindowIfNeeded(
-                leftPaddingRatio: CursorScrollLeftPaddingRatio,
-                rightPaddingRatio: CursorScrollRightPaddingRatio,
-                visibleWindowDuration: SharedXAxisRange.Max - SharedXAxisRange.Min,
-                newDaqCursorTime: newDaqCursorTime);
+                leftPadRatio: CursorScrollLeftPaddingRatio,
+                rightPadRatio: CursorScrollRightPaddingRatio,
+                minimumWindowSpan: SharedXAxisRange.Max - SharedXAxisRange.Min,
+                cursor: newDaqCursorTime);
         }
 
         public void UpdateChartCursor(TimeSpan cursorPosition)

@@ -4,5 +4,6 @@ namespace Ixravo.PowerCal.ViewModels.Enums
     {
         Linear = 0,
         BezierCurve3 = 1,
+        HermiteSpline = 2,
     }
 }
