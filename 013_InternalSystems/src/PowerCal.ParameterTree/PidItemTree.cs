@@ -141,7 +141,7 @@ namespace PowerCal.UI.Controls
                     ParameterTreeView.DataContext = null;
                 }
 
-                var locator = Di.Any<IPidLoaderLocator>();
+                var locator = Di.One<IPidLoaderLocator>();
                 pids = locator
                     .Locate(DataAcquisitionActorNames.LorsatixProvider)
                     .LoadOrSupplementPids(loaderDetails).ToList();

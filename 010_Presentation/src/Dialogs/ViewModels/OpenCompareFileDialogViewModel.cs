@@ -1,4 +1,5 @@
 using Calibrations;
+using Calibrations.Images;
 using Microsoft.Win32;
 using PowerCal.UserData.Interfaces;
 using System;

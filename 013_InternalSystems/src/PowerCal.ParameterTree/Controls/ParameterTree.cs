@@ -78,11 +78,11 @@ namespace PowerCal.UI.Controls
       //Prevent the tree from scrolling to an item that is already fully in view.
       try
       {
-        var tvi = sender as Controls.TreeViewItem;
+        var tvi = sender as System.Windows.Controls.TreeViewItem;
         if (tvi == null || PresentationSource.FromDependencyObject(tvi) == null)
           return;
-        var treeView = typeof(Controls.TreeViewItem).GetProperty("ParentTreeView", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tvi) as Controls.TreeView;
-        var scrollViewer = treeView.Template.FindName("_tv_scrollviewer_", treeView) as Controls.ScrollViewer;
+        var treeView = typeof(System.Windows.Controls.TreeViewItem).GetProperty("ParentTreeView", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tvi) as System.Windows.Controls.TreeView;
+        var scrollViewer = treeView.Template.FindName("_tv_scrollviewer_", treeView) as System.Windows.Controls.ScrollViewer;
 
         Point transformedPos = tvi.TransformToAncestor(treeView).Transform(new Point(0, 0));
         double abortOffsetCorrection = transformedPos.Y;

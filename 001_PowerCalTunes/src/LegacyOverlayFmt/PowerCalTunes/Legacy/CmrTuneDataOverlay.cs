@@ -100,7 +100,7 @@ namespace PowerCal.Tunes.Legacy
 
             // we don't want to override the users display mode choice
             CalibrationDisplayMode mode = calibrationItem.CurrentDisplayMode;
-            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.ModifiedValue;
+            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.Tune;
             try
             {
                 calibrationItem.Value = _valueMatrix[0, 0];
@@ -117,7 +117,7 @@ namespace PowerCal.Tunes.Legacy
 
             // we don't want to override the users display mode choice
             CalibrationDisplayMode mode = calibrationItem.CurrentDisplayMode;
-            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.ModifiedValue;
+            calibrationItem.CurrentDisplayMode = CalibrationDisplayMode.Tune;
 
             // we might be doing something dumb like applying 1D values
             // to a 2D function so lets not be too strict about that

@@ -126,7 +126,7 @@ namespace PowerCal.Tunes
 
             var originalDisplayMode = calibrationItem.CurrentDisplayMode;
             //set target mode to native when applying cal file; required for correct operation of item modifier.
-            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Native;
+            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune;
 			try
 			{
 				//Convert units if needed. 
@@ -169,7 +169,7 @@ namespace PowerCal.Tunes
 
             var originalDisplayMode = calibrationItem.CurrentDisplayMode;
             //set target mode to native when applying cal file; required for correct operation of item modifier.
-            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Native;
+            calibrationItem.CurrentDisplayMode = Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune;
 
             calibrationItem.StartUndoTransaction();
             try

@@ -11,5 +11,10 @@ namespace Ixravo.PowerCal.ViewModels.Enums
         CurrentGroup = 4,
         AllTypes = Name | Description,
         AllLocations = CurrentGroup,
+        // The names the parameter trees' search (013) uses; every search filters (Filter has no bit of its own).
+        None = NONE,
+        Parameters = Name,
+        SelectedGroup = CurrentGroup,
+        Filter = NONE,
     }
 }
