@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Ixravo.PowerCal.ViewModels.Maps;
+using Index = UtilsStd.Index;
 
 namespace PowerCal.UI.Controls.Extensions
 {

@@ -12,7 +12,7 @@ namespace PowerCal.UI.Dialogs.EASDialogs
 {
     public class EASConfigurationDialogViewModel : INotifyPropertyChanged
     {
-        private static readonly HashSet<EASEnumType> EASTypesWithConfigurableScaling = new HashSet<EASEnumType>() { EASEnumType.EAS_ENUM_TEMPERATURE };
+        private static readonly HashSet<EASEnumType> EASTypesWithConfigurableScaling = new HashSet<EASEnumType>() { EASEnumType.EAS_EGT };
 
         private readonly ICerberusSession CerberusConnection;
         private readonly EASDevice ParentEASDevice;
@@ -208,7 +208,7 @@ namespace PowerCal.UI.Dialogs.EASDialogs
         {
             get
             {
-                return MapSet?.MappingType == EASMappingType.RESISTANCE ? "Resistance" : "Voltage";
+                return MapSet?.MappingType == EASMappingType.EASMappingResitive ? "Resistance" : "Voltage";
             }
         }
 
@@ -298,7 +298,7 @@ namespace PowerCal.UI.Dialogs.EASDialogs
 
         private void UpdateUserCanEditPullupResistor()
         {
-            UserCanEditPullupResistor = !IsSensorMappingReadOnly && MappingType == EASMappingType.RESISTANCE;
+            UserCanEditPullupResistor = !IsSensorMappingReadOnly && MappingType == EASMappingType.EASMappingResitive;
         }
 
         private void InitializeMapSetOptions()
