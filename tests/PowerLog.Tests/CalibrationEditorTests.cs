@@ -6,6 +6,12 @@ using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
+using Ixravo.PowerCal.ViewModels.SerializeHelp;
+using Ixravo.PowerCal.ViewModels.StatusBar;
+using Ixravo.PowerCal.ViewModels.Support;
+using Ixravo.UI.Utils.WpfClipboard;
+using Ixravo.UI.Utils.WpfClipboard.DataFormatParsers;
+using PowerCalViewModels.Replay;
 using System;
 using System.Data;
 using System.Linq;
@@ -216,6 +222,175 @@ namespace PowerLog.Tests
             text.Value = "X";
             text.Value = "QQQ";
             Assert.Equal("ABCD", vin.Value);
+        }
+
+        [Fact]
+        public void CellTracingScalesAThreePointNormalizerPieceByPiece()
+        {
+            var scale = new LinearPiecewiseScale(new[] { Tuple.Create(1000.0, 0.0), Tuple.Create(2000.0, 1.0), Tuple.Create(4000.0, 2.0) });
+            Assert.Equal(0.5, scale.Scale(1500), 9);
+            Assert.Equal(1.5, scale.Scale(3000), 9);
+            var falling = new LinearPiecewiseScale(new[] { Tuple.Create(80.0, 0.0), Tuple.Create(40.0, 1.0) });
+            Assert.Equal(0.25, falling.Scale(70), 9);
+            Assert.Throws<ArgumentException>(() => new LinearPiecewiseScale(new[] { Tuple.Create(1.0, 0.0), Tuple.Create(3.0, 1.0), Tuple.Create(2.0, 2.0) }));
+        }
+
+        [Fact]
+        public void HistogramCellsAreCalculatedEachWay()
+        {
+            var values = new[] { 3.0, 1, 2 };
+            Assert.Equal(new[] { 2.0, 3, 2, 3, 1 }, new Func<System.Collections.Generic.IEnumerable<double>, double>[]
+            {
+                BasicHistogramCalculations.CalculateAverage, BasicHistogramCalculations.CalculateCount, BasicHistogramCalculations.CalculateLastValue,
+                BasicHistogramCalculations.CalculateMax, BasicHistogramCalculations.CalculateMin,
+            }.Select(calculate => calculate(values)));
+            Assert.True(double.IsNaN(BasicHistogramCalculations.CalculateCount(new double[0])));
+        }
+
+        [Fact]
+        public void AMapComparedWithItsFixedCalibrationShowsEachValueAndTracksWhatIsUnsaved()
+        {
+            var fix = SparkMap(new double[,] { { 10, 0 }, { 20, 40 } });
+            fix.DisplayFormat = "0.00";
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var map = (MapTuneItemViewModel)TuneItemViewModelFactory.Instance.New(SparkMap(new double[,] { { 10, 5 }, { 20, 50 } }), fix);
+            var cell = (MapValueViewModel)map.Values.Rows[1][1];
+            Assert.True(map.IsChangedFromFixed);
+            Assert.Equal("0.00", map.FixedValueMetadata.DisplayFormat);
+
+            Assert.Equal(50.0, cell.DisplayValue);
+            map.ToggleFixedTuned();
+            Assert.Equal((40.0, "40.00"), (cell.DisplayValue, cell.DisplayValueFormattedString));
+            map.ToggleDiffMode();
+            Assert.Equal(10.0, cell.DisplayValue);
+            map.TogglePercentageDiff();
+            Assert.Equal(25.0, cell.DisplayValue, 9);
+            Assert.Equal(0.0, ((MapValueViewModel)map.Values.Rows[0][1]).DisplayValue);
+            map.TogglePercentageDiff();
+
+            Assert.False(map.IsDirty);
+            map.CurrentSelection = Select(1, 1, 1, 1);
+            map.CalibrationCommands.SetValueCommand.Execute(40.0);
+            Assert.True(map.IsDirty);
+            map.SetSavePoint();
+            Assert.False(map.IsDirty);
+            map.CurrentSelection = Select(1, 0, 1, 1);
+            map.CalibrationCommands.RestoreFixedValuesCommand.Execute(false);
+            Assert.True(map.IsDirty);
+            Assert.False(map.IsChangedFromFixed);
+        }
+
+        [Fact]
+        public void TheSurfaceMeshFollowsTheMapsQuadrantAndItsEdits()
+        {
+            var cells = new double[,] { { 1, 2, 3 }, { 4, 5, 6 } };
+            var map = MapViewModel(cells, cells);
+            var mesh = map.SurfaceMeshViewModel.CreateMesh();
+            Assert.Equal((3, 2, 3000.0, 20.0), (mesh.XSize, mesh.ZSize, mesh.GetX(2), mesh.GetZ(1)));
+            Assert.Equal((1.0, 6.0), (mesh[0, 0], mesh[1, 2]));
+            Assert.False(map.SurfaceMeshViewModel.FlipXAxis || map.SurfaceMeshViewModel.FlipZAxis);
+
+            var edits = new System.Collections.Generic.List<MeshValueChangedEventArgs>();
+            map.SurfaceMeshViewModel.MeshValueChanged += (s, e) => edits.Add(e);
+            map.CurrentSelection = Select(2, 1, 1, 1);
+            map.CalibrationCommands.SetValueCommand.Execute(9.0);
+            Assert.Equal((2, 1, 9.0), (edits[0].X, edits[0].Z, edits[0].NewValue));
+
+            var topLeft = SparkMap(cells);
+            topLeft.Quadrant = 1;
+            topLeft.ColumnNormalizer.Quadrant = 1;
+            topLeft.RowNormalizer.Quadrant = 1;
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var flipped = (MapTuneItemViewModel)TuneItemViewModelFactory.Instance.New(topLeft);
+            mesh = flipped.SurfaceMeshViewModel.CreateMesh();
+            Assert.Equal(new double[,] { { 4, 5, 6 }, { 1, 2, 3 } }, Cells(flipped));
+            Assert.Equal((1.0, 6.0), (mesh[0, 0], mesh[1, 2]));
+            Assert.True(flipped.SurfaceMeshViewModel.FlipXAxis && flipped.SurfaceMeshViewModel.FlipZAxis);
+        }
+
+        [Fact]
+        public void AMapViewModelIsSavedToJsonAndReadBackButNoForeignType()
+        {
+            var tune = SparkMap(new double[,] { { 1, 2 }, { 3, 4 } });
+            var fix = SparkMap(new double[,] { { 1, 2 }, { 3, 5 } });
+            tune.ColumnNormalizer = tune.RowNormalizer = fix.ColumnNormalizer = fix.RowNormalizer = null;
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var json = TuneItemViewModelSerializer.Serialize(TuneItemViewModelFactory.Instance.New(tune, fix));
+
+            var copy = (MapTuneItemViewModel)TuneItemViewModelSerializer.Deserialize(json);
+            Assert.Equal(new double[,] { { 1, 2 }, { 3, 4 } }, Cells(copy));
+            Assert.Equal(5.0, ((MapValueViewModel)copy.Values.Rows[1][1]).FixedValue);
+            Assert.Equal("Spark advance", copy.Name);
+
+            var foreign = json.Replace("\"$type\":\"Calibrations.CalibrationItems.Conversions.ExpressionConversion, PowerLog\"",
+                "\"$type\":\"System.Diagnostics.Process, System.Diagnostics.Process\"");
+            Assert.NotEqual(json, foreign);
+            Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => TuneItemViewModelSerializer.Deserialize(foreign));
+        }
+
+        [Fact]
+        public void RecordedArithmeticIsReplayedOnAnotherMap()
+        {
+            ActionReplayService.ClearReplayableActions();
+            var first = MapViewModel(new double[,] { { 1, 2 }, { 3, 4 } }, new double[,] { { 1, 2 }, { 3, 4 } });
+            first.CurrentSelection = Select(0, 1, 2, 1);
+            first.CalibrationCommands.MultiplyCommand.Execute(10.0);
+            var second = MapViewModel(new double[,] { { 5, 6 }, { 7, 8 } }, new double[,] { { 5, 6 }, { 7, 8 } });
+
+            var recorded = Assert.Single(ActionReplayService.LastActionHero());
+            recorded.ApplyTo(second);
+            Assert.Equal(new double[,] { { 5, 6 }, { 70, 80 } }, Cells(second));
+            ActionReplayService.Pop();
+            Assert.Equal(0, ActionReplayService.StackSize);
+        }
+
+        [Fact]
+        public void ATreeGroupAggregatesItsItemsFlags()
+        {
+            var same = new double[,] { { 1, 2 }, { 3, 4 } };
+            var first = MapViewModel(same, same);
+            var second = MapViewModel(same, same);
+            var group = new AssetTreeItemViewModel { GroupName = "Spark" };
+            group.Add(first);
+            group.Add(second);
+            Assert.False(group.IsDirty || group.IsChangedFromFixed);
+            Assert.Equal("Spark_TreeItemGroup", group.Name);
+
+            first.CurrentSelection = Select(0, 0, 1, 1);
+            first.CalibrationCommands.SetValueCommand.Execute(9.0);
+            Assert.True(group.IsDirty && group.IsChangedFromFixed);
+            first.CalibrationCommands.UndoCommand.Execute(null);
+            Assert.False(group.IsDirty || group.IsChangedFromFixed);
+
+            first.IsEnabled = false;
+            Assert.True(group.IsEnabled);
+            second.IsEnabled = false;
+            Assert.False(group.IsEnabled);
+        }
+
+        [Fact]
+        public void TheStatusBarShowsWhetherTheEditorIsOnline()
+        {
+            var statusBar = new StatusBarViewModel();
+            var online = OnlineStatusItem.Instance;
+            Assert.Equal("Offline", statusBar.CurrentStatus);
+            online.SetToolTipMessage("The server can't be reached");
+            online.SetOnlineStatus(PowerCal.Interfaces.Enums.OnlineStatus.Online);
+            Assert.Equal(("Online", (string)null), (statusBar.CurrentStatus, online.ToolTipMessage));
+            online.SetOnlineStatus(PowerCal.Interfaces.Enums.OnlineStatus.Offline);
+            Assert.Equal("Offline", statusBar.CurrentStatus);
+        }
+
+        [Fact]
+        public void CopiedValuesTravelAsCommaAndTabSeparatedText()
+        {
+            var pasted = new TabSeparatedValueSerializer().DeSerialize("1\t2\r\n3\t4");
+            Assert.Equal(new double[,] { { 1, 3 }, { 2, 4 } }, pasted);
+            var nl = Environment.NewLine;
+            Assert.Equal($"1,2{nl}3,4{nl}", new CommaSeparatedValueSerializer().Serialize(new ParameterClipboardData("Text", pasted)));
+            Assert.Equal($"1\t2{nl}3\t4", new TabSeparatedValueSerializer().Serialize(new ParameterClipboardData("Text", pasted)));
+            Assert.Equal(pasted, new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3,4\r\n"));
+            Assert.Null(new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3\r\n"));
         }
     }
 }
