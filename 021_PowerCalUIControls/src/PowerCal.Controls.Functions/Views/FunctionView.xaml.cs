@@ -1,21 +1,13 @@
 using Microsoft.Win32;
 using PowerCal.UI.Controls.BaseClasses;
 using PowerCal.UI.Controls.DataGridHelpers;
-using PowerCal.UI.Controls.Dialogs;
 using PowerCal.UI.Controls.Functions.Components;
 using PowerCal.UI.Controls.Functions.ViewModels;
-using PowerCal.UI.Controls.IParameterTree;
-using PowerCal.UI.Controls.Commands;
-using PowerCal.UI.Controls.Functions.Components.Commands;
 using PowerCal.UI.Controls.Functions.Converters;
 using PowerCal.UI.Controls.Enums;
 using PowerCal.UI.Controls.SerializeHelp;
-using PowerCalViewModels.Dialogs;
-using PowerCalViewModels.ParameterTree;
 using Ixravo.PowerCal.UI.SerializeHelp;
 using Ixravo.PowerCal.ViewModels;
-using Ixravo.PowerCal.ViewModelInterfaces;
-using Ixravo.PowerCal.ViewModels.Configuration;
 using Ixravo.PowerCal.ViewModels.Functions;
 using System;
 using System.Collections.Generic;
@@ -27,7 +19,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using GalaSoft.MvvmLight.Messaging;
 
 namespace PowerCal.UI.Controls.Functions.Views
 {

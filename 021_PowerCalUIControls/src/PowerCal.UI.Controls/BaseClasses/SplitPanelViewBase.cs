@@ -1,4 +1,3 @@
-using PowerCal.DataLogger.Views.UserControls;
 using PowerCal.UI.Controls.Enums;
 using PowerCal.UI.Controls.SerializeHelp;
 using System;

@@ -9,15 +9,11 @@ using System.Windows.Controls;
 
 using Calibrations.CalibrationItems;
 using Ixravo.Utils;
-using Ixravo.UIUtils;
 using Ixravo.UI.Utils.DragDrop;
 using PowerCal.UI.Controls;
 using Ixravo.PowerCal.ViewModels;
-using PowerCal.UI.Controls.Engine;
 using PowerCal.UI.Controls.Interfaces;
 using Ixravo.PowerCal.ViewModels.Scalars;
-using Ixravo.UI.Utils.Helpers;
-using CanvasMapEditor.ViewModel;
 using Calibrations.Interfaces;
 using Ixravo.PowerCal.ViewModels.Maps;
 using PowerCal.UI.Controls.Maps;

@@ -1,8 +1,5 @@
-using Ixravo.UIUtils.Helpers;
-using PowerCal.DataLogger.Views.UserControls;
 using System.Windows;
 using System.Windows.Controls;
-using Ixravo.Interfaces;
 using System.Windows.Automation;
 
 namespace PowerCal.UI.Controls.Boards

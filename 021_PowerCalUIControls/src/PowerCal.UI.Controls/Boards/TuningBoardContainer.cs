@@ -2,15 +2,9 @@ using Calibrations;
 using Calibrations.CalibrationItems;
 using Calibrations.Interfaces;
 using Microsoft.Win32;
-using Ixravo.PowerCal.UI.Utils.Extensions;
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Maps;
 using Ixravo.PowerCal.ViewModels.Scalars;
-using Ixravo.PowerCal.ViewModels.Settings;
-using Ixravo.UIUtils.Helpers;
-using PowerCal.UI.Controls.Configuration;
-using PowerCal.UI.Controls.Convert;
-using PowerCal.UI.Controls.DragDrop;
 using PowerCal.UI.Controls.Maps;
 using PowerCal.UserData;
 using PowerCal.UserData.Interfaces;
@@ -27,10 +21,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Ixravo.Utils;
 using Ixravo.UI.Utils.DragDrop;
-using PowerCal.UI.Controls.AttachedProperties;
 using Color = System.Windows.Media.Color;
-using PowerCal.UI.Controls.Scalars.Interfaces;
-using Ixravo.PowerCal.ViewModels.Scalars.Interfaces;
 
 namespace PowerCal.UI.Controls.Boards
 {

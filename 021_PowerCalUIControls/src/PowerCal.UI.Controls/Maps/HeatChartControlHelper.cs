@@ -1,7 +1,4 @@
 using Calibrations;
-using OxyPlot;
-using OxyPlot.Series;
-using Ixravo.PowerCal.UserData;
 using Ixravo.PowerCal.ViewModels.Functions;
 using SciChart.Charting.Model.DataSeries;
 

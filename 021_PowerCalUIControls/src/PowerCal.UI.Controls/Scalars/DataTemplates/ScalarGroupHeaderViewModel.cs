@@ -1,5 +1,3 @@
-using Calibrations.Manager;
-using Calibrations.ManagerInterfaces;
 using Calibrations.CalibrationItems;
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Scalars;

@@ -3,7 +3,6 @@ using PowerCal.UI.Controls.Scalars.CustomControls;
 using PowerCal.UI.Controls.Scalars.DataTemplates;
 using Calibrations.CalibrationItems;
 using Calibrations.Interfaces;
-using Ixravo.PowerCal.UserData.Model;
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Scalars;
 using Ixravo.PowerCal.ViewModels.TuneItemDataModels;

@@ -6,14 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using PowerCal.UI.Controls.DataView;
-using Ixravo.Converters.Units;
 using Infragistics.Controls.Charts;
 using PowerCal.UI.Controls.Functions.Components;
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels;
 using System.Windows.Media.Effects;
-using Ixravo.PowerCal.ViewModels.Components;
 
 namespace PowerCal.UI.Controls.Functions.Views
 {

@@ -24,7 +24,6 @@ using Ixravo.PowerCal.ViewModels.Gauges;
 using Ixravo.PowerCal.ViewModels.Interfaces;
 using Ixravo.PowerCal.ViewModels.Scalars;
 using Ixravo.UI.Utils;
-using Ixravo.UI.Utils.AttachedProperties;
 using Ixravo.UI.Utils.DragDrop;
 using Ixravo.Utils;
 

@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
-namespace PowerCal.UI.Controls
+namespace PowerCal.UI.Controls.Boards
 {
     public class SplitPanelControl : Control, INotifyPropertyChanged
     {
