@@ -140,7 +140,7 @@ namespace PowerLog.Tests
             var supported = session.CheckPidSupport(Enumerable.Range(1, 200).Select(i => (uint)i).Append(0x10002u)).Result;
 
             Assert.Equal(Enumerable.Range(1, 100).Select(i => (uint)(2 * i)), supported.OrderBy(a => a));
-            Assert.Equal(new[] { 90, 180, 200 }, progress.Select(p => p.PidsChecked));
+            Assert.Equal(new[] { 90, 180, 200 }, progress.Select(p => p.PidsQueried));
             Assert.Equal(100, progress.Last().PercentageComplete);
         }
 

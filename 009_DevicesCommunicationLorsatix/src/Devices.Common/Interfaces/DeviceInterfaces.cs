@@ -45,19 +45,19 @@ namespace Devices.Common.Interfaces.Devices
 
     public class CheckPidSupportProgressEventArgs : EventArgs
     {
-        public CheckPidSupportProgressEventArgs(int pidsChecked, int pidsToCheck, int supportedPids, double percentageComplete)
+        public CheckPidSupportProgressEventArgs(int pidsQueried, int pidsToQuery, int supportedPidsFound, double percentageComplete)
         {
-            PidsChecked = pidsChecked;
-            PidsToCheck = pidsToCheck;
-            SupportedPids = supportedPids;
+            PidsQueried = pidsQueried;
+            PidsToQuery = pidsToQuery;
+            SupportedPidsFound = supportedPidsFound;
             PercentageComplete = percentageComplete;
         }
 
-        public int PidsChecked { get; }
+        public int PidsQueried { get; }
 
-        public int PidsToCheck { get; }
+        public int PidsToQuery { get; }
 
-        public int SupportedPids { get; }
+        public int SupportedPidsFound { get; }
 
         public double PercentageComplete { get; }
     }

@@ -373,11 +373,13 @@ namespace DataAcquisition.Lorsatix.DaqProvider
 
 		public void OnMessage(IDaqActorMessage message)
 		{
+			if (message is global::DataAcquisition.Message.SetStreamingDeviceMessage set)
+				message = new Message.LorsatixCommEstablishedMessage(set.DaqDeviceSession) { ClearCachedPidSupportData = set.ClearCachedPidSupportData };
 			if (message is Message.LorsatixCommEstablishedMessage established)
 			{
 				LorsatixRpcSession = (ILorsatixRpcSession)established.LorsatixRpcSession;
-				ToolInfo = LorsatixRpcSession.ToolInfo;
-				VehicleInfo = LorsatixRpcSession.CachedVehicleInfo;
+				ToolInfo = LorsatixRpcSession?.ToolInfo;
+				VehicleInfo = LorsatixRpcSession?.CachedVehicleInfo;
 				if (established.ClearCachedPidSupportData)
 				{
 					ClearCachedPidSupportData();

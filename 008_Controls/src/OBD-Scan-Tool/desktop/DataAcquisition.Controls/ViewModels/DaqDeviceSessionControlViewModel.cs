@@ -11,9 +11,6 @@ using DataLogging.Common.Helpers;
 using Devices.Common;
 using Devices.Common.Interfaces.Devices;
 using Devices.Communication.Lorsatix;
-using Devices.Communication.Lorsatix.LorsatixSerial.Protocol;
-using Devices.Communication.Lorsatix.SerialDriver.ElmProtocol;
-using Devices.Communication.Lorsatix.SerialDriver.Protocol;
 using Devices.Common.Interfaces.Protocol;
 using PowerCal.Interfaces.Services;
 using DataAcquisition.Controls.MockStreaming;
@@ -31,6 +28,7 @@ using System.Windows;
 using System.Windows.Input;
 using WindowsCommon;
 using Binding = System.Windows.Data.Binding;
+using RelayCommand = Microsoft.Toolkit.Mvvm.Input.RelayCommand;
 
 namespace DataAcquisition.Controls.ViewModels
 {
@@ -806,7 +804,7 @@ namespace DataAcquisition.Controls.ViewModels
             {
                 foreach (DaqSample<double> sample in samples)
                 {
-                    ObservableDaqBuffer.AddEntry(new DaqBuffer.Elem(sample.Pid, sample.Timestamp, sample.Value, isMissing: false));
+                    ObservableDaqBuffer.AddEntry(new DaqBuffer.Elem(sample.Pid, sample.Timestamp, sample.Value, interpolated: false));
                     newSampleCutoff = sample.Timestamp > newSampleCutoff ? sample.Timestamp : newSampleCutoff;
                 }
             }
