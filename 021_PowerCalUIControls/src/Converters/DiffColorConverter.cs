@@ -16,7 +16,7 @@ namespace PowerCal.UI.Controls.Converters
         {
             if (values[0] is double value && values[1] is CalibrationDisplayMode mode)
             {
-                if (mode == CalibrationDisplayMode.ModeQuantityWithFixedHighlight)
+                if (mode == CalibrationDisplayMode.Fixed)
                 {
                     return FixedColor;
                 }

@@ -22,12 +22,12 @@ namespace PowerCal.UI.Controls.DataGridHelpers
 		{
 			switch (displayMode)
 			{
-				case CalibrationDisplayMode.ModeQuantity:
+				case CalibrationDisplayMode.Tune:
 					return GetGradientBrush(value, minValue, maxValue);
-				case CalibrationDisplayMode.ModeQuantityWithFixedHighlight:
+				case CalibrationDisplayMode.Fixed:
 					return new SolidColorBrush(fixedColors[0]);
-				case CalibrationDisplayMode.ModeDiff:
-				case CalibrationDisplayMode.ModeHistogram:
+				case CalibrationDisplayMode.Diff:
+				case CalibrationDisplayMode.PercentageChanged:
 					return GetDiffBrush(value, minValue, maxValue);
 				default:
 					throw new NotSupportedException();

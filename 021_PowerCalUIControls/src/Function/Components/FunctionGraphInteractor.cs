@@ -222,7 +222,7 @@ namespace PowerCal.UI.Controls.Functions.Components
         private bool CanWriteYColumn()
         {
             return
-                (DataContext.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.RawValues) &&
+                (DataContext.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune) &&
                 DataContext.TunableCalItem.CanBeModified() &&
                 (DataContext.TunableCalItem.KeyColumn?.CanBeModified() ?? false);
         }
@@ -230,7 +230,7 @@ namespace PowerCal.UI.Controls.Functions.Components
         private bool CanWriteXColumn()
         {
             return
-                (DataContext.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.RawValues) &&
+                (DataContext.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune) &&
                 DataContext.TunableCalItem.CanBeModified() &&
                 DataContext.TunableCalItem.ValueColumn.CanBeModified();
         }

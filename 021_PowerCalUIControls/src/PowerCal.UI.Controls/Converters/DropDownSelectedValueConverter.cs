@@ -20,7 +20,7 @@ namespace PowerCal.UI.Controls.Scalars.Converters
             double defaultValue = (double)values[1];
             double val;
 
-            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.FIX_VALUE)
+            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.Fixed)
             {
                 val = defaultValue;
             }

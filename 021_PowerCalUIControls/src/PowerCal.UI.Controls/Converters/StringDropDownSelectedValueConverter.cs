@@ -20,7 +20,7 @@ namespace PowerCal.UI.Controls.Scalars.Converters
             string defaultValue = (string)values[1];
             string val;
 
-            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.FIX_VALUE)
+            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.Fixed)
             {
                 val = defaultValue;
             }

@@ -23,7 +23,7 @@ namespace PowerCal.UI.Controls.Scalars.Converters
 
             string val;
 
-            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.FIX_VALUE)
+            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.Fixed)
             {
                 val = FixedValue;
             }

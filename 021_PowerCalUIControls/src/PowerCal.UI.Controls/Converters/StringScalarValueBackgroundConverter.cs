@@ -30,7 +30,7 @@ namespace PowerCal.UI.Controls.Scalars.Converters
 
             Brush result;
 
-            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.FIX_VALUE)
+            if ((CalibrationDisplayMode)values[2] == CalibrationDisplayMode.Fixed)
             {
                 result = FixedColor;
             }

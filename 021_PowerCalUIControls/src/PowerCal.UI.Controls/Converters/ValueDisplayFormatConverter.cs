@@ -33,13 +33,13 @@ namespace PowerCal.UI.Controls.Scalars.Converters
 
             switch (displayMode)
             {
-                case CalibrationDisplayMode.FIX_VALUE:
+                case CalibrationDisplayMode.Fixed:
                     val = FixedValue.ToString(DisplayFormat);
                     break;
-                case CalibrationDisplayMode.BASE_DELTA:
+                case CalibrationDisplayMode.Diff:
                     val = (actualValue - FixedValue).ToString(DisplayFormat);
                     break;
-                case CalibrationDisplayMode.BASE_PERCENT:
+                case CalibrationDisplayMode.PercentageChanged:
                     val = this.CalculatePercentageChange(actualValue).ToString(DisplayFormat);
                     break;
                 default:

@@ -69,7 +69,7 @@ namespace PowerCal.UI.Controls.Functions.ViewModels
         }
         public static bool CanBeGraphed(FunctionTuneItemViewModelEx vm, CalibrationDisplayMode? forDisplayMode = null)
         {
-            if ((forDisplayMode ?? vm.CurrentDisplayMode) == CalibrationDisplayMode.TuningValues)
+            if ((forDisplayMode ?? vm.CurrentDisplayMode) == CalibrationDisplayMode.Tune)
             {
                 if (vm.TunableCalItem.ValueColumn is Column<double>)
                     return true;
@@ -164,7 +164,7 @@ namespace PowerCal.UI.Controls.Functions.ViewModels
             }
         }
         public bool CanDraw { get => FunctionVm != null && CanBeGraphed(FunctionVm, FunctionVm.CurrentDisplayMode); }
-        public bool CanDrawFixed { get => FunctionVm != null && CanBeGraphed(FunctionVm, CalibrationDisplayMode.FixedValues); }
+        public bool CanDrawFixed { get => FunctionVm != null && CanBeGraphed(FunctionVm, CalibrationDisplayMode.Fixed); }
         #endregion
 
         #region INotifyPropertyChanged Implementation

@@ -355,14 +355,14 @@ namespace PowerCal.UI.Controls.Boards
                     {
                         TuneItems = new SmartObservableCollection<BaseScalarTuneItemViewModel>(
                             eachStoredRecord.TuneItems
-                            .Where(ti => ti.TuneItemViewModelType == typeof(BaseScalarTuneItemViewModel))
+                            .Where(ti => typeof(BaseScalarTuneItemViewModel).IsAssignableFrom(ti.TuneItemViewModelType))
                             .Select(ti =>
                             {
                                 Calibrations.CalibrationItems.BaseCalItem calItem = tuneCalibration.CalibrationItems.FirstOrDefault(i => i.Name == ti.ParameterName);
                                 Calibrations.Interfaces.ICalibrationItem fixedItem = fixedCalibration?.FindCalibrationItem(ti.ParameterName);
                                 if (calItem != null)
                                 {
-                                    return (ScalarTuneItemViewModel)TuneItemViewModelFactory.Instance.New(calItem, fixedItem, makeHeatMap: true);
+                                    return (ScalarTuneItemViewModel)TuneItemViewModelFactory.Instance.New(calItem, fixedItem, isHeatMapEnabled: true);
                                 }
                                 else
                                     return null;
@@ -388,7 +388,7 @@ namespace PowerCal.UI.Controls.Boards
                             continue;
                         bool makeHeatMap = (calItem is Calibrations.CalibrationItems.Function) ? isFunctionHeatMapEnabled : isMapHeatMapEnabled;
                         Calibrations.Interfaces.ICalibrationItem fixedItem = fixedCalibration?.FindCalibrationItem(calItem.Id);
-                        var tuneItemViewModel = TuneItemViewModelFactory.Instance.New(calItem, fixedItem, makeHeatMap: makeHeatMap);
+                        var tuneItemViewModel = TuneItemViewModelFactory.Instance.New(calItem, fixedItem, isHeatMapEnabled: makeHeatMap);
                         eachStoredRecord.CanvasBoardItem.Content = tuneItemViewModel;
                     }
                     eachStoredRecord.CanvasBoardItem.SplitPanelViewDisplayState = eachStoredRecord.DisplayState;

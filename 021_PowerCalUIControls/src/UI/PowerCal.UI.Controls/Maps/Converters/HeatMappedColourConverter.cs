@@ -79,7 +79,7 @@ namespace PowerCal.UI.Controls.Maps.Converters
                         case CalibrationDisplayMode.Diff:
                             Value = ctx.DiffValue;
                             break;
-                        case CalibrationDisplayMode.Percentage:
+                        case CalibrationDisplayMode.PercentageChanged:
                             Value = ctx.PercentageChangedValue;
                             break;
                         default:
