@@ -1,6 +1,7 @@
 using Infragistics.Windows.DockManager;
 using Ixravo.PowerCal.ViewModels;
 using Ixravo.UI.Utils;
+using PowerCal.UI.Controls.Maps.Extensions;
 using System;
 using System.Linq;
 using System.Windows;

@@ -67,7 +67,7 @@ namespace PowerCal.UI.Controls.Elements
         }
         private void ContentControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (CellViewModel.CurrentDisplayMode == CalibrationDisplayMode.Editable)
+            if (CellViewModel.CurrentDisplayMode == CalibrationDisplayMode.Tune)
             {
                 var parent = (Grid) ((FrameworkElement) sender).Parent;
                 TextBox textBox = (TextBox) parent.Children[1]; //numericTextBox

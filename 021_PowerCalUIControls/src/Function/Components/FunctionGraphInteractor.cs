@@ -165,13 +165,13 @@ namespace PowerCal.UI.Controls.Functions.Components
 
                 for (int i = 0; i < dataContext.TunableCalItem.Count; i++)
                 {
-                    ICellValueViewModel iv = (dataContext.DummyColumn == null) ? dataContext.FunctionValues.Rows[i][dataContext.KeysColumnIndex] : dataContext.DummyColumn[i];
+                    ICellValueViewModel iv = (dataContext.DummyColumn == null) ? (ICellValueViewModel)dataContext.FunctionValues.Rows[i][dataContext.KeysColumnIndex] : dataContext.DummyColumn[i];
                     Point pt = new Point((double)dataContext.TunableCalItem.ValueColumn[i], (double)iv.TuneValue.Value);
                     double currentDist = SqrDist(ptMouseChartCoord, pt);
 
                     if ((currentDist < dist) && (currentDist <= epsSqr))
                     {
-                        nearest = new DataPoint(dataContext.FunctionValues.Rows[i][dataContext.ValuesColumnIndex], iv, false);
+                        nearest = new DataPoint((ICellValueViewModel)dataContext.FunctionValues.Rows[i][dataContext.ValuesColumnIndex], iv, false);
                         dist = currentDist;
                     }
                 }
@@ -263,7 +263,7 @@ namespace PowerCal.UI.Controls.Functions.Components
                 DataPoint dataPoint = e?.Item as DataPoint;
                 if (dataPoint != null)
                 {
-                    XAxisCache = functionTuneItemViewModelEx.TunableCalItem.ValueColumn.Values.Select(x => x.Value).ToArray();
+                    XAxisCache = functionTuneItemViewModelEx.TunableCalItem.ValueColumn.Values.Cast<Ixravo.Utils.Interfaces.INotifiablePrimitive<double>>().Select(x => x.Value).ToArray();
 
                     StartDragging(candSeriesIndex, dataPoint, ptMouseScreenCoord);
                 }

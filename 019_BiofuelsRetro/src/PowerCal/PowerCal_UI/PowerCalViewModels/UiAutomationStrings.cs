@@ -6,5 +6,9 @@ namespace Ixravo.PowerCal.ViewModels
     public static class UiAutomationStrings
     {
         public const string TreeItemGroup = "_TreeItemGroup";
+
+        public static string GetFunctionViewLiveBoardAutomationId(string name) => name + "_FunctionView_LiveBoard";
+
+        public static string GetFunctionViewTuningBoardAutomationId(string name, int instance) => name + "_FunctionView_TuningBoard_" + instance;
     }
 }

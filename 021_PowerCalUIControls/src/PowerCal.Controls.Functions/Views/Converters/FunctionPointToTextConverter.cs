@@ -13,10 +13,10 @@ namespace PowerCal.UI.Controls.Functions.Converters
             string valueStrings = null;
             if (dp != null)
             {
-                if (!(double.IsNaN(dp.X.TuneValue.Value) || double.IsNaN(dp.Y.TuneValue.Value)))
+                if (!(double.IsNaN((double)dp.X.TuneValue.Value) || double.IsNaN((double)dp.Y.TuneValue.Value)))
                 {
-                    var keyData = dp.IsFixedPoint ? dp.X.FixedValue.Value : dp.X.TuneValue.Value;
-                    var valueData = dp.IsFixedPoint ? dp.Y.FixedValue.Value : dp.Y.TuneValue.Value;
+                    var keyData = dp.IsFixedPoint ? (double)dp.X.FixedValue.Value : (double)dp.X.TuneValue.Value;
+                    var valueData = dp.IsFixedPoint ? (double)dp.Y.FixedValue.Value : (double)dp.Y.TuneValue.Value;
                     valueStrings = $"{keyData.ToString(dp.X.TuneCalibrationItemRef.DisplayFormat)}, {valueData.ToString(dp.Y.TuneCalibrationItemRef.DisplayFormat)}";
                 }
             }

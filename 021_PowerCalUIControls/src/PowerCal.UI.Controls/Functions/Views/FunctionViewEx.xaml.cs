@@ -11,6 +11,7 @@ using PowerCal.UI.Controls.Enums;
 using PowerCal.UI.Controls.Extensions;
 using PowerCal.UI.Controls.SerializeHelp;
 using Ixravo.PowerCal.UI.SerializeHelp;
+using Ixravo.PowerCal.ViewModels;
 using Ixravo.PowerCal.ViewModels.Enums;
 using Ixravo.PowerCal.ViewModels.Functions;
 using Ixravo.PowerCal.ViewModels.Maps;
@@ -147,7 +148,7 @@ namespace PowerCal.UI.Controls.Functions.Views
             }
 
             if (e.PropertyName == "CurrentDisplayMode" &&
-                DataContext.CurrentDisplayMode != CalibrationDisplayMode.None)
+                DataContext.CurrentDisplayMode != CalibrationDisplayMode.Tune)
             {
                 //if WDG is in edit state and we modify the CurrentDisplayMode
                 //we need to reinitialize the UI cells bindings to the vm data
@@ -303,7 +304,7 @@ namespace PowerCal.UI.Controls.Functions.Views
                     (sender as DataGrid).SetSelection(filteredIndexes);
                 }
 
-                (sender as DataGrid).IsReadOnly = DataContext.CurrentDisplayMode != CalibrationDisplayMode.None ||
+                (sender as DataGrid).IsReadOnly = DataContext.CurrentDisplayMode != CalibrationDisplayMode.Tune ||
                                                   (sender as DataGrid).SelectedCells.Any(sc =>
                                                       sc.Column.DisplayIndex == DataContext.KeysColumnIndex) &&
                                                   (sender as DataGrid).SelectedCells.Any(sc =>
@@ -315,7 +316,7 @@ namespace PowerCal.UI.Controls.Functions.Views
         {
             DataGrid dataGrid = sender as DataGrid;
             //As a rule we don't process escape pressed cell editing as they cancel the modifications made
-            if (!Keyboard.IsKeyDown(Key.Escape) && DataContext.CurrentDisplayMode == CalibrationDisplayMode.None &&
+            if (!Keyboard.IsKeyDown(Key.Escape) && DataContext.CurrentDisplayMode == CalibrationDisplayMode.Tune &&
                 dataGrid != null)
             {
                 if (e.EditingElement is ContentPresenter)

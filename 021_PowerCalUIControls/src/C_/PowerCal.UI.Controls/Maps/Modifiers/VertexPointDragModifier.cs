@@ -62,7 +62,7 @@ namespace PowerCal.UI.Controls.Maps.Modifiers {
 		/// <inheritdoc />
 		public override void OnModifierMouseDown(ModifierMouseArgs e) {
 			base.OnModifierMouseDown(e);
-			if (DataContext is SurfaceMeshGraphViewModel vm && vm.MapViewModel.CurrentDisplayMode == CalibrationDisplayMode.Value && MatchesExecuteOn(e.MouseButtons, ExecuteOn) && MatchesExecuteWhen(e.Modifier, ExecuteWhen)) {
+			if (DataContext is SurfaceMeshGraphViewModel vm && vm.MapViewModel.CurrentDisplayMode == CalibrationDisplayMode.Tune && MatchesExecuteOn(e.MouseButtons, ExecuteOn) && MatchesExecuteWhen(e.Modifier, ExecuteWhen)) {
 				if (e.IsMaster) {
 					ModifierSurface.CaptureMouse();
 				}
@@ -85,7 +85,7 @@ namespace PowerCal.UI.Controls.Maps.Modifiers {
 
 		/// <inheritdoc />
 		public override void OnModifierMouseMove(ModifierMouseArgs args) {
-			if (DataContext is SurfaceMeshGraphViewModel vm && vm.MapViewModel.CurrentDisplayMode == CalibrationDisplayMode.Value) {
+			if (DataContext is SurfaceMeshGraphViewModel vm && vm.MapViewModel.CurrentDisplayMode == CalibrationDisplayMode.Tune) {
 				if (Mouse.LeftButton != MouseButtonState.Pressed) {
 					ParentSurface.YAxis.VisibleRange.SetMinMax(vm.MapViewModel.MinValue, vm.MapViewModel.MaxValue);
 					ParentSurface.YAxis.AutoRange = AutoRange.Always;
@@ -226,7 +226,7 @@ namespace PowerCal.UI.Controls.Maps.Modifiers {
 
 		/// <inheritdoc />
 		public override void OnModifierMouseUp(ModifierMouseArgs e) {
-			if (DataContext is SurfaceMeshGraphViewModel vm && vm.MapViewModel.CurrentDisplayMode == CalibrationDisplayMode.Value) {
+			if (DataContext is SurfaceMeshGraphViewModel vm && vm.MapViewModel.CurrentDisplayMode == CalibrationDisplayMode.Tune) {
 				vm.MapViewModel.EndTransaction();
 				YCoordinateCalculator = null;
 				XCoordinateCalculator = null;

@@ -181,7 +181,7 @@ namespace PowerCal.UI.Controls.Maps.Views
             {
                 surfaceMeshRenderableSeries.MeshColorPalette = DisabledPallet;
             }
-            else if (surfaceMeshVM.MapViewModel.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Value ||
+            else if (surfaceMeshVM.MapViewModel.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Tune ||
                 surfaceMeshVM.MapViewModel.CurrentDisplayMode == Ixravo.PowerCal.ViewModels.Enums.CalibrationDisplayMode.Diff)
             {
                 surfaceMeshRenderableSeries.MeshColorPalette = NormalPallet;
