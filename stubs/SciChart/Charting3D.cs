@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace SciChart.Charting3D.Model
 {
     /// <summary>A grid of values over X and Z, each column and row at the position its mapping gives.</summary>
-    public class NonUniformGridDataSeries3D<T>
+    public class NonUniformGridDataSeries3D<T> : BaseGridDataSeries3D<double, T, double>
     {
         private readonly T[,] _values;
         private readonly Func<int, double> _xPositions;
@@ -19,13 +19,13 @@ namespace SciChart.Charting3D.Model
             _zPositions = zPositions;
         }
 
-        public int XSize => _values.GetLength(1);
-        public int ZSize => _values.GetLength(0);
+        public override int XSize => _values.GetLength(1);
+        public override int ZSize => _values.GetLength(0);
 
-        public double GetX(int x) => _xPositions(x);
-        public double GetZ(int z) => _zPositions(z);
+        public override double GetX(int x) => _xPositions(x);
+        public override double GetZ(int z) => _zPositions(z);
 
-        public T this[int z, int x]
+        public override T this[int z, int x]
         {
             get => _values[z, x];
             set => _values[z, x] = value;

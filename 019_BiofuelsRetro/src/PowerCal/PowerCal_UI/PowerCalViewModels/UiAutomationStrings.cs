@@ -10,5 +10,9 @@ namespace Ixravo.PowerCal.ViewModels
         public static string GetFunctionViewLiveBoardAutomationId(string name) => name + "_FunctionView_LiveBoard";
 
         public static string GetFunctionViewTuningBoardAutomationId(string name, int instance) => name + "_FunctionView_TuningBoard_" + instance;
+
+        public static string GetMapViewLiveBoardAutomationId(string name) => name + "_MapView_LiveBoard";
+
+        public static string GetMapViewTuningBoardAutomationId(string name, int instance) => name + "_MapView_TuningBoard_" + instance;
     }
 }

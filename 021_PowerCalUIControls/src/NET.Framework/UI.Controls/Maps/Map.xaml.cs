@@ -23,22 +23,11 @@ using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
-using SciChart.Charting.Visuals.Data;
 using SciChart.Charting.Visuals.PointMarkers;
-using SciChart.Charting.Visuals.Renderableseries;
-using SciChart.Charting.Visuals.ToolTip;
 using SciChart.Charting3D;
-using SciChart.Charting3D.MouseManager;
-using SciChart.Charting3D.PointMarkers;
 using SciChart.Charting3D.RenderableSeries;
-using SciChart.Charting3D.Visuals.MouseManager;
 using SciChart.Core.Extensions;
-using SciChart.Core.Model;
-using SciChart.Core.TypeConversion;
-using SciChart.Data.Common;
-using SciChart.Data.Data3D;
 using SciChart.Data.Model;
-using SciChart.Data.Numerics.ContourGrid;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -543,7 +532,7 @@ namespace PowerCal.UI.Controls.Maps
             if (Keyboard.IsKeyDown(Key.Escape))
                 return;
 
-            if (DataContext.CurrentDisplayMode == CalibrationDisplayMode.Cell)
+            if (DataContext.CurrentDisplayMode == CalibrationDisplayMode.Tune)
             {
                 // The datagrid filters characters out but when the edit box losses focus it will set the text
                 // So we handle it here and filter it out before transfering it to the mapItem
@@ -832,7 +821,7 @@ namespace PowerCal.UI.Controls.Maps
 
         private void MapArea_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            this.DataContext.SetSelectedElement(MapElementSelected.None);
+            this.DataContext.SetSelectedElement(MapElementSelected.Map);
         }
 
         private void NormalizerView_SelectedNormalizerChanged(object sender, NormalizerSeletectedEventArgs e)
@@ -840,10 +829,10 @@ namespace PowerCal.UI.Controls.Maps
             switch(e.SelectedNormalizer)
             {
                 case Normalizer.X:
-                    this.DataContext.SetSelectedElement(MapElementSelected.Xaxis);
+                    this.DataContext.SetSelectedElement(MapElementSelected.XNormalizer);
                     break;
                 case Normalizer.Y:
-                    this.DataContext.SetSelectedElement(MapElementSelected.Yaxis);
+                    this.DataContext.SetSelectedElement(MapElementSelected.YNormalizer);
                     break;
                 default:
                     throw new NotSupportedException($"{e.SelectedNormalizer} is not currently supported");

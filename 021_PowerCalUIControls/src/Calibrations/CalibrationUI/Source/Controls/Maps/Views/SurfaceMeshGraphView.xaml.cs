@@ -11,7 +11,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
-using SciChart.Charting.ViewportManagers;
 using SciChart.Charting;
 using System.Runtime.ConstrainedExecution;
 using PowerCal.UI.Controls.Maps.SurfaceMesh;
@@ -22,8 +21,6 @@ using System.ComponentModel;
 using Ixravo.PowerCal.ViewModels.Maps;
 using ICameraController = SciChart.Charting3D.ICameraController;
 using Vector3 = SciChart.Charting3D.Vector3;
-using SciChart.Core.Utility;
-using Infragistics.Windows.DataPresenter;
 using DataGrid = System.Windows.Controls.DataGrid;
 using System.Windows.Threading;
 using System.Windows.Media.Media3D;
@@ -194,11 +191,11 @@ namespace PowerCal.UI.Controls.Maps.Views
 
         private void HandleMapViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(BaseTuneItemViewModel.YAxisValues))
+            if (e.PropertyName == nameof(MapTuneItemViewModel.YAxisValues))
             {
                 DataReset();
             }
-            else if (e.PropertyName == nameof(BaseTuneItemViewModel.XAxisValues))
+            else if (e.PropertyName == nameof(MapTuneItemViewModel.XAxisValues))
             {
                 DataReset();
             }
