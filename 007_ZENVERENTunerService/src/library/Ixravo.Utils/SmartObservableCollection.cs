@@ -15,5 +15,14 @@ namespace Ixravo.Utils
         public SmartObservableCollection(IEnumerable<T> items) : base(items)
         {
         }
+
+        /// <summary>Adds the items one by one, each raising its own Add notification.</summary>
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                Add(item);
+            }
+        }
     }
 }

@@ -3,7 +3,7 @@ using System.Windows.Media;
 
 namespace Ixravo.UI.Utils
 {
-    public class VisualTreeSearch
+    public static class VisualTreeSearch
     {
         public static T FindParent<T>(DependencyObject child) where T : DependencyObject
         {
@@ -25,7 +25,7 @@ namespace Ixravo.UI.Utils
         }
 
         #region FindChild
-        public static T FindChild<T>(DependencyObject reference) where T : class
+        public static T FindChild<T>(this DependencyObject reference) where T : class
         {
             if (reference == null)
                 return null;
@@ -48,7 +48,7 @@ namespace Ixravo.UI.Utils
         }
         #endregion
         #region Children
-        public static T FindChild<T>(DependencyObject parent, string childName) where T : DependencyObject
+        public static T FindChild<T>(this DependencyObject parent, string childName) where T : DependencyObject
         {
             // Confirm parent is valid. 
             if (parent == null) return null;

@@ -6,5 +6,7 @@ namespace PowerCal.UI.Controls.Interfaces
     public interface ISplitPanelView
     {
         SplitPanelViewDisplayState DisplayState { get; set; }
+
+        PowerCal.UI.Controls.Enums.SecondaryDisplayMode SecondaryDisplayMode { get; set; }
     }
 }

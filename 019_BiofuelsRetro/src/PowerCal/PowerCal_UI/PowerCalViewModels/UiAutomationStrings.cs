@@ -6,6 +6,7 @@ namespace Ixravo.PowerCal.ViewModels
     public static class UiAutomationStrings
     {
         public const string TreeItemGroup = "_TreeItemGroup";
+        public const string CanvasBoardSwapPanelButtons = "_SwapPanelButtons";
 
         public static string GetFunctionViewLiveBoardAutomationId(string name) => name + "_FunctionView_LiveBoard";
 

@@ -446,7 +446,7 @@ namespace PowerCal.UI.Controls.Boards {
                     if (items[i].DropObject is IBasePidItemViewModel pidItem) {
                         // Convert the pid to a gauge group item
                         GaugeGroupViewModel gaugeGroup = new GaugeGroupViewModel();
-                        gaugeGroup.AddNewGaugeItemFromPid(pidItem, DataLogging.Common.PidData.ChartTypes.Speedometer);
+                        gaugeGroup.AddNewGaugeItemFromPid(pidItem, DataLogging.Common.PidData.ChartTypes.DigitalGauge);
                         dropObject = gaugeGroup;
                     }
 
