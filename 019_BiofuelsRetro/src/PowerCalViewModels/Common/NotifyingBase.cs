@@ -12,5 +12,13 @@ namespace Ixravo.PowerCal.ViewModels
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
         }
+
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string prop = null)
+        {
+            if (Equals(field, value)) return false;
+            field = value;
+            OnPropertyChanged(prop);
+            return true;
+        }
     }
 }
