@@ -35,10 +35,13 @@ namespace PowerLog.Tests
         {
             var completed = false;
             var daq = DILocator.Instance.One<IDataAcquisition>();
-            var (channel, _) = LogFileOpener.CreateLogFileChannel(path, () => completed = true, daq);
-            if (transformers.Length > 0)
+            IDaqChannel channel;
+            if (transformers.Length == 0)
             {
-                channel.Dispose();
+                (channel, _) = LogFileOpener.CreateLogFileChannel(path, () => completed = true, daq);
+            }
+            else
+            {
                 var builder = daq.Locate(Path.GetExtension(path), OpenLogArguments.FromFile(path, OpenLogArguments.Playback.DumpWholeFile, true, () => completed = true));
                 channel = transformers.Aggregate(builder, (b, name) => b.Append(name)).Append(DataAcquisition.Common.DataAcquisitionActorNames.Replayer, new object()).Build();
             }
