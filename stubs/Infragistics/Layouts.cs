@@ -1,8 +1,9 @@
 // Stand-in for Infragistics' XamTileManager (InfragisticsWPF Layouts), which no registry here serves: its items one
-// under the other, each with the size constraints the code sets.
+// under the other, each with the size constraints the code sets, over a transparent area that takes the mouse and drops.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Media;
 
 [assembly: XmlnsDefinition("http://schemas.infragistics.com/xaml", "Infragistics.Controls.Layouts")]
 
@@ -24,6 +25,9 @@ namespace Infragistics.Controls.Layouts
         {
             element.SetValue(ConstraintsProperty, value);
         }
+
+        protected override void OnRender(DrawingContext drawingContext) =>
+            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
 
         private static void Constraints_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -1,5 +1,6 @@
 // Stand-in for SciChart's chart surface, modifiers and annotations (SciChart WPF is not served here): the elements
-// the strip chart's XAML names, holding its axes, series, cursor lines and modifiers. Nothing is drawn.
+// the strip chart's XAML names, holding its axes, series, cursor lines and modifiers. Nothing is drawn but the
+// surface's transparent area, which takes the mouse and drops as the real chart does.
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -78,6 +79,9 @@ namespace SciChart.Charting.Visuals
         }
 
         public void InvalidateElement() => InvalidateVisual();
+
+        protected override void OnRender(DrawingContext drawingContext) =>
+            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
 
         public IDisposable SuspendUpdates() => new UpdateToken();
 

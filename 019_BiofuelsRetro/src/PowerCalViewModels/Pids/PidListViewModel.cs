@@ -50,7 +50,7 @@ namespace Ixravo.PowerCal.ViewModels.Pids
             }
         }
 
-        public IEnumerable<IBasePidItemViewModel> PidItems => _pidItems;
+        public IEnumerable<IBasePidItemViewModel> PidItems => _pidItems.ToArray();
 
         public IDaqObservable DaqObservable => ActiveBuffer.DaqObservable;
 

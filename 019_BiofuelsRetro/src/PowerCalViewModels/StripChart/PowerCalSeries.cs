@@ -76,7 +76,7 @@ namespace Ixravo.PowerCal.ViewModels.StripChart
                     Pid = new LorsatixPidData
                     {
                         Name = lorsatixPid.Name,
-                        Address = lorsatixPid.ParamAddr.Value,
+                        Address = lorsatixPid.ParamAddr.GetValueOrDefault(),
                         Serial = lorsatixPid.SerialNumber,
                         SetName = lorsatixPid.SetName,
                         ColorHex = System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B)),

@@ -212,7 +212,7 @@ namespace PowerCal.UI.Controls.StripChart
                             Pid = new LorsatixPidData
                             {
                                 Name = lorsatixPid.Name,
-                                Address = lorsatixPid.ParamAddr.Value,
+                                Address = lorsatixPid.ParamAddr.GetValueOrDefault(),
                                 Serial = lorsatixPid.SerialNumber,
                                 SetName = lorsatixPid.SetName,
                                 ColorHex = ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B)),

@@ -259,7 +259,7 @@ namespace NorveLor.PowerLog.ViewModels
         {
             _logger.Debug("Streaming device disconnected");
 
-            if (!ActiveBuffer.HasData)
+            if (ActiveBuffer?.HasData == false)
             {
                 CloseLogSession();
             }
