@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel.Composition;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using CerberusDevice;
@@ -13,7 +18,10 @@ using DataAcquisition.Interfaces;
 using DataAcquisition.Lorsatix.Pid;
 using DataAcquisition.Message;
 using vehicleInterfaceClient = Devices.Communication.Cerberus.vehicleInterfaceClient;
+using Devices.Common.Interfaces.Protocol;
+using Devices.Communication.Cerberus.Devices;
 using Devices.Communication.Cerberus.Extensions;
+using Devices.Communication.Cerberus.Interfaces;
 using Devices.Communication.Cerberus.Models;
 using Devices.Communication.Cerberus.Models.EAS;
 using Devices.Communication.Cerberus.Models.Pids;
@@ -196,21 +204,27 @@ namespace PowerLog.Tests
             }
         }
 
+        // The channel of the connected device, built and watched as the device session control does, streaming the PIDs named.
+        private static IDaqChannel Streaming(ICerberusSession session, List<DaqSample<double>> samples, out LorsatixPid[] streamed, params string[] acronyms)
+        {
+            var channel = DILocator.Instance.One<IDataAcquisition>().Locate(session.DaqProviderName).Build();
+            channel.SendMessage(new SetStreamingDeviceMessage(session) { ClearCachedPidSupportData = true });
+            new DaqObservable(channel, autoStart: false);
+            IPid[] pids = null;
+            channel.EnumeratePids((p, e) => pids = p.ToArray());
+            streamed = acronyms.Select(a => pids.Cast<LorsatixPid>().Single(p => p.Acronym == a)).ToArray();
+            channel.ApplyChanges(PidChangeset.Start(streamed));
+            channel.Start(s => { lock (samples) samples.AddRange(s.OfType<DaqSample<double>>()); });
+            return channel;
+        }
+
         [Fact]
         public void ProviderStreamsLivePidsIntoTheDaqChannelUntilDisposed()
         {
             var session = Connected();
-            // as the device session control builds the channel of the connected device
-            var channel = DILocator.Instance.One<IDataAcquisition>().Locate(session.DaqProviderName).Build();
-            channel.SendMessage(new SetStreamingDeviceMessage(session) { ClearCachedPidSupportData = true });
-            IPid[] pids = null;
-            channel.EnumeratePids((p, e) => pids = p.ToArray());
-            var rpm = pids.Cast<LorsatixPid>().Single(p => p.Acronym == "RPM");
-            var ect = pids.Cast<LorsatixPid>().Single(p => p.Acronym == "ECT");
-
             var samples = new List<DaqSample<double>>();
-            channel.ApplyChanges(PidChangeset.Start(new IPid[] { rpm, ect }));
-            channel.Start(s => { lock (samples) samples.AddRange(s.OfType<DaqSample<double>>()); });
+            var channel = Streaming(session, samples, out var streamed, "RPM", "ECT");
+            var (rpm, ect) = (streamed[0], streamed[1]);
             Assert.True(Within(3000, () => samples.ToArray().Count(x => x.Pid == rpm) > 3));
             Assert.Equal(new uint[] { 5, 12 }, Device.StreamedPids);
             Assert.True(session.PidDataStreamingIsActive);
@@ -222,6 +236,46 @@ namespace PowerLog.Tests
             var values = samples.ToArray().GroupBy(x => x.Pid).ToDictionary(g => g.Key, g => g.Select(x => x.Value).ToList());
             Assert.Equal(Enumerable.Range(0, values[rpm].Count).Select(n => (12 + n) / 4.0), values[rpm]);
             Assert.Equal(Enumerable.Range(0, values[ect].Count).Select(n => 5 + n - 40.0), values[ect]);
+        }
+
+        private class ProtocolStarters
+        {
+            [ImportMany]
+            public IEnumerable<IProtocolStarter> Starters { get; set; }
+        }
+
+        [Fact]
+        public void NetworkManagerOffersTheHandheldToTheProtocolStartersAndItsSessionStreams()
+        {
+            // the settings that the manager and the session read, pointed at the stand-in (they are read-only at run time)
+            var settings = ConfigurationManager.AppSettings;
+            var (endPoint, port) = (settings["DefaultCerberusEndPoint"], settings["DefaultCerberusPort"]);
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+            settings["DefaultCerberusEndPoint"] = "127.0.0.1";
+            settings["DefaultCerberusPort"] = Port.ToString();
+            try
+            {
+                // each device the manager hands on goes to the protocol starters, as CommunicationDriver hands it
+                var parts = new ProtocolStarters();
+                DILocator.Instance.Satisfy(parts);
+                var offered = new BlockingCollection<IProtocol>();
+                using var manager = new CerberusNetworkManager();
+                manager.GetStream(d => offered.Add(parts.Starters.Select(s => s.Setup(d.Data, d.Observer, d.Configurator)).FirstOrDefault(p => p != null)), null, null, null);
+                Assert.True(offered.TryTake(out var protocol, 5000));
+                var handheld = Assert.IsAssignableFrom<ICerberusProtocol>(protocol);
+                Assert.Equal("127.0.0.1", handheld.DeviceDetails.Location);
+
+                var session = (CerberusSession)handheld.StartSession();
+                Sessions.Add(session);
+                var samples = new List<DaqSample<double>>();
+                using var channel = Streaming(session, samples, out var streamed, "RPM");
+                Assert.True(Within(3000, () => samples.ToArray().Any(x => x.Pid == streamed[0])));
+            }
+            finally
+            {
+                settings["DefaultCerberusEndPoint"] = endPoint;
+                settings["DefaultCerberusPort"] = port;
+            }
         }
     }
 }

@@ -14,13 +14,14 @@ namespace PowerLog.Tests
     public class DeviceSessionTests
     {
         [Fact]
-        public void LorsatixProviderTakesTheSessionAsTheDeviceSessionControlHandsItOnAndStreams()
+        public void LorsatixProviderTakesTheSessionAsTheDeviceSessionControlHandsItOnAndStreamsEachSampleOnce()
         {
             using var device = new LorsatixStandIn();
             using var session = device.OpenSession(out _);
             var daq = DILocator.Instance.One<IDataAcquisition>();
             var channel = daq.Locate(session.DaqProviderName).Build();
             channel.SendMessage(new SetStreamingDeviceMessage(session));
+            new DaqObservable(channel, autoStart: false); // the control's watch starts the channel
 
             IPid[] pids = null;
             channel.EnumeratePids((p, e) => pids = p.ToArray());
@@ -37,6 +38,7 @@ namespace PowerLog.Tests
             channel.Stop();
             channel.ApplyChanges(PidChangeset.StopAll);
             Assert.Contains(samples.ToArray(), s => streamed.Contains(s.Pid));
+            Assert.All(samples.ToArray().GroupBy(s => (s.Pid, s.Timestamp)), g => Assert.Single(g));
 
             // A disconnect hands on no session.
             channel.SendMessage(new SetStreamingDeviceMessage(null));

@@ -1067,7 +1067,7 @@ namespace DataAcquisition.Controls.ViewModels
             DaqChannel = channelBuilder.Build();
             var message = new SetStreamingDeviceMessage(ConnectedDaqDeviceSession);
             DaqChannel.SendMessage(message);
-            DaqObservable = new DaqObservable(DaqChannel);
+            DaqObservable = new DaqObservable(DaqChannel, autoStart: false);
         }
 
         /// <summary>
