@@ -10,8 +10,8 @@ using System.Linq;
 namespace OpenCalibration
 {
     /// <summary>
-    /// Opens a binary calibration with its template through the loader, prints a few items, changes a scalar and
-    /// saves a cal file of the change and a JSON tune.
+    /// Opens a binary calibration with its template through the loader, prints a few items, raises the idle speed
+    /// (when the calibration has it) and saves a cal file of the change, and a JSON tune.
     /// Arguments: [calibration file] [template folder] [output folder]; by default the E38AB image and template
     /// shipped beside the program, and the program's folder.
     /// </summary>
@@ -47,19 +47,25 @@ namespace OpenCalibration
                 }
             }
 
-            var idle = (Scalar)tune.Calibration.FindCalibrationItem("IDLE_RPM");
-            idle.Value += 50;
-            Console.WriteLine($"Changed {idle.Name} to {idle.Value}");
-
-            var calFile = new CalFile { Comments = "Idle raised by 50 rpm" };
-            calFile.Items.Add(new CalFileItem(idle.Id, idle, tune.FixedCalibration.FindCalibrationItem(idle.Id), ModificationSaveType.PreserveDifference));
-            string calPath = Path.Combine(outputFolder, tune.Name + ".cal");
-            if (!calFile.Save(calPath))
+            if (tune.Calibration.FindCalibrationItem("IDLE_RPM") is Scalar idle)
             {
-                Console.Error.WriteLine("Could not save " + calPath);
-                return 1;
+                idle.Value += 50;
+                Console.WriteLine($"Changed {idle.Name} to {idle.Value}");
+
+                var calFile = new CalFile { Comments = "Idle raised by 50 rpm" };
+                calFile.Items.Add(new CalFileItem(idle.Id, idle, tune.FixedCalibration.FindCalibrationItem(idle.Id), ModificationSaveType.PreserveDifference));
+                string calPath = Path.Combine(outputFolder, tune.Name + ".cal");
+                if (!calFile.Save(calPath))
+                {
+                    Console.Error.WriteLine("Could not save " + calPath);
+                    return 1;
+                }
+                Console.WriteLine("Saved the cal file " + calPath);
             }
-            Console.WriteLine("Saved the cal file " + calPath);
+            else
+            {
+                Console.WriteLine("No IDLE_RPM scalar: nothing changed, no cal file");
+            }
 
             string tunePath = Path.Combine(outputFolder, tune.Name + ".tune");
             File.WriteAllBytes(tunePath, new JsonTuneFile(tune).Write());

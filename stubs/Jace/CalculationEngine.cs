@@ -1,5 +1,5 @@
 // Stand-in for Jace.NET's CalculationEngine, which no registry here serves: evaluates a formula with named
-// variables by handing it on to NCalc.
+// variables by handing it on to NCalc, with Jace's power operator ^ (NCalc's **; NCalc reads ^ as exclusive or).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,7 +14,7 @@ namespace Jace
         /// </summary>
         public double Calculate(string formulaText, IDictionary<string, double> variables)
         {
-            var expression = new NCalc.Expression(formulaText, NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
+            var expression = new NCalc.Expression(formulaText.Replace("^", "**"), NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
             foreach (var variable in variables)
             {
                 expression.Parameters[variable.Key] = variable.Value;

@@ -49,6 +49,8 @@ namespace PowerLog.Tests
             Assert.Equal(99.8, expression.ToRaw(typeof(float), 26.4), 9);
             var tooBig = Assert.Throws<UnsupportedConversionException>(() => expression.ToRaw(typeof(byte), 120));
             Assert.IsType<OverflowException>(tooBig.InnerException);
+            var power = new ExpressionConversion("x^2", "x^0.5");
+            Assert.Equal((256.0, 16.0), (power.ToPhysical(16), power.ToRaw(typeof(byte), 256)));
 
             var invalid = new Expression("x*/2");
             Assert.False(invalid.IsValid);

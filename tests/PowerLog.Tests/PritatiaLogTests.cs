@@ -1,4 +1,6 @@
 using DataAcquisition;
+using DataAcquisition.Lorsatix.Serialization;
+using DataAcquisition.Models;
 using DataAcquisition.Pritatia.Log;
 using DataAcquisition.Pritatia.Pid;
 using Pritatia.Efi.Db;
@@ -31,6 +33,14 @@ namespace PowerLog.Tests
                 .Select(s => ((s.Timestamp - start).TotalMilliseconds, Math.Round(s.Value, 6))));
             var times = samples.Where(s => logged.Contains(s.Pid)).Select(s => s.Timestamp).ToList();
             Assert.Equal(times.OrderBy(t => t), times);
+
+            // the CSV export names each PID's units
+            var buffer = new DaqBuffer(logged);
+            samples.Where(s => logged.Contains(s.Pid)).ToList().ForEach(s => buffer.AddEntry(new DaqBuffer.Elem(s.Pid, s.Timestamp, s.Value, false, null)));
+            var csv = LogFileTests.TempFile(".csv");
+            new CsvSerializer().Serialize(buffer, csv);
+            Assert.Equal(new[] { "Time,Engine Speed,Coolant Temp,Lambda", "Units,rpm,degC,lambda" }, File.ReadLines(csv).Take(2));
+            File.Delete(csv);
             channel.Dispose();
         }
 

@@ -60,6 +60,10 @@ namespace PowerLog.Tests
             Assert.Equal(new[] { "", "Load" }, map.Normalizer.Select(n => n.Header));
             Assert.Equal(new[] { "Coolant", "" }, function.AxisDescription.Select(a => a.Header));
             Assert.True(TemplateValidator.Validate(template));
+
+            var example = Parse(Path.Combine("..", "Calibrations", "E38AB.xml")); // the example's own template
+            TemplateValidator.NormalizeToSchema(example);
+            Assert.True(TemplateValidator.Validate(example));
         }
 
         [Fact]

@@ -23,5 +23,7 @@ namespace DataAcquisition.Pritatia.Pid
 		{
 			return "//" + this.PidSource;
 		}
+
+		public override string GetUnit() => this.Unit;
 	}
 }
