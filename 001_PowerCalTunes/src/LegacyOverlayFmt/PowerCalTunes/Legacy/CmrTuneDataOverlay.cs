@@ -197,7 +197,7 @@ namespace PowerCal.Tunes.Legacy
             if (calibrationItem.TunableCalItem.Count == RowCount)
             {
                 if ((f.CanBeModified() && f.KeyColumn != null && ColumnCount == 2) ||
-                    (f.KeyColumn == null && ColumnCount == 1))
+                    (f.CanBeModified() && f.KeyColumn == null && ColumnCount == 1))
                 {
                     return true;
                 }
