@@ -3,6 +3,7 @@ using Calibrations.CalibrationItems;
 using Calibrations.CalibrationItems.Units;
 using Calibrations.Interfaces;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using PowerCal.Tunes.Interfaces;
 using PowerCal.Tunes.Properties;
 using System;
@@ -188,12 +189,53 @@ namespace PowerCal.Tunes
                 Formatting = Formatting.None,
                 NullValueHandling = NullValueHandling.Ignore,
                 TypeNameHandling = TypeNameHandling.Auto,
+                SerializationBinder = new CalibrationSerializationBinder(),
                 ContractResolver = new CalibrationContractResolver(),
                 ReferenceResolverProvider = () => lResolver,
                 PreserveReferencesHandling = PreserveReferencesHandling.Objects,
             };
 
             return lSettings;
+        }
+
+        internal sealed class CalibrationSerializationBinder : ISerializationBinder
+        {
+            private readonly DefaultSerializationBinder _defaultBinder = new DefaultSerializationBinder();
+
+            public Type BindToType(string assemblyName, string typeName)
+            {
+                Type lType = _defaultBinder.BindToType(assemblyName, typeName);
+                if (!IsAllowed(lType))
+                {
+                    throw new JsonSerializationException("Type not allowed in tune file: " + typeName);
+                }
+                return lType;
+            }
+
+            public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                _defaultBinder.BindToName(serializedType, out assemblyName, out typeName);
+            }
+
+            internal static bool IsAllowed(Type pType)
+            {
+                if (pType is null)
+                {
+                    return false;
+                }
+                if (pType.IsArray)
+                {
+                    return IsAllowed(pType.GetElementType());
+                }
+                if (pType.IsGenericType)
+                {
+                    return (pType.Namespace == "System.Collections.Generic" || pType.Assembly == typeof(Calibration).Assembly)
+                        && pType.GetGenericArguments().All(IsAllowed);
+                }
+                // load errors keep the exception that caused them
+                return pType.IsPrimitive || pType.IsEnum || pType == typeof(string) || pType.Assembly == typeof(Calibration).Assembly
+                    || typeof(Exception).IsAssignableFrom(pType);
+            }
         }
 
         private static long WriteHeader(Calibration pCalibration, Stream pStream)
@@ -205,7 +247,7 @@ namespace PowerCal.Tunes
                     TemplateName = pCalibration.TemplateName,
                     TemplateRevision = pCalibration.TemplateVersion,
                     ModuleType = pCalibration.ModuleType
-                });
+                }, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
             byte[] lHeaderData = Encoding.ASCII.GetBytes(lsHeaderString);
             byte[] lByteLength = BitConverter.GetBytes(lHeaderData.Length);
             if (BitConverter.IsLittleEndian)
@@ -232,7 +274,7 @@ namespace PowerCal.Tunes
                 }
                 int liLengthOfHeader = BitConverter.ToInt32(lDataLength, 0);
                 lDataLength = new byte[liLengthOfHeader];
-                pStream.Read(lDataLength, 0, liLengthOfHeader);
+                pStream.ReadAtLeast(lDataLength, liLengthOfHeader, throwOnEndOfStream: false);
                 string lsHeader = Encoding.ASCII.GetString(lDataLength);
                 lHeaderObject = JsonConvert.DeserializeObject<CalHeader>(lsHeader);
             }
