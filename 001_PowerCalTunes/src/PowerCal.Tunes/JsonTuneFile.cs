@@ -51,7 +51,7 @@ namespace PowerCal.Tunes
                 Name = pTune.Name,
                 Description = pTune.Description,
                 ModuleType = pTune.ModuleType,
-                Notes = new List<string>(pTune.Notes)
+                Notes = pTune.Notes is null ? null : new List<string>(pTune.Notes)
             };
             TuneCalibration = new JsonCalibration(pTune.Calibration);
             FixedCalibration = new JsonCalibration(pTune.FixedCalibration);
@@ -202,7 +202,7 @@ namespace PowerCal.Tunes
 
         private int WriteHeader(Stream pStream)
         {
-            string lsHeaderString = JsonConvert.SerializeObject(Header);
+            string lsHeaderString = JsonConvert.SerializeObject(Header, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
             byte[] lHeaderData = Encoding.ASCII.GetBytes(lsHeaderString);
             byte[] lByteLength = BitConverter.GetBytes(lHeaderData.Length);
             if (BitConverter.IsLittleEndian)
@@ -227,7 +227,7 @@ namespace PowerCal.Tunes
                 }
                 int liLengthOfHeader = BitConverter.ToInt32(lDataLength, 0);
                 lDataLength = new byte[liLengthOfHeader];
-                pStream.Read(lDataLength, 0, liLengthOfHeader);
+                pStream.ReadAtLeast(lDataLength, liLengthOfHeader, throwOnEndOfStream: false);
                 string lsHeader = Encoding.ASCII.GetString(lDataLength);
                 Header = JsonConvert.DeserializeObject<TuneHeader>(lsHeader);
             }
