@@ -175,7 +175,7 @@ namespace PowerCal.Tunes
                 var tunableItem = calibrationItem.TunableCalItem;
 
                 //Convert units if needed. 
-                if (tunableItem.KeyColumn != null)
+                if (tunableItem.KeyColumn != null && calItemOwning.KeyColumn != null)
                 {
                     if (SetUnitCompatibility(tunableItem.KeyColumn, calItemOwning.KeyColumn, calItemSource.KeyColumn))
                     {
