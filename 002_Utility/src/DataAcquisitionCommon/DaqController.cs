@@ -311,7 +311,7 @@ namespace DataAcquisition.Common
             //  Local time the records were recorded is System.DateTimeKind.Local.   The file opener sets the buffers endpoints to Local.
             //  Requesting a change in actual data gathering therefore also uses local time.
             DateTime eventTime = StartBoundary.Add(CursorPosition);
-            ActiveBuffer.DaqObservable.SendMessage(new PlayTimeTDataMessage(eventTime));
+            ActiveBuffer?.DaqObservable.SendMessage(new PlayTimeTDataMessage(eventTime));
         }
 
         public void CenterWindowOnCursor()
