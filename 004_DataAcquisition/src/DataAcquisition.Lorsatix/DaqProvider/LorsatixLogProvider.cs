@@ -99,6 +99,11 @@ namespace DataAcquisition.Lorsatix.DaqProvider
             if (OpenMessage.PlaybackStyle == OpenLogArguments.Playback.DumpWholeFile)
             {
                 List<PidData> pidDatas = LoadPidData().ToList();
+                if (pidDatas.Count == 0)
+                {
+                    OpenMessage.OnComplete();
+                    return;
+                }
                 DateTime begin = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);
                 int begiTimeMs = pidDatas.Select(i => i.Values[0].TimeMs).Min();
                 if (begiTimeMs < 0)
