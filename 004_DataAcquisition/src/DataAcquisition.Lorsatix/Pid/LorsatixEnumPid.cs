@@ -14,6 +14,8 @@ namespace DataAcquisition.Lorsatix.Pid
 
         private int _rawValue;
 
+        private bool _hasRawValue;
+
         private bool _showAdditionalNameInfo;
 
         public ObservableCollection<LorsatixEnumeratedConverter.LorsatixEnumeratedConverterValue> Values { get; private set; } = new ObservableCollection<LorsatixEnumeratedConverter.LorsatixEnumeratedConverterValue>();
@@ -45,9 +47,10 @@ namespace DataAcquisition.Lorsatix.Pid
 
         public void UpdateCurrentValue(int newValue)
         {
-            if (_rawValue == newValue)
+            if (_hasRawValue && _rawValue == newValue)
             { return; }
 
+            _hasRawValue = true;
             _rawValue = newValue;
             UpdateValues(_rawValue);
         }
