@@ -18,6 +18,7 @@ namespace DataAcquisition.Lorsatix.Serialization
     {
         string _Extension = ".log";
         string _Filter = "Lorsatix Log (*.log;)|*.log;";
+        DateTime _LogDate = DateTime.Now.Date;
 
         private Dictionary<string, Parameters> ModuleParameters
         { get; set; }
@@ -42,6 +43,9 @@ namespace DataAcquisition.Lorsatix.Serialization
                 Version = "1.0",
                 Abbrev = "1"
             };
+
+            var firstTimes = buffer.Pids.Cast<LorsatixPid>().Select(pid => buffer.GetSortedDataSnapshot(pid)).Where(s => s.Length > 0).Select(s => s.Min(e => e.Timestamp)).ToList();
+            _LogDate = firstTimes.Count > 0 ? firstTimes.Min().Date : DateTime.Now.Date;
 
             foreach (LorsatixPid n in buffer.Pids)
             {
@@ -162,7 +166,7 @@ namespace DataAcquisition.Lorsatix.Serialization
         private Value CreateValue(DaqBuffer.Elem elem, LorsatixPid pid)
         {
             var value = new Value();
-            var des = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);
+            var des = _LogDate;
             var d = pid.UnResolveValue(elem.Value);
 
             if (pid.ReadType == "SYNTH" || pid.ReadType == "SENSOR" || pid.ParamAddr == null)
