@@ -117,11 +117,11 @@ namespace DataAcquisition.Lorsatix.DaqProvider
         /// <exception cref="System.IO.FileNotFoundException">Throws if the file passe does not exist.</exception>
         private void DetermineTimestampFormat(string filename)
         {
-            if (!File.Exists(filename))
+            if (filename != null && !File.Exists(filename))
                 throw new System.IO.FileNotFoundException(filename);
 
             _typeOfTimestamps = TypeOfTimeStamps.MillisecondsFormat;
-            var lines = File.ReadAllLines(filename);
+            var lines = filename != null ? File.ReadAllLines(filename) : ReadAllLines(LogFileReader);
 
             for (int i = 2; i < lines.Length; ++i)
             {
@@ -146,6 +146,15 @@ namespace DataAcquisition.Lorsatix.DaqProvider
                     }
                 }
             }
+        }
+
+        private static string[] ReadAllLines(StreamReader reader)
+        {
+            var result = new List<string>();
+            IEnumerator<string> iter = FileLineEnumerator.Go(reader);
+            while (iter.MoveNext())
+                result.Add(iter.Current);
+            return result.ToArray();
         }
         #endregion
 
@@ -269,7 +278,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
                 for (int i = 0; i < toks.Length; ++i)
                 {
                     double sample;
-                    if (double.TryParse(toks[i], out sample))
+                    if (double.TryParse(toks[i], NumberStyles.Float, CultureInfo.InvariantCulture, out sample))
                         FOCUSGROUP_PIDS_MAXMIN_FROM_FILE[i] = new Tuple<double, double>(Math.Min(FOCUSGROUP_PIDS_MAXMIN_FROM_FILE[i].Item1,sample), Math.Max(FOCUSGROUP_PIDS_MAXMIN_FROM_FILE[i].Item2, sample));
                 }
             }
@@ -291,7 +300,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
                     var timestamp = ParseTimeStamp(tokens[0]);             // first column is time,no header
                     var stream_samples = tokens.Skip(1).Select(tok => {
                             if (!String.IsNullOrWhiteSpace(tok))
-                                return (float?)float.Parse(tok);
+                                return (float?)float.Parse(tok, CultureInfo.InvariantCulture);
                             else
                                 return null;
                         }).ToArray();
@@ -401,7 +410,7 @@ namespace DataAcquisition.Lorsatix.DaqProvider
                     break;
                 case TypeOfTimeStamps.SecondsFormat:
                     double dubltmp;
-                    if (double.TryParse(time, out dubltmp))
+                    if (double.TryParse(time, NumberStyles.Float, CultureInfo.InvariantCulture, out dubltmp))
                         return (new DateTime()).AddSeconds(dubltmp);                       
 
                     break;
