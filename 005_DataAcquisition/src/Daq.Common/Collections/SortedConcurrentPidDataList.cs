@@ -21,7 +21,7 @@ namespace DataAcquisition.Models
 
         public IEnumerator<T> GetEnumerator()
         {
-            return InnerSortedValues.GetEnumerator();
+            return ((IEnumerable<T>)SortedDataSnapshot()).GetEnumerator();
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
