@@ -15,13 +15,17 @@ namespace DataAcquisition.Interfaces
             {
                 if(exception != null)
                 {
-                    tcs.SetException(exception);
+                    tcs.TrySetException(exception);
                     return;
                 }
 
-                tcs.SetResult(pids);
+                tcs.TrySetResult(pids);
                 return;
             }));
+            if (timeout.HasValue)
+            {
+                Task.Delay(timeout.Value).ContinueWith(_ => tcs.TrySetException(new TimeoutException()));
+            }
             return tcs.Task;
         }
 
