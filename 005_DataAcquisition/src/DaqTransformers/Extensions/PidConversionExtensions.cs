@@ -227,7 +227,7 @@ namespace DataAcquisition.DaqTransformers.Extensions
 
             try
             {
-                return sample.Value.ToString(formatString);
+                return string.Format(formatString, sample.Value);
             }
             catch (Exception)
             {
@@ -252,7 +252,7 @@ namespace DataAcquisition.DaqTransformers.Extensions
 
             try
             {
-                return sampleValue.ToString(formatString);
+                return string.Format(formatString, sampleValue);
             }
             catch (Exception)
             {
