@@ -44,7 +44,7 @@ namespace DataAcquisition.Calculation
 						expr.Parameters[n[i]] = v[i];
 					}
 
-					return (double)expr.Evaluate();
+					return Convert.ToDouble(expr.Evaluate());
 				};
 
 			
