@@ -55,14 +55,14 @@ namespace DataAcquisition
 
         internal void RegisterDaqChannel(IDaqChannel daqChannel)
         {
-            daqChannel.OnDispose += (s, e) => MasterChannelList.Remove(daqChannel);
-            MasterChannelList.Add(daqChannel);
+            daqChannel.OnDispose += (s, e) => { lock (MasterChannelList) MasterChannelList.Remove(daqChannel); };
+            lock (MasterChannelList) MasterChannelList.Add(daqChannel);
         }
 
         void IRegisterDaqObservable.RegisterDaqObservable(IDaqObservable daqObservable)
         {
-            daqObservable.OnDispose += (s, e) => MasterDaqObservableList.Remove(daqObservable);
-            MasterDaqObservableList.Add(daqObservable);
+            daqObservable.OnDispose += (s, e) => { lock (MasterDaqObservableList) MasterDaqObservableList.Remove(daqObservable); };
+            lock (MasterDaqObservableList) MasterDaqObservableList.Add(daqObservable);
         }
     }
 }
