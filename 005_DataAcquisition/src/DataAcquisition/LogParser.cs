@@ -5,6 +5,7 @@ namespace DataAcquisition
     using System.Linq;
     using System.Collections.Generic;
     using System;
+    using System.Globalization;
     using UnitConversion.Unit;
 
     public class LogParser : IDaqStreamParser
@@ -29,6 +30,7 @@ namespace DataAcquisition
         }
 
         private IEnumerable<IPid> _EnumeratedPids; // Enumerated .daq list of PIDs
+        private List<int> PidColumns = new List<int>(); // Column index of each enumerated PID
         private string NextLineBuffer; // Buffer containing the next line to parse.
         private const int HeaderLineCount = 5; // Number of header lines in the file
 
@@ -47,7 +49,7 @@ namespace DataAcquisition
             NextLineBuffer = NextLineBuffer ?? LogStream.ReadLine();
             var splitStringLine = NextLineBuffer.Split(',');
             double currentTimeStamp = 0;
-            double.TryParse(splitStringLine[0], out currentTimeStamp);
+            double.TryParse(splitStringLine[0], NumberStyles.Float, CultureInfo.InvariantCulture, out currentTimeStamp);
             TimeSpan currentDaqEpoch = ToTimeSpan(currentTimeStamp);
             string[] sampleAtTime = null;
             while (NextLineBuffer != null && currentDaqEpoch < timeFromStreamStart)
@@ -56,17 +58,17 @@ namespace DataAcquisition
                 NextLineBuffer = LogStream.ReadLine();
                 if (NextLineBuffer == null) break;
                 splitStringLine = NextLineBuffer.Split(','); 
-                double.TryParse(splitStringLine[0], out currentTimeStamp);
+                double.TryParse(splitStringLine[0], NumberStyles.Float, CultureInfo.InvariantCulture, out currentTimeStamp);
                 currentDaqEpoch = ToTimeSpan(currentTimeStamp);
             }
 
             if (sampleAtTime == null || sampleAtTime.Length == 0) return true;            
 
             int count = 0;
-            double.TryParse(sampleAtTime[0], out currentTimeStamp);
-            double[] values = sampleAtTime.Skip(1).Select((value) => double.Parse(value)).ToArray();
+            double.TryParse(sampleAtTime[0], NumberStyles.Float, CultureInfo.InvariantCulture, out currentTimeStamp);
+            double[] values = sampleAtTime.Skip(1).Select((value) => double.Parse(value, CultureInfo.InvariantCulture)).ToArray();
 
-            daqSamples = EnumeratedPids.Select((pid) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[count++])).ToArray();
+            daqSamples = EnumeratedPids.Select((pid, index) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[PidColumns[index] - 1])).ToArray();
             return true;
         }
 
@@ -79,11 +81,11 @@ namespace DataAcquisition
             if (LogStream.EndOfStream) return false;
             var splitStringLine = LogStream.ReadLine().Split(',');
             double currentTimeStamp = 0;
-            double.TryParse(splitStringLine[0], out currentTimeStamp);
-            double[] values = splitStringLine.Skip(1).Select((value) => double.Parse(value)).ToArray();
+            double.TryParse(splitStringLine[0], NumberStyles.Float, CultureInfo.InvariantCulture, out currentTimeStamp);
+            double[] values = splitStringLine.Skip(1).Select((value) => double.Parse(value, CultureInfo.InvariantCulture)).ToArray();
          
             int count = 0;
-            daqSamples = EnumeratedPids.Select((pid) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[count++])).ToArray();
+            daqSamples = EnumeratedPids.Select((pid, index) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[PidColumns[index] - 1])).ToArray();
             return true;
         }
 
@@ -98,11 +100,12 @@ namespace DataAcquisition
         {
             LogStream.BaseStream.Position = 0;
             LogStream.DiscardBufferedData();
-            NextLineBuffer = string.Empty;
+            NextLineBuffer = null;
         }
 
         public void Dispose()
         {
+            if (_LogStream == null) { DaqStream?.Dispose(); return; }
             LogStream.Close();
             LogStream.Dispose();
         }
@@ -117,7 +120,7 @@ namespace DataAcquisition
             while (!LogStream.EndOfStream)
             {
                 string line = LogStream.ReadLine();
-                if (double.TryParse(line.Split(',')[0], out double seconds))
+                if (double.TryParse(line.Split(',')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
                 { 
                     TimeSpan curTime = ToTimeSpan(seconds);
                     if (!zeroed)
@@ -142,6 +145,7 @@ namespace DataAcquisition
         {
             Reset();
             List<IPid> enumeratedPids = new List<IPid>();
+            PidColumns.Clear();
             List<string> lines = new List<string>();
             for (int i = 0; i < HeaderLineCount; i++)
                 lines.Add(LogStream.ReadLine());
@@ -174,9 +178,10 @@ namespace DataAcquisition
                                     UnitLabel[MeasurementSystem.Metric.ToString()] = siUnitLabel[i];
                                 if (!englishUnitLabel[i].IsNullOrWhiteSpace())
                                     UnitLabel[MeasurementSystem.English.ToString()] = englishUnitLabel[i];
-                                pid.Metadata.Add(new ScalarMetadata(double.Parse(rangeValues[0]), double.Parse(rangeValues[1]), guidance[i], UnitLabel));
+                                pid.Metadata.Add(new ScalarMetadata(double.Parse(rangeValues[0], CultureInfo.InvariantCulture), double.Parse(rangeValues[1], CultureInfo.InvariantCulture), guidance[i], UnitLabel));
                                 break;
                         }
+                        PidColumns.Add(i);
                         enumeratedPids.Add(pid);
                     }
                 }
