@@ -7,6 +7,7 @@ using DataAcquisition.PidLoader;
 using Devices.Common.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -109,13 +110,13 @@ namespace DataAcquisition.PidLoader
                 return false;
             }
             double min;
-            if (!double.TryParse(calculatedPidRecord[Min], out min))
+            if (!double.TryParse(calculatedPidRecord[Min], NumberStyles.Float, CultureInfo.InvariantCulture, out min))
             {
                 Log.Diag(CalculatedPidFile, $"Calculated Pid: {calculatedPid.ToString()}, Required Field: '{Min}' - Could not parse value as double.");
                 return false;
             }
             double max;
-            if (!double.TryParse(calculatedPidRecord[Max], out max))
+            if (!double.TryParse(calculatedPidRecord[Max], NumberStyles.Float, CultureInfo.InvariantCulture, out max))
             {
                 Log.Diag(CalculatedPidFile, $"Calculated Pid: {calculatedPid.ToString()}, Required Field: '{Max}' - Could not parse value as double.");
                 return false;
@@ -202,13 +203,13 @@ namespace DataAcquisition.PidLoader
             }
 
             double value;
-            if (!double.TryParse(setting, out value))
+            if (!double.TryParse(setting, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 Log.Diag(CalculatedPidFile, $"Calculation dependency: {match.ToString()}, value could not be parsed as a double.");
                 return false;
             }
 
-            calculation = Regex.Replace(calculation, $@"\[{match}\]", value.ToString());
+            calculation = Regex.Replace(calculation, $@"\[{match}\]", value.ToString(CultureInfo.InvariantCulture));
             return true;
         }
 
