@@ -186,6 +186,7 @@ namespace DataAcquisition
                 if (e != null)
                 {
                     Log.ExceptionReport(e);
+                    onEnumerationCallback(p, e);
                     return;
                 }
                 Pids = p.ToArray();
