@@ -99,6 +99,10 @@ namespace Calibrations.CalibrationItems.Units
 		/// <returns></returns>
 		public IUnit FindUnit(IUnit pUnit)
 		{
+			if (ConvertibleOptions == null)
+			{
+				return null;
+			}
 			foreach (var validUnit in ConvertibleOptions)
 			{
 				if (validUnit.MeasurementSystem == pUnit.MeasurementSystem && validUnit.UnitAbbreviation == pUnit.UnitAbbreviation)
