@@ -31,7 +31,7 @@ namespace Calibrations
 
         public void AddTune(Tune tune)
         {
-            if (Tunes.Any(t => t.ModuleType.Equals(tune.ModuleType, StringComparison.OrdinalIgnoreCase)))
+            if (Tunes.Any(t => string.Equals(t.ModuleType, tune.ModuleType, StringComparison.OrdinalIgnoreCase)))
                 throw new TuneException(string.Format(Properties.Resources.DUPLICATE_CONTROLLER_TYPE_ERROR, tune.ModuleType ?? Properties.Resources.UNKNOWN));
             _Tunes.Add(tune);
         }
