@@ -136,7 +136,7 @@ namespace Calibrations.CalibrationItems
             {
                 for (int i = 0; i < _valuesList.Length; i++)
                 {
-                    ((IColumn)this)[i] = Units.Convert(toUnit, Convert.ToDouble(_valuesList[i].Value));
+                    _valuesList[i].Value = (T)(object)Units.Convert(toUnit, Convert.ToDouble(_valuesList[i].Value));
                 }
 
                 Units.CurrentUnit = toUnit;
