@@ -199,7 +199,7 @@ namespace DataAcquisition.Controls.MockStreaming
 
             LastPidSampleTime = default(DateTime);
 
-            DataStreamSubscription = MockLorsatixRpcSession.StartStreamingPidData(dataRequests)
+            DataStreamSubscription = MockLorsatixRpcSession?.StartStreamingPidData(dataRequests)
                                                          ?.Subscribe(HandleDeviceMessageReceived);
         }
 
