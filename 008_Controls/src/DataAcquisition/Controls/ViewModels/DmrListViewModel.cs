@@ -45,7 +45,7 @@ namespace DataAcquisition.Controls.ViewModels
         {
             get
             {
-                if (DmrList.Count > 1)
+                if (DmrList.Count > 0)
                 {
                     return Visibility.Visible;
                 }
