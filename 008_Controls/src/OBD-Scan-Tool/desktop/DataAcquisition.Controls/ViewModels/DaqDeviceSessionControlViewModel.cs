@@ -247,7 +247,7 @@ namespace DataAcquisition.Controls.ViewModels
                 }
             }
         }
-        private void DaqDevices_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private async void DaqDevices_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
             {
@@ -261,13 +261,13 @@ namespace DataAcquisition.Controls.ViewModels
                 var isConnectedDeviceBeingRemoved = DeviceIsConnected && (e.OldItems?.OfType<IDaqDeviceProtocol>().Any(ConnectedDaqDeviceSession.ProtocolInstanceMatches) ?? false);
                 if (isConnectedDeviceBeingRemoved)
                 {
-                    Task.Run(DisconnectDevice).GetAwaiter().GetResult();
-                    DialogService?.ShowErrorMessageDialog("Device connection was lost unexpectedly.", "Error");
-
                     if (IsStreaming)
                     {
-                        Task.Run(StopStreaming).ConfigureAwait(false);
+                        await StopStreaming();
                     }
+
+                    await DisconnectDevice();
+                    DialogService?.ShowErrorMessageDialog("Device connection was lost unexpectedly.", "Error");
 
                     IsStreaming = false;
                     DeviceIsConnected = false;
