@@ -192,7 +192,7 @@ namespace PowerCal.UI.Dialogs.ViewModels
         {
             OpenFileDialog openFileDialog = null;
 
-            Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), initialDirectory));
+            Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), initialDirectory ?? string.Empty));
 
             try
             {
@@ -202,7 +202,7 @@ namespace PowerCal.UI.Dialogs.ViewModels
                 {
                     Filter = filter,
                     FilterIndex = FileTypeIndex,
-                    InitialDirectory = Path.GetFullPath(initialDirectory),
+                    InitialDirectory = string.IsNullOrEmpty(initialDirectory) ? string.Empty : Path.GetFullPath(initialDirectory),
                     Multiselect = false,
                     CheckFileExists = true,
                 };
