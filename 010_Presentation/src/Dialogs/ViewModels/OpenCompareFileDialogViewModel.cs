@@ -64,7 +64,7 @@ namespace PowerCal.UI.Dialogs.ViewModels
                 {
                     Filter = FileFilters,
                     FilterIndex = FileTypeIndex,
-                    InitialDirectory = Path.GetFullPath(initialDirectory),
+                    InitialDirectory = string.IsNullOrEmpty(initialDirectory) ? string.Empty : Path.GetFullPath(initialDirectory),
                     Multiselect = false,
                     CheckFileExists = true,
                     CheckPathExists = true,
