@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 
 namespace PowerCal.UI.Dialogs.SelectableItemsCollection
@@ -188,6 +189,13 @@ namespace PowerCal.UI.Dialogs.SelectableItemsCollection
         }
         private void IsSelectedChanged(PropertyChangedEventArgs e)
         {
+            UpdateIsAllSelected();
+            UpdateIsAnySelected();
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
             UpdateIsAllSelected();
             UpdateIsAnySelected();
         }
