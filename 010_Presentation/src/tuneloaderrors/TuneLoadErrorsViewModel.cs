@@ -120,7 +120,7 @@ namespace PowerCal.UI.Dialogs.TuneLoadErrors
             }
         }
 
-        public async void WriteErrorsToStream(Stream stream)
+        public void WriteErrorsToStream(Stream stream)
         {
             if (_errors != null && _errors.Count() > 0)
             {
@@ -128,21 +128,21 @@ namespace PowerCal.UI.Dialogs.TuneLoadErrors
                 {
                     foreach (var error in Errors)
                     {
-                        await writer.WriteAsync(error.CalibrationItemName + "\t" + error.ItemErrorType.ToString() + "\t");
+                        writer.Write(error.CalibrationItemName + "\t" + error.ItemErrorType.ToString() + "\t");
                         if (!string.IsNullOrWhiteSpace(error.Message))
                         {
-                            await writer.WriteLineAsync(error.Message);
+                            writer.WriteLine(error.Message);
                         }
                         else
                         {
-                            await writer.WriteLineAsync();
+                            writer.WriteLine();
                         }
                         foreach (var issue in error.InternalDetails)
                         {
-                            await writer.WriteLineAsync("\t" + issue);
+                            writer.WriteLine("\t" + issue);
                         }
                     }
-                    await writer.FlushAsync();
+                    writer.Flush();
                 }
             }
         }
