@@ -41,7 +41,7 @@ namespace WindowsCommon.Actions
         {
             object target = (this.Target == null) ? this.AssociatedObject : this.Target;
             PropertyInfo propInfo = target.GetType().GetProperty(this.Property, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.InvokeMethod);
-            object convertedValue = Convert.ChangeType(this.Value, propInfo.PropertyType);
+            object convertedValue = (propInfo.PropertyType.IsEnum && this.Value is string) ? Enum.Parse(propInfo.PropertyType, (string)this.Value) : Convert.ChangeType(this.Value, propInfo.PropertyType);
             propInfo.SetValue(target, convertedValue);
         }
     }
