@@ -125,7 +125,7 @@ namespace WindowsCommon.WpfControls
             var renderHeight = this.height == 0 ? defaultHeight : this.height;
             if (this.originalBrush == null || renderWidth == 0 || renderHeight == 0) return null;
 
-            if (renderWidth == defaultWidth && renderHeight == defaultHeight && this.originalBrush is TileBrush)
+            if (renderWidth == defaultWidth && renderHeight == defaultHeight && this.originalBrush is TileBrush && ((TileBrush)this.originalBrush).ViewboxUnits == BrushMappingMode.Absolute)
             {
                 var tileBrush = this.originalBrush as TileBrush;
                 renderWidth = (int)(tileBrush.Viewbox.Right - tileBrush.Viewbox.Left);
