@@ -110,7 +110,7 @@ namespace PowerCal.UI.Controls
                 {
                     if (ParameterTreeView.ItemContainerGenerator.ContainerFromItem(rootItem) is TreeViewItem container)
                     {
-                        retVal = container.ItemContainerGenerator.ContainerFromItem(item);
+                        retVal = retVal ?? container.ItemContainerGenerator.ContainerFromItem(item);
                     }
                 }
             }
