@@ -100,6 +100,7 @@ namespace PowerCal.UI.AttachedProperties
             {
                 var shown = ShownItems(tree).ToList();
                 int from = shown.IndexOf(start), to = shown.IndexOf(item);
+                if (from < 0) { from = to; tree.SetValue(StartItemProperty, item); }
                 DeSelectAllItems(tree);
                 foreach (var i in shown.Skip(System.Math.Min(from, to)).Take(System.Math.Abs(to - from) + 1))
                     Select(tree, i, true);
