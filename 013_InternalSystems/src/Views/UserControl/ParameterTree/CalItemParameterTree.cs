@@ -595,7 +595,7 @@ namespace PowerCal.UI.Controls
             pAllScalarsFolder.IsVisibleForSearchFilter = ShowAllScalars;
             _AllScalarsGroups.Add(pAllScalarsFolder);
 
-            foreach (IBaseTuneItemViewModel pVM in assets)
+            foreach (IBaseTuneItemViewModel pVM in assets.OfType<IBaseTuneItemViewModel>())
             {
                 pCurrent = pRoot;
 
@@ -619,7 +619,7 @@ namespace PowerCal.UI.Controls
                         pCurrent = FindOrCreateSubGroup(pGroup.Name, pRoot);
 
                         // Create remaining Calibration Folders for the Parameter
-                        for (; pChild != null; pChild = pChild.Child)
+                        for (; pChild != null && pCurrent != null; pChild = pChild.Child)
                         {
                             pCurrent = FindOrCreateSubGroup(pChild.Name, pCurrent);
                         }
