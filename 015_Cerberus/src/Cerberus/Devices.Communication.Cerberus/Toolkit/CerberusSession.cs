@@ -138,6 +138,8 @@ namespace Devices.Communication.Cerberus.Toolkit
             bool IsConnected = false;
             if (!this.IsConnected)
             {
+                // let the previous heart beat thread finish with its own socket before a new one is made
+                if (HeartBeatThread != null && HeartBeatThread != Thread.CurrentThread) HeartBeatThread.Join();
                 // make sure to keep ip and port here to allow multiple connections from different servers
                 IPEndPoint RemoteEndPoint = new IPEndPoint(IPAddress, Port);
                 ServerSocket = new Socket(IPAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp)
