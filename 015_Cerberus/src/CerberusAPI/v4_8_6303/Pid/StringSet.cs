@@ -19,7 +19,7 @@ namespace Devices.Communication.Cerberus.Models.EAS
 
         public StringSet DeepCopy()
         {
-            return new StringSet(String.Copy(LongName), String.Copy(ShortName), String.Copy(Description), this.Valid);
+            return new StringSet(LongName == null ? null : String.Copy(LongName), ShortName == null ? null : String.Copy(ShortName), Description == null ? null : String.Copy(Description), this.Valid);
         }
 
         public bool IsEquivalent(StringSet set)
