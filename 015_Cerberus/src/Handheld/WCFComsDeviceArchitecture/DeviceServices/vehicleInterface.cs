@@ -88,7 +88,7 @@ namespace Devices.Communication.Cerberus
         System.Threading.Tasks.Task<VehicleSupport> GetVehicleSupportAsync();
 
         [OperationContract]
-        VehicleTuneSelectResp VehicleTuneSelect(VehicleTuneSelect VehicleTuneSelect1);
+        VehicleTuneSelectResp VehicleTuneSelect([MessageParameter(Name = "VehicleTuneSelect")] VehicleTuneSelect VehicleTuneSelect1);
 
         [OperationContract]
         System.Threading.Tasks.Task<VehicleTuneSelectResp> VehicleTuneSelectAsync(VehicleTuneSelect VehicleTuneSelect);
