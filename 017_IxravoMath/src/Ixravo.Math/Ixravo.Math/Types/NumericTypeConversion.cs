@@ -20,6 +20,7 @@ namespace Ixravo.Math.Types
             {
                 DataType    = dataType;
                 ToDouble    = toDouble;
+                ToSDouble   = sbytes => toDouble(Array.ConvertAll(sbytes, b => unchecked((byte) b)));
                 ToBytes     = toBytes;
             }
         }
