@@ -83,7 +83,7 @@ namespace Ixravo.UI.Utils
             _dataStore.RemoveFirst();
 
             //Register changed event
-            Notify(NotifyCollectionChangedAction.Remove, head, Count);
+            Notify(NotifyCollectionChangedAction.Remove, head, 0);
             return head;
         }
 
