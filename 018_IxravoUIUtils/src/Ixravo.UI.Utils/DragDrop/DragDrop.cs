@@ -104,7 +104,7 @@ namespace Ixravo.UI.Utils.DragDrop
                 return;
             }
             _start = null;
-            if (_provider.GetVisual(e) is null)
+            if ((_provider.SupportedActions & DragDropProviderActions.GetVisual) != 0 && _provider.GetVisual(e) is null)
             {
                 return;
             }
