@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -41,6 +42,14 @@ namespace Ixravo.UI.Utils.WpfClipboard.DataFormatParsers
                 oldChar = chairOn;
             }
 
+            if (valueStr.Length > 0 || onValues.Count > 0)
+            {
+                //Last row without trailing line break
+                onValues.Add(ReadValue(valueStr.ToString()));
+                values.Add(onValues);
+                xVolume = onValues.Count;
+            }
+
             if (values?.Count > 0)
             {
                 if (values.Any(r =>
@@ -71,7 +80,7 @@ namespace Ixravo.UI.Utils.WpfClipboard.DataFormatParsers
 
         private double ReadValue(string str)
         {
-            if (double.TryParse(str, out double val))
+            if (double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double val))
             {
                 return val;
             }
@@ -86,7 +95,7 @@ namespace Ixravo.UI.Utils.WpfClipboard.DataFormatParsers
                 string row = string.Empty;
                 for (int x = 0; x < clipboardData.XAxisLength; x++)
                 {
-                    row += $"{clipboardData.Values[x, y]},";
+                    row += $"{clipboardData.Values[x, y].ToString(CultureInfo.InvariantCulture)},";
                 }
                 row = row.TrimEnd(',');
                 data.AppendLine(row);
