@@ -49,7 +49,7 @@ namespace Ixravo.UI.Utils.WpfClipboard.DataFormatParsers
                 values.Add(onValues);
                 xVolume = onValues.Count;
             }
-            else
+            else if (onValues.Count > 0)
             {
                 while (onValues.Count < xVolume)
                 {
