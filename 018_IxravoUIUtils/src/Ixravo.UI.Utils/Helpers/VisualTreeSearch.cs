@@ -78,6 +78,12 @@ namespace Ixravo.UI.Utils
                         foundChild = (T)child;
                         break;
                     }
+                    else
+                    {
+                        // recursively drill down the tree
+                        foundChild = FindChild<T>(child, childName);
+                        if (foundChild != null) break;
+                    }
                 }
                 else
                 {
