@@ -20,7 +20,7 @@ namespace Ixravo.PowerCal.ViewModels.Factory
         {
             get
             {
-                return _TuneDataRegistry.ToDictionary(kv =>kv.Key, kv => kv.Value);
+                return _TuneDataRegistry.ToDictionary(kv =>kv.Key, kv => new Dictionary<string, IBaseTuneItemData>(kv.Value));
             }
         }
 
@@ -49,7 +49,7 @@ namespace Ixravo.PowerCal.ViewModels.Factory
             ClearRegistry();
             foreach (var kv in registry)
             {
-                _TuneDataRegistry.Add(kv.Key,kv.Value);
+                _TuneDataRegistry.Add(kv.Key,new Dictionary<string, IBaseTuneItemData>(kv.Value));
             }
         }
 
