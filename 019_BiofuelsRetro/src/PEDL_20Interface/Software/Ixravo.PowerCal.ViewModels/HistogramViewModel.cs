@@ -340,7 +340,7 @@ namespace Ixravo.PowerCal.ViewModels
         {
             get
             {
-                return _histogramData.XAxis.Ranges.Select(x => string.Format(XAxisDisplayFormat, x.End));
+                return _histogramData.XAxis.Ranges.Select(x => string.Format(XAxisDisplayFormat ?? "{0:F2}", x.End));
             }
         }
 
@@ -348,7 +348,7 @@ namespace Ixravo.PowerCal.ViewModels
         {
             get
             {
-                return _histogramData.YAxis.Ranges.Select(x => string.Format(YAxisDisplayFormat, x.End));
+                return _histogramData.YAxis.Ranges.Select(x => string.Format(YAxisDisplayFormat ?? "{0:F2}", x.End));
             }
         }
 
@@ -480,7 +480,7 @@ namespace Ixravo.PowerCal.ViewModels
         {
             if (Thread.CurrentThread != UpdateDispatcher.Thread)
             {
-                UpdateDispatcher.Invoke(ResetCalculatedDataTable);
+                UpdateDispatcher.BeginInvoke((Action)ResetCalculatedDataTable);
                 return;
             }
 
@@ -773,7 +773,7 @@ namespace Ixravo.PowerCal.ViewModels
 
                 (double newMin, double newMax) = CalculateMinMax(newDisplayData);
 
-                await Dispatcher.CurrentDispatcher.InvokeAsync(() =>
+                await UpdateDispatcher.InvokeAsync(() =>
                 {
                     UpdateDisplayData(newDisplayData, newMin, newMax);
                 });
