@@ -572,6 +572,7 @@ namespace Ixravo.PowerCal.ViewModels.Functions
             List<ICellValueViewModel> dummyColumnList = null;
 
             _valueViewModelsCollection.Clear();
+            ValueColumnList.Clear();
 
             if (_functionTunableValuesTable != null)
             {
@@ -811,7 +812,8 @@ namespace Ixravo.PowerCal.ViewModels.Functions
                 for (int clipboardX = 0; clipboardX < clipboardData.XAxisLength; clipboardX++)
                 {
                     if (!Double.IsNaN(clipboardData.Values[clipboardX, clipboardY]) &&
-                        (CurrentSelection.TopLeftAnchor.Y + clipboardY) < TunableCalItem.Count)
+                        (CurrentSelection.TopLeftAnchor.Y + clipboardY) < TunableCalItem.Count &&
+                        (CurrentSelection.TopLeftAnchor.X + clipboardX) < FunctionValues.Columns.Count)
                     {
                         ((ICellValueViewModel)FunctionValues.Rows[CurrentSelection.TopLeftAnchor.Y + clipboardY][CurrentSelection.TopLeftAnchor.X + clipboardX]).Value =
                             clipboardData.Values[clipboardX, clipboardY];
@@ -841,7 +843,8 @@ namespace Ixravo.PowerCal.ViewModels.Functions
                 for (int clipboardX = 0; clipboardX < clipboardData.XAxisLength; clipboardX++)
                 {
                     if (!Double.IsNaN(clipboardData.Values[clipboardX, inversedRow])
-                        && (CurrentSelection.TopLeftAnchor.Y + clipboardY) < TunableCalItem.Count)
+                        && (CurrentSelection.TopLeftAnchor.Y + clipboardY) < TunableCalItem.Count
+                        && (CurrentSelection.TopLeftAnchor.X + clipboardX) < FunctionValues.Columns.Count)
                     {
                         ((ICellValueViewModel)FunctionValues.Rows[CurrentSelection.TopLeftAnchor.Y + clipboardY][CurrentSelection.TopLeftAnchor.X + clipboardX]).Value =
                             clipboardData.Values[clipboardX, inversedRow];
@@ -1410,12 +1413,13 @@ namespace Ixravo.PowerCal.ViewModels.Functions
                             for (int columnIndex = 0; columnIndex < clipboardData.XAxisLength; columnIndex++)
                             {
                                 if (!Double.IsNaN(clipboardData.Values[columnIndex, rowIndex]) &&
-                                    (CurrentSelection.TopLeftAnchor.Y + rowIndex) < TunableCalItem.Count)
+                                    (CurrentSelection.TopLeftAnchor.Y + rowIndex) < TunableCalItem.Count &&
+                                    (CurrentSelection.TopLeftAnchor.X + columnIndex) < FunctionValues.Columns.Count)
                                 {
-                                    lEnumerator.MoveNext();
-                                    IColumn column = lEnumerator.Current.X == KeysColumnIndex ? TunableCalItem.KeyColumn : TunableCalItem.ValueColumn;
+                                    Index lTarget = new Index(CurrentSelection.TopLeftAnchor.X + columnIndex, CurrentSelection.TopLeftAnchor.Y + rowIndex);
+                                    IColumn column = lTarget.X == KeysColumnIndex ? TunableCalItem.KeyColumn : TunableCalItem.ValueColumn;
 
-                                    Update(column, new Index(columnIndex, rowIndex), lEnumerator.Current);
+                                    Update(column, new Index(columnIndex, rowIndex), lTarget);
                                 }
                             }
                         }
