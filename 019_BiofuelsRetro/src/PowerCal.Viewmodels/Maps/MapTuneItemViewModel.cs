@@ -1747,7 +1747,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
                 },
                 a =>
                 {
-                    return this.CanExecuteCommand<double>(b => this.CanManipulateData(a),
+                    return this.CanExecuteCommand<double>(b => this.IsEnabled && this.CurrentDisplayMode == CalibrationDisplayMode.Tune && this.CurrentSelection?.SelectedIndexes.Count() > 0,
                         this.XAxisNormalizer?.CalibrationCommands.SetValueCommand,
                         this.YAxisNormalizer?.CalibrationCommands.SetValueCommand,
                         a);
