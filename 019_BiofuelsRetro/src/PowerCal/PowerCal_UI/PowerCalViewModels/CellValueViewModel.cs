@@ -40,6 +40,7 @@ namespace Ixravo.PowerCal.ViewModels
    this.FixedCalibrationItemRef = pFixedCalibrationItem;
    this.ParentViewModel = pParent;
    this._address = pnAddress;
+   this._currentDisplayMode = pCurrentDisplayMode;
 
    this._tuneValue.ValueChanged += HandleValueChanged;
    if (_fixedValue != null)
@@ -81,7 +82,7 @@ namespace Ixravo.PowerCal.ViewModels
 
      case CalibrationDisplayMode.Fixed:
      {
-      _return = _fixedValue.Value;
+      _return = _fixedValue != null ? _fixedValue.Value : default(T);
      }
       break;
      case CalibrationDisplayMode.Diff:
