@@ -288,8 +288,8 @@ namespace Ixravo.PowerCal.ViewModels
 			{
 				DateTime t = timestampsSortedWithNoDuplicates[i].Timestamp;
 
-				xIndex = FindLessThanNeighbor(t, xMatches, xIndex);
-				yIndex = FindLessThanNeighbor(t, yMatches, yIndex);
+				xIndex = System.Math.Max(FindLessThanNeighbor(t, xMatches, xIndex), 0);
+				yIndex = System.Math.Max(FindLessThanNeighbor(t, yMatches, yIndex), 0);
 
 				double xRatio = RatioOfTimes(t, xMatches[xIndex].Timestamp, xMatches[xIndex + 1].Timestamp);
 				double yRatio = RatioOfTimes(t, yMatches[yIndex].Timestamp, yMatches[yIndex + 1].Timestamp);
