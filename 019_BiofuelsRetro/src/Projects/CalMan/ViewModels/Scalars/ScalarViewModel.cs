@@ -264,7 +264,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
                         si.IsBeingModified = false;
                     }
                 },
-                b => CanManipulateData(b)
+                b => DisplayTunedValues && SelectedItems.Count != 0 && SelectedItems.Any(x => x.IsEnabled == true)
             );
         }
 
