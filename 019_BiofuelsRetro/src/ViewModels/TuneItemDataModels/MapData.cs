@@ -89,7 +89,7 @@ namespace Ixravo.PowerCal.ViewModels.TuneItemDataModels
 
                     var tunableMapValue = new MapValueInfo
                                           {
-                                              CalItem = pFixed,
+                                              CalItem = pTunable,
                                               CalItemTable = pTunable.Values,
                                               Column = column,
                                               Row = tunableRow,
@@ -130,6 +130,7 @@ namespace Ixravo.PowerCal.ViewModels.TuneItemDataModels
                 {
                     var hybridMapValue = (MapDataValue) Values.Rows[row][column];
                     hybridMapValue.FixedValue.MetaData = FixedValueMetadata;
+                    hybridMapValue.FixedValue.CalItem = lFixedMap;
                     hybridMapValue.FixedValue.Address = lFixedMap.GetCellAddress(fixedRow, column);
                     hybridMapValue.FixedValue.CalItemTable = lFixedMap.Values;
                     hybridMapValue.FixedValue.Row = fixedRow;
