@@ -85,7 +85,10 @@ namespace Ixravo.PowerCal.ViewModels.SerializeHelp
                 }
                 
                 MoveIf(reader, JsonToken.EndArray, Sections.OuterTable);
-                MoveIf(reader, JsonToken.EndObject, Sections.OuterTable);
+                if (reader.TokenType != JsonToken.EndObject)
+                {
+                    throw new Exception($"Parsing failed, expected {JsonToken.EndObject} in {Sections.OuterTable.ToString()} section");
+                }
                 
                 var table = new DataTable();
                 for (int k = 0; k < rows[0].Count; k++)
@@ -209,7 +212,7 @@ namespace Ixravo.PowerCal.ViewModels.SerializeHelp
             foreach (var property in root.DescendantsAndSelf().OfType<JProperty>().Where(p => p.Name == "$type"))
             {
                 var type = Type.GetType((string)property.Value, false);
-                if (type != null && !IsProgramType(type))
+                if (type == null ? (string)property.Value != typeof(MapTuneItemViewModel).FullName : !IsProgramType(type))
                 {
                     throw new JsonSerializationException($"Type {(string)property.Value} is not supported");
                 }
