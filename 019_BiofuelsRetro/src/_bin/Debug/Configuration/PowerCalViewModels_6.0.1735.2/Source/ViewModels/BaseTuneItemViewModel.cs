@@ -621,6 +621,12 @@ namespace Ixravo.PowerCal.ViewModels
 				return;
 			}
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(psProperty));
+			if (psProperty == nameof(HasFixedCalItemErrors))
+			{
+				(showDiffCommand as IRelayCommand)?.NotifyCanExecuteChanged();
+				(_ToggleFixedTunedCommand as IRelayCommand)?.NotifyCanExecuteChanged();
+				(ShowPercentageDiff as IRelayCommand)?.NotifyCanExecuteChanged();
+			}
 		}
 		#endregion
 
