@@ -16,7 +16,7 @@ namespace Ixravo.PowerCal.ViewModels
 {
     public class TuneItemViewModelFactory : ITuneItemViewModelFactory, ITuneItemViewModelFactoryMiddleware
     {
-        public Dictionary<string, Dictionary<string, IBaseTuneItemViewModel>> TuneViewModelRegistry { get => _TuneViewModelRegistry.ToDictionary(kv => kv.Key, kv => kv.Value); }
+        public Dictionary<string, Dictionary<string, IBaseTuneItemViewModel>> TuneViewModelRegistry { get => _TuneViewModelRegistry.ToDictionary(kv => kv.Key, kv => new Dictionary<string, IBaseTuneItemViewModel>(kv.Value)); }
 
         private bool IsTypeMatch(object inst, Type matchType)
         {
@@ -57,7 +57,7 @@ namespace Ixravo.PowerCal.ViewModels
 
             foreach (var item in registry)
             {
-                _TuneViewModelRegistry.Add(item.Key, item.Value);
+                _TuneViewModelRegistry.Add(item.Key, new Dictionary<string, IBaseTuneItemViewModel>(item.Value));
             }
         }
 
