@@ -373,6 +373,9 @@ namespace PowerCal.UI.Controls.Boards
                     if (scalarItem.TuneItems.Count > 0)
                     {
                         eachStoredRecord.CanvasBoardItem.Content = scalarItem;
+                        scalarItem.TuneItems.CollectionChanged += ScalarTuneItem_CollectionChanged;
+                        foreach (var scalarTuneItem in scalarItem.TuneItems)
+                            this.CreatedNodes[scalarTuneItem] = CreateRequestForNewChildOfExistingBoardItem(scalarTuneItem, eachStoredRecord.CanvasBoardItem).Item1;
                     }
                 }
                 // we have to do it this way (as opposed to creating each instance by class): TuneItemViewModelFactory doesn't have
@@ -384,7 +387,7 @@ namespace PowerCal.UI.Controls.Boards
                     var calItem = tuneCalibration.CalibrationItems.FirstOrDefault((i) => { return (i.Name == paramName); });
                     if (calItem != null)
                     {
-                        if (!calItem.GetType().ToString().Contains(eachStoredRecord.ItemType.ToString()))
+                        if (!eachStoredRecord.ItemType.ToString().Contains(calItem.GetType().Name))
                             continue;
                         bool makeHeatMap = (calItem is Calibrations.CalibrationItems.Function) ? isFunctionHeatMapEnabled : isMapHeatMapEnabled;
                         Calibrations.Interfaces.ICalibrationItem fixedItem = fixedCalibration?.FindCalibrationItem(calItem.Id);
