@@ -389,7 +389,7 @@ namespace PowerCal.UI.Controls.Maps.Views
                 {
                     ZoomToFitOnAttach = true,
                     CameraId = "DefaultCamera",
-                    OrbitalYaw = DataContext.MapViewModel.Quadrant == 1 ? 270 : 0,
+                    OrbitalYaw = DataContext?.MapViewModel.Quadrant == 1 ? 270 : 0,
                     OrbitalPitch = 50,
                 };
             }
