@@ -112,7 +112,7 @@ namespace PowerCal.UI.Controls.Gauges
 
             foreach (var lArg in args)
             {
-                var viewModel = (object)lArg as IBasePidItemViewModel;
+                var viewModel = lArg.DropObject as IBasePidItemViewModel;
                 if (viewModel != null)
                 {
                     lGaugeGroupVM.AddNewGaugeItemFromPid(viewModel, ChartTypes.DigitalGauge);
