@@ -97,7 +97,12 @@ namespace PowerCal.UI.Controls.Functions.AttachedProperties
 
         public static ListBoxItem GetParentListBoxItem(FrameworkElement el)
         {
-            return VisualTreeHelper.GetParent(el) as ListBoxItem;
+            DependencyObject current = el;
+            while ((current != null) && !(current is ListBoxItem))
+            {
+                current = VisualTreeHelper.GetParent(current);
+            }
+            return current as ListBoxItem;
         }
 
         private static IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
