@@ -140,7 +140,7 @@ namespace PowerCal.UI.Controls.Boards
 
         private string SerializeCalibrationItem(BoardItem item)
         {
-            return string.Format("{0}/{1}/{2}", item.ToString(), item.Control.ActualWidth, item.Control.ActualHeight);
+            return string.Format("{0}/{1}/{2}", item.ToString(), item.Control?.ActualWidth ?? 0, item.Control?.ActualHeight ?? 0);
         }
 
         //Deserialize an item using the tunable and fixed cals
