@@ -42,12 +42,12 @@ namespace PowerCal.UI.Controls.Scalars.Converters
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            if ((bool)values[0])
+            if (values[0] is bool && (bool)values[0])
             {
                 return UnsavedChanges;
             }
 
-            if ((bool)values[1])
+            if (values[1] is bool && (bool)values[1])
             {
                 return SavedChanges;
             }
