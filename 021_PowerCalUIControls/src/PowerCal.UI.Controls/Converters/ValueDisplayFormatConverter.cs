@@ -26,7 +26,7 @@ namespace PowerCal.UI.Controls.Scalars.Converters
 
             if (DisplayFormat.Contains("X"))
             {
-                actualValue = System.Convert.ToUInt32(actualValue);
+                actualValue = Math.Round(actualValue);
             }
 
             string val;
@@ -34,16 +34,16 @@ namespace PowerCal.UI.Controls.Scalars.Converters
             switch (displayMode)
             {
                 case CalibrationDisplayMode.Fixed:
-                    val = FixedValue.ToString(DisplayFormat);
+                    val = this.FormatValue(FixedValue);
                     break;
                 case CalibrationDisplayMode.Diff:
-                    val = (actualValue - FixedValue).ToString(DisplayFormat);
+                    val = this.FormatValue(actualValue - FixedValue);
                     break;
                 case CalibrationDisplayMode.PercentageChanged:
-                    val = this.CalculatePercentageChange(actualValue).ToString(DisplayFormat);
+                    val = this.FormatValue(this.CalculatePercentageChange(actualValue));
                     break;
                 default:
-                    val = actualValue.ToString(DisplayFormat);
+                    val = this.FormatValue(actualValue);
                     break;
             }
 
@@ -56,7 +56,19 @@ namespace PowerCal.UI.Controls.Scalars.Converters
 
             if (DisplayFormat.Contains("X"))
             {
-                var userValue = System.Convert.ToUInt32(value.ToString(), 16);
+                uint userValue;
+                try
+                {
+                    userValue = System.Convert.ToUInt32(value.ToString(), 16);
+                }
+                catch (FormatException)
+                {
+                    return null;
+                }
+                catch (OverflowException)
+                {
+                    return null;
+                }
                 var fixedValue = System.Convert.ToUInt32(FixedValue);
 
                 result = new object[1];
@@ -88,6 +100,16 @@ namespace PowerCal.UI.Controls.Scalars.Converters
             }
 
             return result;
+        }
+
+        private string FormatValue(double value)
+        {
+            if (DisplayFormat.Contains("X"))
+            {
+                return System.Convert.ToInt64(value).ToString(DisplayFormat);
+            }
+
+            return value.ToString(DisplayFormat);
         }
 
         private double CalculatePercentageChange(double tunedValue)
