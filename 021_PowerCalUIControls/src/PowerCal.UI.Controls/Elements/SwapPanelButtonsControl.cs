@@ -13,8 +13,8 @@ namespace PowerCal.UI.Controls.Elements
 
 		static SwapPanelButtonsControl()
 		{
-			GraphCommandProperty = DependencyProperty.Register("GraphCommand", typeof(ICommand), typeof(SwapPanelButtonsControl));
-			SwapCommandProperty = DependencyProperty.Register("SwapCommand", typeof(ICommand), typeof(SwapPanelButtonsControl));
+			GraphCommandProperty = DependencyProperty.Register("GraphCommand", typeof(ICommand), typeof(SwapPanelButtonsControl), new PropertyMetadata(OnCommandPropertyChanged));
+			SwapCommandProperty = DependencyProperty.Register("SwapCommand", typeof(ICommand), typeof(SwapPanelButtonsControl), new PropertyMetadata(OnCommandPropertyChanged));
 			GraphCommandParameterProperty = DependencyProperty.Register("GraphCommandParameter", typeof(object), typeof(SwapPanelButtonsControl));
 			SwapCommandParameterProperty = DependencyProperty.Register("SwapCommandParameter", typeof(object), typeof(SwapPanelButtonsControl));
 
@@ -114,6 +114,12 @@ namespace PowerCal.UI.Controls.Elements
 					_swapButton.Command = null;
 					_swapButton.CommandParameter = null;
 				}
+				_swapButton = Template.FindName("PART_swapButton", this) as ButtonBase;
+				if (_swapButton != null)
+				{
+					_swapButton.Command = SwapCommand;
+					_swapButton.CommandParameter = SwapCommandParameter;
+				}
 
 				CommandChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(SwapCommandProperty, SwapCommand, SwapCommand));
 				CommandChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(GraphCommandProperty, GraphCommand, GraphCommand));
@@ -136,6 +142,13 @@ namespace PowerCal.UI.Controls.Elements
 			{
 				CommandParameterChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(property, oldValue, newValue));
 			}
+		}
+
+		private static void OnCommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var control = (SwapPanelButtonsControl)d;
+			if (control._graphButton != null) control._graphButton.Command = control.GraphCommand;
+			if (control._swapButton != null) control._swapButton.Command = control.SwapCommand;
 		}
 	}
 }
