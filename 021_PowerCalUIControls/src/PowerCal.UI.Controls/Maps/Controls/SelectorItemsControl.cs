@@ -137,8 +137,8 @@ namespace PowerCal.UI.Controls.Maps.Controls
 
                 if (anchor.Contains(index))
                 {
-                    anchor.Pop();
-                    if (!anchor.Any())
+                    anchor = new Stack<int>(anchor.Where((t) => t != index).Reverse());
+                    if (!anchor.Any() && SelectedIndexes.Any((t) => t != index))
                     {
                         anchor.Push(SelectedIndexes.First((t) => t != index));
                     }
@@ -189,8 +189,8 @@ namespace PowerCal.UI.Controls.Maps.Controls
 
             RaiseSelectionStartEvent();
 
-            SelectedIndexes.Clear();
             removedIndexes.AddRange(SelectedIndexes);
+            SelectedIndexes.Clear();
 
             anchor.Clear();
             anchor.Push(index);
