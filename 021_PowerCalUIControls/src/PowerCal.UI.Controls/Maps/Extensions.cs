@@ -31,7 +31,7 @@ namespace PowerCal.UI.Controls.Maps.Extensions
                 return parent as TElement;
             }
 
-            return FindParent<TElement>(parent);
+            return (parent as FrameworkElement)?.FindParentByName<TElement>(name);
         }
 
 
