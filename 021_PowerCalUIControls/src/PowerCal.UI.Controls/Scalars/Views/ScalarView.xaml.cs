@@ -284,7 +284,7 @@ namespace PowerCal.UI.Controls.Scalars.Views
               && Keyboard.IsKeyDown(Key.LeftCtrl)
               && listBox.SelectedItems.Count > 0)
             {
-                if (listBox.SelectedItems.IndexOf(PreviouslyFocusedListBoxItem.Content) != -1)
+                if (PreviouslyFocusedListBoxItem != null && listBox.SelectedItems.IndexOf(PreviouslyFocusedListBoxItem.Content) != -1)
                 {
                     VisualTreeSearch.FindChild<Control>(PreviouslyFocusedListBoxItem).Focus();
                 }
@@ -425,7 +425,8 @@ namespace PowerCal.UI.Controls.Scalars.Views
                         break;
                     continue;
                 }
-                currentHeight += itemHeight;
+                if (currrentColumn != 0)
+                    currentHeight += itemHeight;
             }
 
             //Size to fit properly
