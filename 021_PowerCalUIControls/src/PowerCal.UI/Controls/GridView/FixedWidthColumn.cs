@@ -29,7 +29,7 @@ namespace PowerCal.UI.Controls.GridView
 
         static object OnCoerceWidth(DependencyObject d, object baseValue)
         {
-            if (!((d as FixedWidthColumn)?.FixedWidth is double width))
+            if (!((d as FixedWidthColumn)?.FixedWidth is double width) || double.IsNaN(width))
             {
                 return baseValue;
             }
