@@ -157,9 +157,20 @@ namespace PowerCal.UI.Controls.Histogram.Controls
                 {
                     if (dataGridColumn is DataGridBoundColumn)
                     {
-                        ((Binding)((DataGridBoundColumn)dataGridColumn).Binding).Converter =
-                DisplayFormatConverter;
-                        ((Binding)((DataGridBoundColumn)dataGridColumn).Binding).ConverterParameter = DataContext;
+                        DataGridBoundColumn boundColumn = (DataGridBoundColumn)dataGridColumn;
+                        Binding oldBinding = (Binding)boundColumn.Binding;
+                        boundColumn.Binding = new Binding
+                        {
+                            Path = oldBinding.Path,
+                            Mode = oldBinding.Mode,
+                            UpdateSourceTrigger = oldBinding.UpdateSourceTrigger,
+                            StringFormat = oldBinding.StringFormat,
+                            TargetNullValue = oldBinding.TargetNullValue,
+                            ValidatesOnDataErrors = oldBinding.ValidatesOnDataErrors,
+                            ValidatesOnExceptions = oldBinding.ValidatesOnExceptions,
+                            Converter = DisplayFormatConverter,
+                            ConverterParameter = DataContext
+                        };
                     }
                 }
             }
