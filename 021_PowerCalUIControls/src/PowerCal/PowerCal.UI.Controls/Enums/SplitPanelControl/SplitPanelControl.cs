@@ -290,7 +290,8 @@ namespace PowerCal.UI.Controls.Boards
         {
             if (BothPanelsAreActive)
             {
-                GridSplitter.Visibility = Visibility.Visible;
+                if (GridSplitter != null)
+                    GridSplitter.Visibility = Visibility.Visible;
                 SetSplitterOrientation();
             }
             else
