@@ -568,6 +568,7 @@ namespace PowerCal.UI.Controls.Boards {
 
             CanvasBoardItem boardItem = ((FrameworkElement)sender).DataContext as CanvasBoardItem;
             double xChange = e.HorizontalChange;
+            if (boardItem.IsLocked) return;
 
             // Make sure it doesn't go below zero
             if (boardItem.CurrentLocation.X + xChange < 0.0d) {
@@ -623,6 +624,7 @@ namespace PowerCal.UI.Controls.Boards {
 
             CanvasBoardItem boardItem = ((FrameworkElement)sender).DataContext as CanvasBoardItem;
             double yChange = e.VerticalChange;
+            if (boardItem.IsLocked) return;
 
             // Make sure it doesn't go below zero
             if (boardItem.CurrentLocation.Y + yChange < 0.0d) {
@@ -678,6 +680,7 @@ namespace PowerCal.UI.Controls.Boards {
 
             CanvasBoardItem boardItem = ((FrameworkElement)sender).DataContext as CanvasBoardItem;
             double xChange = e.HorizontalChange;
+            if (boardItem.IsLocked) return;
 
             // Make sure it doesn't go beyond end
             if (boardItem.CurrentLocation.X + boardItem.Width + xChange > MaxWidth) {
@@ -730,6 +733,7 @@ namespace PowerCal.UI.Controls.Boards {
 
             CanvasBoardItem boardItem = ((FrameworkElement)sender).DataContext as CanvasBoardItem;
             double yChange = e.VerticalChange;
+            if (boardItem.IsLocked) return;
 
             // Make sure it doesn't go beyond end
             if (boardItem.CurrentLocation.Y + boardItem.Height + yChange > MaxHeight) {
