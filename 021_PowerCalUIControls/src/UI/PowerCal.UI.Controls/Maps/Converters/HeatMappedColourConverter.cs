@@ -129,7 +129,7 @@ namespace PowerCal.UI.Controls.Maps.Converters
         {
             set
             {
-                var mask = value.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(t => double.Parse(t)).ToArray();
+                var mask = value.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToArray();
                 if (mask.Length == 1)
                 {
                     MaskValues = new double[] { mask[0], mask[0], mask[0], mask[0] };
