@@ -947,7 +947,7 @@ namespace PowerCal.UI.Controls.StripChart
         {
             e.Handled = true;
 
-            if (DataContext.DaqController.ActiveBuffer.DaqObservable.IsDataStreamingActive)
+            if (DataContext.DaqController.ActiveBuffer?.DaqObservable.IsDataStreamingActive ?? false)
             {
                 return;
             }
@@ -1020,6 +1020,11 @@ namespace PowerCal.UI.Controls.StripChart
 
         private async Task RepeatWhileKeyIsDown(KeyEventArgs e, Action repeat)
         {
+            if (e.IsRepeat)
+            {
+                return;
+            }
+
             do
             {
                 repeat();
