@@ -430,8 +430,18 @@ namespace PowerCal.UI.Controls.StripChart
             {
                 if (disposing)
                 {
+                    if (_chartPaneViewModel != null)
+                    {
+                        _chartPaneViewModel.StripChartViewModels_CollectionChanged -= StripChartPaneViewModel_StripChartViewModels_CollectionChanged;
+                        _chartPaneViewModel.GaugeZoneViewModels_CollectionChanged -= ChartPaneViewModel_GaugeZoneViewModels_CollectionChanged;
+                    }
+
                     foreach (object tile in TileManager.Items)
                     {
+                        if (tile is GaugeZone gaugeZone && gaugeZone.DataContext != null)
+                        {
+                            gaugeZone.DataContext.GaugeZoneClosed -= GaugeZoneViewModel_GaugeZoneClosed;
+                        }
                         (tile as IDisposable)?.Dispose();
                     }
 
