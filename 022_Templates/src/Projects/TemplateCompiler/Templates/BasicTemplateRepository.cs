@@ -2,6 +2,7 @@ using PowerCal.Interfaces.Enums;
 using PowerCal.Interfaces.Services;
 using Ixravo.Templates.Exceptions;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using System.Xml;
@@ -132,11 +133,13 @@ namespace Ixravo.Templates
                 }
             }
 
+            bool fileCreated = false;
             try
             {
                 var strm = TemplateUpdateService?.GetTemplate(pRequest.TemplateName, pVersionDetails.TemplateVersion, pVersionDetails.EncryptionVersion);
                 if (strm != null)
                 {
+                    fileCreated = true;
                     using (var sw = File.Create(targetFile))
                         strm.CopyTo(sw);
                     strm.Close();
@@ -149,6 +152,7 @@ namespace Ixravo.Templates
                     strm = TemplateUpdateService?.GetTemplate(pRequest.TemplateName, pVersionDetails.TemplateVersion, pVersionDetails.EncryptionVersion);
                     if (strm != null)
                     {
+                        fileCreated = true;
                         using (var sw = File.Create(targetFile))
                             strm.CopyTo(sw);
                         strm.Close();
@@ -158,7 +162,17 @@ namespace Ixravo.Templates
             }
             catch (Exception)
             {
-
+                if (fileCreated)
+                {
+                    try
+                    {
+                        if (File.Exists(targetFile))
+                            File.Delete(targetFile);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
 
             if (!string.IsNullOrWhiteSpace(targetFile))
@@ -237,7 +251,7 @@ namespace Ixravo.Templates
             doc.Load(psXmlPath);
             TemplateVersionDetails ret;
             string versionText = doc.DocumentElement.GetAttribute("Version");
-            if (double.TryParse(versionText, out double parsedVersionValue))
+            if (double.TryParse(versionText, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsedVersionValue))
             {
                 ret = new TemplateVersionDetails((byte)parsedVersionValue, byte.Parse(versionText.Contains('.') ? versionText.Split('.')[1] : "0"), 0, 0);
             }
