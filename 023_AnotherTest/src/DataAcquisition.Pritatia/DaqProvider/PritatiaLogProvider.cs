@@ -140,6 +140,11 @@ namespace DataAcquisition.Pritatia.DaqProvider
 			{
 				// Run at max speed.  Load all data into memory so we can do speed calcs, minmaxes...
 				var set = LoadPidData();
+				if (set.Count == 0)
+				{
+					OpenMessage.OnComplete();
+					return;
+				}
 
 				// Implement stackable sample bundling - bundle up same-timestamp samples into one bundle
 				double firstMs = set[0].Values[0].TimeMs;
