@@ -1,5 +1,8 @@
+using System;
+using System.Linq;
 using DataLogging.Common;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace PowerCal.IO
 {
@@ -8,8 +11,37 @@ namespace PowerCal.IO
         private static JsonSerializerSettings _jsonSerializerSettings = new JsonSerializerSettings
         {
             TypeNameHandling = TypeNameHandling.Auto,
+            SerializationBinder = new LayoutTypesBinder(),
             Formatting = Formatting.Indented,
         };
+
+        private sealed class LayoutTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                    throw new JsonSerializationException($"Type '{typeName}' is not permitted in a logging layout.");
+                return type;
+            }
+
+            private static bool IsTrusted(Type type)
+                => type.Assembly == typeof(PowerCalLogLayout).Assembly
+                || type.Assembly == typeof(VehicleGenerationMetaData).Assembly
+                || type.Assembly == typeof(LoggingLayoutMetaDataPayload).Assembly;
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType)
+                    return (IsTrusted(type) || type.Assembly == typeof(object).Assembly)
+                        && type.GetGenericArguments().All(IsAllowed);
+                return IsTrusted(type) || type.IsPrimitive || type.IsEnum
+                    || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(Guid) || type == typeof(TimeSpan);
+            }
+        }
 
         [JsonRequired]
         public VehicleGenerationMetaData MetaData { get; }
