@@ -62,7 +62,8 @@ namespace PowerCal.IO
         {
             return DateCreated.Equals(other.DateCreated)
                 & LastUpdated.Equals(other.LastUpdated)
-                & !Vehicles.Except(other.Vehicles).Any();
+                & !Vehicles.Except(other.Vehicles).Any()
+                & !other.Vehicles.Except(Vehicles).Any();
         }
 
         public override bool Equals(object obj) => obj is VehicleGenerationMetaData other ? Equals(other) : false;
