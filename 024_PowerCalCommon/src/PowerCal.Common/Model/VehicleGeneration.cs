@@ -77,7 +77,7 @@ namespace PowerCal.Model
                 & (Make?.Equals(other.Make) ?? other.Make == null)
                 & (Model?.Equals(other.Model) ?? other.Model == null)
                 & (Engine?.Equals(other.Engine) ?? other.Engine == null)
-                & (Controllers == null ? other.Controllers == null : !Controllers.Except(other.Controllers).Any());
+                & (Controllers == null ? other.Controllers == null : !Controllers.Except(other.Controllers).Any() && !other.Controllers.Except(Controllers).Any());
         }
 
         public override bool Equals(object obj) => obj is VehicleGeneration other ? Equals(other) : false;
