@@ -99,6 +99,11 @@ namespace NorveLor.PowerLog.ViewModels
                 {
                     Status = ResultTypes.NetworkError;
                 }
+                else
+                {
+                    Status = ResultTypes.EncounteredError;
+                    Log.Logger.Error(ex, "Auto-updater failed while checking for updates");
+                }
             }
             catch (Exception ex)
             {
