@@ -400,7 +400,8 @@ namespace NorveLor.PowerLog.ViewModels
                 icon: MessageBoxImage.Question,
                 defaultResult: MessageBoxResult.No) == MessageBoxResult.Yes;
 
-            if (close && _preferences.IsAutoSaveOnClose)
+            if (close && _preferences.IsAutoSaveOnClose
+                && string.Equals(Path.GetExtension(_logFilePath), ".log", StringComparison.OrdinalIgnoreCase))
             {
                 SaveLogSessionToFile(_logFilePath);
             }
