@@ -51,7 +51,15 @@ namespace PowerCal.UserData
         {
             foreach (var preferenceReader in userPreferenceReaders.Values)
             {
-                var result = await preferenceReader.ReadPlainPreference(preferenceKey);
+                string result;
+                try
+                {
+                    result = await preferenceReader.ReadPlainPreference(preferenceKey);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
                 if (result != null) return result;
             }
 
@@ -71,7 +79,15 @@ namespace PowerCal.UserData
         {
             foreach (var preferenceReader in userPreferenceReaders.Values)
             {
-                var result = await preferenceReader.ReadTypedPreference<T>(preferenceKey);
+                T result;
+                try
+                {
+                    result = await preferenceReader.ReadTypedPreference<T>(preferenceKey);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
                 if (result != null) return result;
             }
             return default(T);
