@@ -35,6 +35,23 @@ namespace PowerLog.Tests
             Assert.Equal(7, local.ReadTypedPreference<int>("me.Theme").Result);
         }
 
+        private class LayoutSettings : ApplicationSettingsBase
+        {
+            [UserScopedSetting, DefaultSettingValue("/layouts")]
+            public string UserLayoutsDir => (string)this[nameof(UserLayoutsDir)];
+        }
+
+        [Fact]
+        public void ManagerReadsAPreferenceFromTheReaderThatHoldsIt()
+        {
+            var manager = new UserPrefencesManager();
+            manager.RegisterPreferenceReader(new LocalUserPreferences(new UserSettings()), PreferenceKeys.LocalApplication);
+            manager.RegisterPreferenceReader(new LocalUserPreferences(new LayoutSettings()), "Layouts");
+
+            Assert.Equal("/layouts", manager.ReadPlainPreference("UserLayoutsDir").Result);
+            Assert.Equal("/layouts", manager.ReadTypedPreference<string>("UserLayoutsDir").Result);
+        }
+
         [Fact]
         public void LocatorCreatesSharedClassesWithTheirImportsFilled()
         {
