@@ -13,12 +13,13 @@ namespace DataAcquisition
 
         public virtual string GetDisplayAt(long enumerationValue)
         {
-            return PidStates[enumerationValue];
+            return enumerationValue >= 0 && enumerationValue < PidStates.Length ? PidStates[enumerationValue] : OutOfBoundsValue;
         }
 
         public virtual string GetDisplayAt(double enumerationValue)
         {
-            return PidStates[(long)enumerationValue];
+            long index = (long)enumerationValue;
+            return index >= 0 && index < PidStates.Length ? PidStates[index] : OutOfBoundsValue;
         }
     }
 }
