@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -72,6 +73,19 @@ namespace PowerLog.Tests
             Assert.Equal(new[] { false, true, false }, Changes(fan));
             Assert.Equal(new[] { "P", "D", "N" }, Changes(gear));
             observable.Dispose();
+        }
+
+        [Fact]
+        public void LogParserWaitsForTheFirstRowOfALogThatStartsLater()
+        {
+            var log = string.Join("\n", File.ReadLines(DaqLog).Take(5)) + "\n5.00,800,0,0\n5.10,812,1,3\n";
+            var parser = new LogParser(new MemoryStream(Encoding.ASCII.GetBytes(log)));
+            parser.EnumeratePids();
+            IDaqSample[] samples = null;
+            Assert.True(parser.TrySampleAtTime(TimeSpan.FromSeconds(0.05), ref samples));
+            Assert.Null(samples);
+            Assert.True(parser.TrySampleAtTime(TimeSpan.FromSeconds(5.05), ref samples));
+            Assert.Equal(800, ((DaqSample<double>)samples[0]).Value);
         }
 
         [Fact]

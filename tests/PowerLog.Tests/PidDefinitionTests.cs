@@ -16,6 +16,7 @@ using DataAcquisition.Models;
 using DataLogging.Lorsatix;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnitConversion.Unit;
@@ -129,6 +130,24 @@ namespace PowerLog.Tests
             var broken = DILocator.Instance.One<DataAcquisition.DaqTransformers.Interfaces.ICalculatedPidLoader>().LoadDelegate(badPid);
             Assert.ThrowsAny<Exception>(() => broken(new[] { "x" }, new[] { 1.0 }));
             Assert.Equal(0, DILocator.Instance.One<DataAcquisition.DaqTransformers.Interfaces.ICalculatedPidLoader>().LoadDelegate(new CalculatedPid("Calculated", "Empty"))(new string[0], new double[0]));
+        }
+
+        [Fact]
+        public void CalculatedPidsReadTheSettingAlikeInEveryCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var map = LoadSets("SAE").Single(p => p.Acronym == "MAP");
+                var boost = DILocator.Instance.One<IPidLoaderLocator>().Locate("Calculated").LoadOrSupplementPids(new IPid[] { map }, null).Single(p => p.Name == "Boost");
+                var calculate = DILocator.Instance.One<DataAcquisition.DaqTransformers.Interfaces.ICalculatedPidLoader>().LoadDelegate(boost);
+                Assert.Equal(48.7, calculate(new[] { map.ToString() }, new[] { 150.0 }), 9);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
