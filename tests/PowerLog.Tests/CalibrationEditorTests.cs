@@ -392,5 +392,12 @@ namespace PowerLog.Tests
             Assert.Equal(pasted, new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3,4\r\n"));
             Assert.Null(new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3\r\n"));
         }
+
+        [Fact]
+        public void PastedTextKeepsItsRowsWhateverItsLastLineBreak()
+        {
+            Assert.Equal(new double[,] { { 1, 3 }, { 2, 4 } }, new TabSeparatedValueSerializer().DeSerialize("1\t2\r\n3\t4\r\n"));
+            Assert.Equal(new double[,] { { 1, 3 }, { 2, 4 } }, new CommaSeparatedValueSerializer().Deserialize("1,2\r\n3,4"));
+        }
     }
 }
