@@ -123,6 +123,24 @@ namespace PowerLog.Tests
         }
 
         [Fact]
+        public void ReadsTheVersionOfAnXmlTemplateWhereACommaSeparatesTheDecimals()
+        {
+            var folder = TemplateFolder("E38AB.xml");
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var xml = new BasicTemplateRepository(folder).GetTemplateVersion(Path.Combine(folder, "E38AB.xml"));
+                Assert.Equal("2.5", xml.TemplateVersion);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void TurnsTemplateFormulasIntoAFormulaThatConverts()
         {
             var map = (Templates.Map)Parse("E38AB.xml").Parameters.Items[1];
