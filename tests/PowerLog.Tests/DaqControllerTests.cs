@@ -32,5 +32,13 @@ namespace PowerLog.Tests
             controller.Dispose();
             Assert.Throws<ObjectDisposedException>(() => controller.WindowStart);
         }
+
+        [Fact]
+        public void CursorMovesWhileNoLogIsOpen()
+        {
+            var controller = new DaqController(DILocator.Instance.One<DataAcquisition.Interfaces.IDataAcquisition>());
+            controller.PanRight(TimeSpan.FromSeconds(1));
+            Assert.Equal(TimeSpan.FromSeconds(1), controller.CursorPosition);
+        }
     }
 }
