@@ -146,6 +146,25 @@ namespace PowerLog.Tests
         }
 
         [Fact]
+        public void CsvLogWithMillisecondTimesSavedAsLogOpensAgainWithItsTimes()
+        {
+            var csv = TempFile(".csv");
+            File.WriteAllLines(csv, new[] { "Time,Engine Speed", "Units,rpm", "0,800", "100,812", "1500,830" });
+            var (channel, pids, samples) = OpenLog(csv);
+            channel.Dispose();
+            File.Delete(csv);
+            var buffer = new DaqBuffer(pids);
+            samples.ForEach(s => buffer.AddEntry(new DaqBuffer.Elem(s.Pid, s.Timestamp, s.Value, false, null)));
+            var path = TempFile(".log");
+            new LorsatixDataLogSerializer().Serialize(buffer, path);
+
+            var (reopened, _, againSamples) = OpenLog(path);
+            reopened.Dispose();
+            File.Delete(path);
+            Assert.Equal(new[] { 0.0, 100, 1500 }, againSamples.Select(s => s.Timestamp.TimeOfDay.TotalMilliseconds));
+        }
+
+        [Fact]
         public void ReplayerGivesEachPidsValueAtTheScrubbedTime()
         {
             var (channel, pids, samples) = OpenLog(DataFile("session.csv"));
