@@ -147,6 +147,16 @@ namespace PowerLog.Tests
             Assert.False(map.IsChangedFromFixed);
         }
 
+        [Fact]
+        public void AMapCellCanBeSetToZero()
+        {
+            var map = MapViewModel(new double[,] { { 1, 2 }, { 3, 4 } }, new double[,] { { 1, 2 }, { 3, 4 } });
+            map.CurrentSelection = Select(1, 0, 1, 1);
+            Assert.True(map.CalibrationCommands.SetValueCommand.CanExecute(0.0));
+            map.CalibrationCommands.SetValueCommand.Execute(0.0);
+            Assert.Equal(new double[,] { { 1, 0 }, { 3, 4 } }, Cells(map));
+        }
+
         private static Function Curve(params double[] values) => new Function
         {
             Id = "curve", Name = "Fan curve", ModuleType = "E38", Count = values.Length, MinValue = 0, MaxValue = 100,
@@ -186,6 +196,15 @@ namespace PowerLog.Tests
             function.IsReadOnly = true;
             Assert.False(commands.AddCommand.CanExecute(1.0));
             Assert.False(commands.LinearBlendCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void AFunctionKeepsOneValueCellPerRowWhenItsFixedItemChanges()
+        {
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+            var function = (FunctionTuneItemViewModelEx)TuneItemViewModelFactory.Instance.New(Curve(5, 0, 0, 20), Curve(0, 0, 0, 20));
+            Assert.True(function.UpdateFixedCalItem(Curve(1, 1, 1, 1), out _));
+            Assert.Equal(4, function.ValueColumnList.Count);
         }
 
         [Fact]
