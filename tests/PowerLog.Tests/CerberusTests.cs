@@ -97,6 +97,18 @@ namespace PowerLog.Tests
         }
 
         [Fact]
+        public void ConnectingAgainRightAfterADisconnectEndsTheOldHeartbeatFirstAndStaysUp()
+        {
+            var session = Connected();
+            var first = session.HeartBeatThread;
+            session.Disconnect();
+            Assert.True(session.Connect());
+            Assert.False(first.IsAlive);
+            Thread.Sleep(300);
+            Assert.True(session.IsConnected);
+        }
+
+        [Fact]
         public void VehicleInfoHasVinAndEcusWithCalibrationIdsAndIsNullWithoutEcus()
         {
             var session = Connected();
