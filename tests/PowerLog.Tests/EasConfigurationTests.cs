@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using CerberusDevice;
+using Devices.Communication.Cerberus.Adapters;
 using Devices.Communication.Cerberus.Models.EAS;
 using Devices.Communication.Cerberus.Toolkit;
 using PowerCal.UI.Dialogs.EASDialogs;
@@ -51,6 +52,16 @@ namespace PowerLog.Tests
             {
                 session.Disconnect();
             }
+        }
+
+        [Fact]
+        public void ASensorSentWithoutItsOptionalStringsOpensForEditing()
+        {
+            // the device leaves out the elements it has no value for: the description, unit, format, map set, update time
+            var strings = new Devices.Communication.Cerberus.StringSet { LongName = "Exhaust Gas Temperature", ShortName = "EGT", Valid = true };
+            var sensor = EASAdapter.ConvertCerberusEASPid(new Devices.Communication.Cerberus.EASPid { Strings = new Devices.Communication.Cerberus.DeviceStrings { DefaultStrings = strings, UserStrings = strings } });
+            var viewModel = new EASConfigurationDialogViewModel(null, null, sensor, new EASMapSet[0]);
+            Assert.Equal(("Exhaust Gas Temperature", null), (viewModel.Name, viewModel.Description));
         }
     }
 }
