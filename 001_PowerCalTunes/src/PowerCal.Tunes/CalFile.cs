@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using UnitConversion.Conversion;
@@ -91,7 +92,7 @@ namespace PowerCal.Tunes
                     items = null;
                     using (MemoryStream memoryStream = new MemoryStream(calFileData))
                     {
-                        BinaryFormatter formatter = new BinaryFormatter();
+                        BinaryFormatter formatter = new BinaryFormatter { Binder = new CalFileBinder() };
                         items = (CalFileItem[])formatter.Deserialize(memoryStream);
                     }
 
@@ -115,6 +116,20 @@ namespace PowerCal.Tunes
             }
 
             return ret;
+        }
+
+        private class CalFileBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                // a map keeps its values in a DataTable, which writes its remoting Version
+                if (!JsonCalibration.CalibrationSerializationBinder.IsAllowed(type) && type != typeof(Version) && type != typeof(System.Data.DataTable))
+                {
+                    throw new SerializationException("Type not allowed in cal file: " + typeName);
+                }
+                return type;
+            }
         }
 
         public async Task<bool> SaveAsync(string fileName)
