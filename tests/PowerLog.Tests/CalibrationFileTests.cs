@@ -248,6 +248,20 @@ namespace PowerLog.Tests
         }
 
         [Fact]
+        public void AppliesASavedFunctionWithoutKeysToAFunctionWithKeys()
+        {
+            var saved = OpenTune();
+            ((Column<double>)Item<Function>(saved.Calibration, "FAN").ValueColumn)[1] = 750;
+            Item<Function>(saved.Calibration, "FAN").KeyColumn = Item<Function>(saved.FixedCalibration, "FAN").KeyColumn = null;
+            var open = OpenTune();
+            TuneItemViewModelFactory.Instance.ClearRegistry();
+
+            new CalFileItem("FAN", saved.Calibration.FindCalibrationItem("FAN"), saved.FixedCalibration.FindCalibrationItem("FAN"), ModificationSaveType.Save).ApplyChange(ViewModel(open, "FAN"));
+            Assert.Equal(new double[] { 0, 750, 1500, 3000 }, ((Column<double>)Item<Function>(open.Calibration, "FAN").ValueColumn).Values.Select(v => v.Value));
+            Assert.Equal(new double[] { 60, 80, 100, 120 }, ((Column<double>)Item<Function>(open.Calibration, "FAN").KeyColumn).Values.Select(v => v.Value));
+        }
+
+        [Fact]
         public void AppliesALegacyCmrOverlayToAMapInTheCalibrationsRowOrder()
         {
             var open = OpenTune();
