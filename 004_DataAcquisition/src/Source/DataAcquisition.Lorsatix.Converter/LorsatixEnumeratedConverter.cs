@@ -78,7 +78,7 @@ namespace DataAcquisition.Lorsatix.Converter
 
         private bool IsDecodedValueInCorrectState(int decodedValue)
         {
-            return ((decodedValue == _converterInfo.StateLow) && (decodedValue == _converterInfo.StateHigh));
+            return ((decodedValue >= _converterInfo.StateLow) && (decodedValue <= _converterInfo.StateHigh));
         }
     }
 }
