@@ -18,6 +18,7 @@ namespace PowerCal.Tunes
                 Formatting = Formatting.Indented,
                 NullValueHandling = NullValueHandling.Ignore,
                 TypeNameHandling = TypeNameHandling.Auto,
+                SerializationBinder = new JsonCalibration.CalibrationSerializationBinder(),
                 ContractResolver = new CalibrationContractResolver(),
                 ReferenceResolverProvider = () => new CalItemReferenceResolver(),
                 PreserveReferencesHandling = PreserveReferencesHandling.Objects
