@@ -17,6 +17,7 @@ namespace PowerCal.Tunes
                 Formatting = Formatting.Indented,
                 NullValueHandling = NullValueHandling.Ignore,
                 TypeNameHandling = TypeNameHandling.Objects,
+                SerializationBinder = new JsonCalibration.CalibrationSerializationBinder(),
                 ContractResolver = new CalibrationContractResolver(),
                 ReferenceResolverProvider = () => pReferenceResolver,
                 PreserveReferencesHandling = PreserveReferencesHandling.Objects,
