@@ -64,7 +64,6 @@ namespace DataAcquisition
 
             if (sampleAtTime == null || sampleAtTime.Length == 0) return true;            
 
-            int count = 0;
             double.TryParse(sampleAtTime[0], NumberStyles.Float, CultureInfo.InvariantCulture, out currentTimeStamp);
             double[] values = sampleAtTime.Skip(1).Select((value) => double.Parse(value, CultureInfo.InvariantCulture)).ToArray();
 
@@ -84,7 +83,6 @@ namespace DataAcquisition
             double.TryParse(splitStringLine[0], NumberStyles.Float, CultureInfo.InvariantCulture, out currentTimeStamp);
             double[] values = splitStringLine.Skip(1).Select((value) => double.Parse(value, CultureInfo.InvariantCulture)).ToArray();
          
-            int count = 0;
             daqSamples = EnumeratedPids.Select((pid, index) => new DaqSample<double>(pid, new DateTime((int)(currentTimeStamp * 1000) * 10000L), values[PidColumns[index] - 1])).ToArray();
             return true;
         }
