@@ -18,7 +18,7 @@ namespace DataAcquisition.Lorsatix.Serialization
     {
         string _Extension = ".log";
         string _Filter = "Lorsatix Log (*.log;)|*.log;";
-        DateTime _LogDate = DateTime.Now.Date;
+        DateTime _LogDate;
 
         private Dictionary<string, Parameters> ModuleParameters
         { get; set; }
@@ -44,8 +44,7 @@ namespace DataAcquisition.Lorsatix.Serialization
                 Abbrev = "1"
             };
 
-            var firstTimes = buffer.Pids.Cast<LorsatixPid>().Select(pid => buffer.GetSortedDataSnapshot(pid)).Where(s => s.Length > 0).Select(s => s.Min(e => e.Timestamp)).ToList();
-            _LogDate = firstTimes.Count > 0 ? firstTimes.Min().Date : DateTime.Now.Date;
+            _LogDate = (buffer.GetFirstDataSample()?.Timestamp ?? DateTime.Now).Date;
 
             foreach (LorsatixPid n in buffer.Pids)
             {
