@@ -1747,7 +1747,7 @@ namespace Ixravo.PowerCal.ViewModels.Maps
                 },
                 a =>
                 {
-                    return this.CanExecuteCommand<double>(b => this.IsEnabled && this.CurrentDisplayMode == CalibrationDisplayMode.Tune && this.CurrentSelection?.SelectedIndexes.Count() > 0,
+                    return this.CanExecuteCommand<double>(b => this.CanManipulateSelection(),
                         this.XAxisNormalizer?.CalibrationCommands.SetValueCommand,
                         this.YAxisNormalizer?.CalibrationCommands.SetValueCommand,
                         a);
@@ -1961,7 +1961,12 @@ namespace Ixravo.PowerCal.ViewModels.Maps
 
         private bool CanManipulateData(double newValue)
         {
-            return this.IsEnabled && newValue != 0 && this.CurrentDisplayMode == CalibrationDisplayMode.Tune && this.CurrentSelection?.SelectedIndexes.Count() > 0;
+            return newValue != 0 && this.CanManipulateSelection();
+        }
+
+        private bool CanManipulateSelection()
+        {
+            return this.IsEnabled && this.CurrentDisplayMode == CalibrationDisplayMode.Tune && this.CurrentSelection?.SelectedIndexes.Count() > 0;
         }
 
         protected override void SetupUndoCommand()

@@ -264,7 +264,7 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
                         si.IsBeingModified = false;
                     }
                 },
-                b => DisplayTunedValues && SelectedItems.Count != 0 && SelectedItems.Any(x => x.IsEnabled == true)
+                b => CanManipulateSelection()
             );
         }
 
@@ -477,7 +477,12 @@ namespace Ixravo.PowerCal.ViewModels.Scalars
 
         private bool CanManipulateData(double value)
         {
-            return value != 0 && DisplayTunedValues && SelectedItems.Count != 0 &&
+            return value != 0 && CanManipulateSelection();
+        }
+
+        private bool CanManipulateSelection()
+        {
+            return DisplayTunedValues && SelectedItems.Count != 0 &&
                    SelectedItems.Any(x => x.IsEnabled == true);
         }
 
