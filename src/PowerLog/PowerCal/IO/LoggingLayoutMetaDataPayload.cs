@@ -26,9 +26,7 @@ namespace PowerCal.IO
             }
 
             private static bool IsTrusted(Type type)
-                => type.Assembly == typeof(PowerCalLogLayout).Assembly
-                || type.Assembly == typeof(VehicleGenerationMetaData).Assembly
-                || type.Assembly == typeof(LoggingLayoutMetaDataPayload).Assembly;
+                => type.Assembly == typeof(LoggingLayoutMetaDataPayload).Assembly;
 
             private static bool IsAllowed(Type type)
             {
