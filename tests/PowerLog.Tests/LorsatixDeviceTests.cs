@@ -46,6 +46,11 @@ namespace PowerLog.Tests
 
             frame[frame.Length - 2] ^= 0x01;
             Assert.Empty(new LorsatixXmlRpcMessageParser().Collect(frame, Enums.LORSATIX_XmlRpc));
+
+            command.SetPayload(new BinaryReader(new MemoryStream(xml)));
+            frame = buffer.Take(command.WriteToBuffer(buffer, 0)).ToArray();
+            message = (LorsatixXmlRpcMessage)new LorsatixXmlRpcMessageParser().Collect(frame, Enums.LORSATIX_XmlRpc).Single();
+            Assert.Equal((0u, Encoding.UTF8.GetString(xml)), (message.StreamId.Value, message.Payload));
         }
 
         [Fact]

@@ -68,7 +68,7 @@ namespace Devices.Communication.Lorsatix.Protocol.Command
                   // Read the first n bytes;
                   int copyLength = Math.Min(SEQUENCE_SIZE, RemainingLength);
                   byte[] data = new byte[copyLength + sizeof(int) + sizeof(int)];
-                  BinaryHelper.WriteBigEndianUInt(data, 0, StreamId.Value);
+                  BinaryHelper.WriteBigEndianUInt(data, 0, StreamId.GetValueOrDefault());
                   BinaryHelper.WriteBigEndianUInt(data, 4, SequenceId);
 
                   PreviousCommandStart = this.Command.BaseStream.Position;
