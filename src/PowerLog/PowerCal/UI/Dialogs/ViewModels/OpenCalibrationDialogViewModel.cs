@@ -66,7 +66,7 @@ namespace PowerCal.UI.Dialogs.ViewModels
         public ICommand BrowseForCalibrationCommand { get { return new RelayCommand(BrowseForCalibration); } }
         public ICommand BrowseForFixedCommand { get { return new RelayCommand(BrowseForFixed); } }
         public ICommand BrowseForTemplateCommand { get { return new RelayCommand(BrowseForTemplate); } }
-        public ICommand OpenCommand { get { return new DelegateCommand(Open); } }
+        public ICommand OpenCommand { get { return new DelegateCommand(async () => await Open()); } }
         public ICommand CancelCommand { get { return new DelegateCommand(Cancel); } }
         public ICommand NewTabCommand { get { return new DelegateCommand(AddTab); } }
         public ICommand RemoveTabCommand { get => _RemoveTabCommand; set => _RemoveTabCommand = value; }
@@ -414,7 +414,7 @@ namespace PowerCal.UI.Dialogs.ViewModels
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static OpenCalibrationResult ReOpenCalibration(OpenCalibrationDialogViewModel viewModel)
+        public static async Task<OpenCalibrationResult> ReOpenCalibration(OpenCalibrationDialogViewModel viewModel)
         { 
             Task.Run(async () => await viewModel.UserLayouts.RefreshLayouts());
 
@@ -422,11 +422,11 @@ namespace PowerCal.UI.Dialogs.ViewModels
             {
                 vm.IsLoaded = false;
             }
-            viewModel.Open();
+            await viewModel.Open();
             return new OpenCalibrationResult(OpenCalibrationResults, viewModel?.ChosenLayout?.FullPath);
         }
 
-        public async void Open()
+        public async Task Open()
         {
             List<string> errorMessages = new List<string>();
             var lSaveCursor = OpenCalibrationDialog.Cursor;
