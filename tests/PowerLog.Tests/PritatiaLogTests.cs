@@ -70,6 +70,9 @@ namespace PowerLog.Tests
             Assert.DoesNotContain("AND p.id", all);
 
             Assert.EndsWith("WHERE 1 = 1 AND p.id = 3;", new BooleanParameterQueryStringBuilder(3).QueryString);
+            var booleanChannel = new BooleanChannelQueryStringBuilder(3).QueryString;
+            Assert.Contains("FROM tblBooleanChannels", booleanChannel);
+            Assert.EndsWith("WHERE 1 = 1 AND c.id = 3;", booleanChannel);
             var enumeration = new EnumerationParameterQueryStringBuilder(5, 12, 300).QueryString;
             Assert.Contains("params.id = 12", enumeration);
             Assert.Contains("ep.productId = 5", enumeration);

@@ -77,7 +77,7 @@ namespace Pritatia.Efi.Db
 
 	public class BooleanChannelQueryStringBuilder : PritatiaProductDbQueryBuilder
 	{
-		internal const string BooleanParameterQueryString = "SELECT p.id, label, shortName, p.description, p.symbol, p.category, toolTip, zero, nonZero, bu.id as unitId\r\n                                                    FROM tblBooleanParameters bools\r\n                                                    INNER JOIN tblParameters p ON bools.parameterId = p.id\r\n                                                    INNER JOIN tblBooleanUnits bu ON bu.id = bools.booleanId\r\n                                                    WHERE 1 = 1%%PARAM_FILTER%%;";
+		internal const string BooleanChannelQueryString = "SELECT c.id, label, c.shortName, c.description, c.symbol, c.category, toolTip, zero, nonZero, bu.id as unitId\r\n                                                    FROM tblBooleanChannels bools\r\n                                                    INNER JOIN tblChannels c ON bools.channelId = c.id\r\n                                                    INNER JOIN tblBooleanUnits bu ON bu.id = bools.booleanId\r\n                                                    WHERE 1 = 1%%PARAM_FILTER%%;";
 
 		private BooleanChannelQueryStringBuilder() : base(-1)
 		{
@@ -89,12 +89,12 @@ namespace Pritatia.Efi.Db
 
 		public override string ToString()
 		{
-			string customQuery = BooleanParameterQueryString;
+			string customQuery = BooleanChannelQueryString;
 			string paramFilter = "";
 
 			if (this.Filtered)
 			{
-				paramFilter = " AND p.id = " + this.Filter.ToString();
+				paramFilter = " AND c.id = " + this.Filter.ToString();
 			}
 
 			return customQuery.Replace(EntityFilterStringToken, paramFilter);
