@@ -72,6 +72,8 @@ namespace PowerLog.Tests
             Assert.Equal(new[] { 800.0, 812, 1500, 900 }, Changes(rpm));
             Assert.Equal(new[] { false, true, false }, Changes(fan));
             Assert.Equal(new[] { "P", "D", "N" }, Changes(gear));
+            observable.DisposeChannel("log");
+            Assert.Equal(new[] { "log" }, observable.NamesOfAvailableChannels);
             observable.Dispose();
         }
 

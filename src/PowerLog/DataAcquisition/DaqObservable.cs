@@ -355,7 +355,7 @@ namespace DataAcquisition
         /// <param name="name"></param>
         public void DisposeChannel(string name)
         {
-            if (!Channels.ContainsKey(name))
+            if (!Channels.ContainsKey(name) || (CurrentChannel == name && name == DefaultChannelName))
             {
                 return;
             }
