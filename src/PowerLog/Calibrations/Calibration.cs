@@ -53,11 +53,14 @@ namespace Calibrations
             Name = info.GetString("Name");
             Description = info.GetString("Description");
             TemplateName = info.GetString("TemplateName");
+            TemplatePath = info.GetString("TemplatePath");
             TemplateVersion = info.GetString("TemplateVersion");
             ModuleType = info.GetString("ModuleType");
             IsControllerBigEndian = info.GetBoolean("IsControllerBigEndian");
             SetCalibrationItems((List<BaseCalItem>)info.GetValue("CalibrationItems", typeof(List<BaseCalItem>)));
             _loadErrors = (List<CalibrationItemException>)info.GetValue("LoadErrors", typeof(List<CalibrationItemException>));
+            DmrPids = (List<DmrPid>)info.GetValue("DmrPids", typeof(List<DmrPid>));
+            A2lFunctionGroups = (List<A2lFunctionGroup>)info.GetValue("A2lFunctionGroups", typeof(List<A2lFunctionGroup>));
         }
 
         public void SetLoadErrors(IEnumerable<CalibrationItemException> pErrors)
@@ -72,11 +75,14 @@ namespace Calibrations
             info.AddValue("Name", Name);
             info.AddValue("Description", Description);
             info.AddValue("TemplateName", TemplateName);
+            info.AddValue("TemplatePath", TemplatePath);
             info.AddValue("TemplateVersion", TemplateVersion);
             info.AddValue("ModuleType", ModuleType);
             info.AddValue("CalibrationItems", CalibrationItems);
             info.AddValue("LoadErrors", LoadErrors);
             info.AddValue("IsControllerBigEndian", IsControllerBigEndian);
+            info.AddValue("DmrPids", DmrPids);
+            info.AddValue("A2lFunctionGroups", A2lFunctionGroups);
         }
 
         public void AddCalibrationItem(BaseCalItem val)
