@@ -62,6 +62,9 @@ namespace PowerLog.Tests
                 new Scalar { Id = "idle", Name = "Idle", ModuleType = "E38", Value = 800, MinValue = 0, MaxValue = 2000 });
             Assert.Equal((850.0, 800.0), (scalar.Value, scalar.FixedValue));
             Assert.True(scalar.IsChangedFromFixed);
+            var alone = (ScalarTuneItemViewModel)factory.New(new Scalar { Id = "rev", Name = "Rev limit", ModuleType = "E38", Value = 6000, MaxValue = 8000 });
+            Assert.True(alone.UpdateFixedCalItem(new Scalar { Id = "rev", Name = "Rev limit", ModuleType = "E38", Value = 6500, MaxValue = 8000 }, out _));
+            Assert.Equal(6500.0, alone.FixedValue);
 
             var text = (StringScalarTuneItemViewModel)factory.New(new StringScalar { Id = "vin", Name = "VIN", ModuleType = "E38", Value = "ABC" });
             Assert.Equal("ABC", text.GetValue());

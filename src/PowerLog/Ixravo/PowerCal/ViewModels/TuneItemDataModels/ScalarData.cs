@@ -46,6 +46,7 @@ namespace Ixravo.PowerCal.ViewModels.TuneItemDataModels
         public void UpdateFixedScalarItem(Scalar fixedScalar)
         {
             FixedItem = fixedScalar;
+            Value.FixedValueInfo ??= new ScalarValueInfo();
             Value.FixedValueInfo.CalItem = fixedScalar;
             Value.FixedValueInfo.MetaData = new TuneItemMetaData(fixedScalar);
             Value.FixedValueInfo.Address = fixedScalar.Address;
