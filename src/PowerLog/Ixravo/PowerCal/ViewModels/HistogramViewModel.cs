@@ -768,7 +768,10 @@ namespace Ixravo.PowerCal.ViewModels
                 }
 
                 // Load the new values that have just been logged.
-                LoadNewPidData();
+                lock (_criticalStateLocker)
+                {
+                    LoadNewPidData();
+                }
                 var newDisplayData = CalculateTableValues();
 
                 (double newMin, double newMax) = CalculateMinMax(newDisplayData);
